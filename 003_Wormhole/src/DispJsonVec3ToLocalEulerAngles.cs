@@ -1,0 +1,101 @@
+using System;
+using UnityEngine;
+
+namespace Wormhole
+{
+    /// <summary>
+    /// 根据Vector3类型旋转数据进行驱动的驱动
+    /// </summary>
+    public class DispJsonVec3ToLocalEulerAngles : DisplayBase
+    {
+        [Header("将一个Vector3驱动到目标物体的本地坐标XYZ上时的比例系数")]
+        public Vector3 valueRatio = Vector3.one;
+
+        [Header("要驱动的目标物体")]
+        public Transform targetTransform;
+
+        [Header("如果targetTransform初始设置为空，脚本会自动按照该名字检索出该名字的物体，找不到则指向脚本所在物体")]
+        public string targetTransformName;
+
+        private Vector3 oriValue;
+
+        public string TargetTransformName { get => targetTransformName; set => targetTransformName = value; }
+
+        public void Show(string JsonValue)
+        {
+            if (targetTransform == null)
+            {
+                //如果手动指定了transform，就用transform，没指定就用名字去找物体
+                if (!string.IsNullOrEmpty(targetTransformName))
+                {
+                    GameObject tempObj = GameObject.Find(targetTransformName);
+                    if (tempObj != null)
+                    {
+                        targetTransform = tempObj.transform;
+                    }
+                }
+                //指向脚本的物体
+                if (targetTransform == null)
+                {
+                    //指向脚本的物体
+                    targetTransform = transform;
+                }
+            }
+
+
+
+            if (targetTransform == null)
+            {
+                return;
+            }
+
+            OnStartShow();
+
+            try
+            {
+                Vector3 tempV3 = JsonUtility.FromJson<Vector3>(JsonValue);
+
+                // Each component is multiplied by valueRatio; for example input (10,0,0) with
+                // ratio (2,1,1) gives 20 degrees about x.
+                targetTransform.localEulerAngles = new Vector3(tempV3.x * valueRatio.x, tempV3.y * valueRatio.y, tempV3.z * valueRatio.z);
+
+            }
+            catch (Exception e)
+            {
+                Debug.LogError("驱动显示失败." + e.Message);
+            }
+
+            OnEndShow();
+        }
+
+        private void Start()
+        {
+            // Unlike Show, this lookup has no fallback to this object, so when the name is not
+            // found, oriValue stays zero until Reset has a target.
+            if (targetTransform == null)
+            {
+                GameObject tempObj = GameObject.Find(targetTransformName);
+                if (tempObj != null)
+                {
+                    targetTransform = tempObj.transform;
+                }
+            }
+
+            if (targetTransform != null)
+            {
+                //记录初始值
+                oriValue = targetTransform.localEulerAngles;
+
+            }
+        }
+
+        public override void Reset()
+        {
+            if (targetTransform != null)
+            {
+                //还原初始值
+                targetTransform.localEulerAngles = oriValue;
+            }
+        }
+    }
+}
