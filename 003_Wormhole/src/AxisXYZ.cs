@@ -1,0 +1,12 @@
+namespace Wormhole
+{
+    /// <summary>
+    /// 单个坐标轴
+    /// </summary>
+    public enum AxisXYZ
+    {
+        X,
+        Y,
+        Z
+    }
+}
