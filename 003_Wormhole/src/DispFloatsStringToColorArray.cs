@@ -72,10 +72,9 @@ namespace Wormhole
                     radio = (float)valueCount / targetCount;
                 }
 
-                for (int i = 0; i <  targetCount; i++)
+                for (int i = 0; i <  targetCount && Mathf.RoundToInt(radio * i) < valueCount; i++)
                 {
-                    // Clamping the index means extra targets reuse the last value. Every target
-                    // gets a colour, even without averaging.
+                    // Without averaging, targets beyond the last value keep their colour.
                     float value_i = fs[Mathf.Clamp(Mathf.RoundToInt(radio * i), 0, valueCount - 1)];
                     // Reading .material creates a copy of the material for each renderer.
                     targetRenderers[i].material.color = gradient.Evaluate(value_i);

@@ -64,9 +64,8 @@ namespace Wormhole
                 {
 
                     case Axis.X:
-                        // The loop also stops once i reaches valueCount. With averaging, 3 values
-                        // on 6 children therefore only moves the first 3 children.
-                        for (int i = 0; i < targetCount && i < valueCount; i++)
+                        // Without averaging, the loop stops once the values run out.
+                        for (int i = 0; i < targetCount && Mathf.RoundToInt(radio * i) < valueCount; i++)
                         {
                             float value_i = fs[Mathf.Clamp(Mathf.RoundToInt(radio * i), 0, valueCount - 1)];
                             Vector3 tar = targetTransformsParent.GetChild(i).localPosition;
@@ -74,7 +73,7 @@ namespace Wormhole
                         }
                         break;
                     case Axis.Y:
-                        for (int i = 0; i < targetCount && i < valueCount; i++)
+                        for (int i = 0; i < targetCount && Mathf.RoundToInt(radio * i) < valueCount; i++)
                         {
                             float value_i = fs[Mathf.Clamp(Mathf.RoundToInt(radio * i), 0, valueCount - 1)];
                             Vector3 tar = targetTransformsParent.GetChild(i).localPosition;
@@ -82,7 +81,7 @@ namespace Wormhole
                         }
                         break;
                     case Axis.Z:
-                        for (int i = 0; i < targetCount && i < valueCount; i++)
+                        for (int i = 0; i < targetCount && Mathf.RoundToInt(radio * i) < valueCount; i++)
                         {
                             float value_i = fs[Mathf.Clamp(Mathf.RoundToInt(radio * i), 0, valueCount - 1)];
                             Vector3 tar = targetTransformsParent.GetChild(i).localPosition;
@@ -90,7 +89,7 @@ namespace Wormhole
                         }
                         break;
                     case Axis.XZ:
-                        for (int i = 0; i < targetCount && i < valueCount; i++)
+                        for (int i = 0; i < targetCount && Mathf.RoundToInt(radio * i) < valueCount; i++)
                         {
                             float value_i = fs[Mathf.Clamp(Mathf.RoundToInt(radio * i), 0, valueCount - 1)];
                             Vector3 tar = targetTransformsParent.GetChild(i).localPosition;
@@ -99,7 +98,7 @@ namespace Wormhole
                         }
                         break;
                     case Axis.XY:
-                        for (int i = 0; i < targetCount && i < valueCount; i++)
+                        for (int i = 0; i < targetCount && Mathf.RoundToInt(radio * i) < valueCount; i++)
                         {
                             float value_i = fs[Mathf.Clamp(Mathf.RoundToInt(radio * i), 0, valueCount - 1)];
                             Vector3 tar = targetTransformsParent.GetChild(i).localPosition;
@@ -107,7 +106,7 @@ namespace Wormhole
                         }
                         break;
                     case Axis.YZ:
-                        for (int i = 0; i < targetCount && i < valueCount; i++)
+                        for (int i = 0; i < targetCount && Mathf.RoundToInt(radio * i) < valueCount; i++)
                         {
                             float value_i = fs[Mathf.Clamp(Mathf.RoundToInt(radio * i), 0, valueCount - 1)];
                             Vector3 tar = targetTransformsParent.GetChild(i).localPosition;
@@ -116,7 +115,7 @@ namespace Wormhole
                         break;
                     default:
                         // Axes not listed above set all three coordinates to the value.
-                        for (int i = 0; i < targetCount && i < valueCount; i++)
+                        for (int i = 0; i < targetCount && Mathf.RoundToInt(radio * i) < valueCount; i++)
                         {
                             float value_i = fs[Mathf.Clamp(Mathf.RoundToInt(radio * i), 0, valueCount - 1)];
                             targetTransformsParent.GetChild(i).localPosition = new Vector3(value_i, value_i, value_i);

@@ -73,9 +73,9 @@ namespace Wormhole
                 {
 
                     case Axis.X:
-                        // X runs over every child. The other axes stop once the rounded index
-                        // reaches valueCount, which can only happen when not averaging.
-                        for (int i = 0; i < targetCount; i++)
+                        // Every axis stops once the rounded index reaches valueCount, which can
+                        // only happen when not averaging.
+                        for (int i = 0; i < targetCount && Mathf.RoundToInt(radio * i) < valueCount; i++)
                         {
                             float value_i = fs[Mathf.Clamp(Mathf.RoundToInt(radio * i), 0, valueCount - 1)];
                             Vector3 ori = targetTransformsParent.GetChild(i).localScale;

@@ -70,14 +70,17 @@ namespace Wormhole
 
         private void Start()
         {
-            // Unlike Show, this lookup has no fallback to this object, so when the name is not
-            // found, oriValue stays zero until Reset has a target.
             if (targetTransform == null)
             {
                 GameObject tempObj = GameObject.Find(targetTransformName);
                 if (tempObj != null)
                 {
                     targetTransform = tempObj.transform;
+                }
+                //名字找不到物体的话，就用自身物体，与Show一致
+                if (targetTransform == null)
+                {
+                    targetTransform = transform;
                 }
             }
 

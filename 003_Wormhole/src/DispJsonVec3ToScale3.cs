@@ -70,14 +70,17 @@ namespace Wormhole
 
         private void Start()
         {
-            // Without a fallback here, oriValue is only recorded when the name resolves; a target
-            // found later in Show leaves Reset restoring zero scale.
             if (targetTransform == null)
             {
                 GameObject tempObj = GameObject.Find(targetTransformName);
                 if (tempObj != null)
                 {
                     targetTransform = tempObj.transform;
+                }
+                //名字找不到物体的话，就用自身物体，与Show一致
+                if (targetTransform == null)
+                {
+                    targetTransform = transform;
                 }
             }            
             
