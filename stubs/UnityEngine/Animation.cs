@@ -104,7 +104,6 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         public int fullPathHash { get; internal set; }
-        public int shortNameHash { get; internal set; }
         public float length { get; internal set; }
         public float normalizedTime { get; internal set; }
     }
@@ -173,7 +172,7 @@ namespace UnityEngine
         {
             if (state >= clips.Length) return default;
             string name = clips[state].name;
-            return new AnimatorStateInfo { fullPathHash = Hash("Base Layer." + name), shortNameHash = Hash(name), length = clips[state].length, normalizedTime = normalizedTime };
+            return new AnimatorStateInfo { fullPathHash = Hash("Base Layer." + name), length = clips[state].length, normalizedTime = normalizedTime };
         }
 
         /// <summary>Goes to the state with that full-path or short-name hash, at normalizedTime when one is given.</summary>
