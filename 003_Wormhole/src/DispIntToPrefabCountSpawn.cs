@@ -146,12 +146,9 @@ namespace Wormhole
             }
             else
             {
-                // Existing copies are looked up as children of this object by index, so this only
-                // finds them when spawnParent is this transform and it holds no other children
-                // before them.
-                if (numInList < transform.childCount)
+                if (numInList < resultTransforms.Count)
                 {
-                    tempTransform = transform.GetChild(numInList);
+                    tempTransform = resultTransforms[numInList];
                 }
                 else
                 {
@@ -173,15 +170,13 @@ namespace Wormhole
             int curRowColumnNum = (curRow >= (totalRow - 1)) ? ((totalCount - 1) % maxCountInARow + 1) : maxCountInARow;
 
 
-            // The row step uses boundsV3.x in every layout, and the centred layouts use halfX for
-            // the vertical step too, so rows are spaced by prefab width, not height.
             switch (alignType)
             {
                 case AlignType.TopLeft:
 
                     // TopLeft grows right and downward from the parent origin: column c sits at
                     // (c+1)*gap + c*width + halfX; rows go negative in y.
-                    tempTransform.localPosition = new Vector3((curColumn + 1) * gap + curColumn * boundsV3.x + halfX, -((curRow + 1) * gap + curRow * boundsV3.x + halfY), 0) - offset;
+                    tempTransform.localPosition = new Vector3((curColumn + 1) * gap + curColumn * boundsV3.x + halfX, -((curRow + 1) * gap + curRow * boundsV3.y + halfY), 0) - offset;
                     break;
                 case AlignType.TopCenter:
                     {
@@ -212,14 +207,14 @@ namespace Wormhole
                             }
                         }
 
-                        tempTransform.localPosition = new Vector3(x, -((curRow + 1) * gap + curRow * boundsV3.x + halfY), 0) - offset;
+                        tempTransform.localPosition = new Vector3(x, -((curRow + 1) * gap + curRow * boundsV3.y + halfY), 0) - offset;
                         break;
                     }
                 case AlignType.TopRight:
 
                     // Right-aligned layouts mirror the left formula by negating x, so columns grow
                     // leftward from the parent origin.
-                    tempTransform.localPosition = new Vector3(-((curColumn + 1) * gap + curColumn * boundsV3.x + halfX), -((curRow + 1) * gap + curRow * boundsV3.x + halfY), 0) - offset;
+                    tempTransform.localPosition = new Vector3(-((curColumn + 1) * gap + curColumn * boundsV3.x + halfX), -((curRow + 1) * gap + curRow * boundsV3.y + halfY), 0) - offset;
                     break;
 
                 case AlignType.MiddleLeft:
@@ -238,11 +233,11 @@ namespace Wormhole
                             //数量为偶数的时候
                             if (totalRow / 2 == 0)
                             {
-                                y = (curRow - totalRow / 2f) * halfX * 2 + (curRow - totalRow / 2f) * gap;
+                                y = (curRow - totalRow / 2f) * halfY * 2 + (curRow - totalRow / 2f) * gap;
                             }
                             else//否则就是数量为奇数的时候
                             {
-                                y = (curRow - totalRow / 2f + 0.5f) * halfX * 2 + (curRow - totalRow / 2f + 0.5f) * gap;
+                                y = (curRow - totalRow / 2f + 0.5f) * halfY * 2 + (curRow - totalRow / 2f + 0.5f) * gap;
                             }
                         }
 
@@ -281,11 +276,11 @@ namespace Wormhole
                             //数量为偶数的时候
                             if (totalRow / 2 == 0)
                             {
-                                y = (curRow - totalRow / 2f) * halfX * 2 + (curRow - totalRow / 2f) * gap;
+                                y = (curRow - totalRow / 2f) * halfY * 2 + (curRow - totalRow / 2f) * gap;
                             }
                             else//否则就是数量为奇数的时候
                             {
-                                y = (curRow - totalRow / 2f + 0.5f) * halfX * 2 + (curRow - totalRow / 2f + 0.5f) * gap;
+                                y = (curRow - totalRow / 2f + 0.5f) * halfY * 2 + (curRow - totalRow / 2f + 0.5f) * gap;
                             }
                         }
 
@@ -306,11 +301,11 @@ namespace Wormhole
                             //数量为偶数的时候
                             if (totalRow / 2 == 0)
                             {
-                                y = (curRow - totalRow / 2f) * halfX * 2 + (curRow - totalRow / 2f) * gap;
+                                y = (curRow - totalRow / 2f) * halfY * 2 + (curRow - totalRow / 2f) * gap;
                             }
                             else//否则就是数量为奇数的时候
                             {
-                                y = (curRow - totalRow / 2f + 0.5f) * halfX * 2 + (curRow - totalRow / 2f + 0.5f) * gap;
+                                y = (curRow - totalRow / 2f + 0.5f) * halfY * 2 + (curRow - totalRow / 2f + 0.5f) * gap;
                             }
                         }
 
@@ -320,7 +315,7 @@ namespace Wormhole
                 case AlignType.BottomLeft:
 
                     // Bottom layouts use positive y, so rows stack upward from the parent origin.
-                    tempTransform.localPosition = new Vector3((curColumn + 1) * gap + curColumn * boundsV3.x + halfX, (curRow + 1) * gap + curRow * boundsV3.x + halfY, 0) - offset;
+                    tempTransform.localPosition = new Vector3((curColumn + 1) * gap + curColumn * boundsV3.x + halfX, (curRow + 1) * gap + curRow * boundsV3.y + halfY, 0) - offset;
                     break;
                 case AlignType.BottomCenter:
                     {
@@ -345,12 +340,12 @@ namespace Wormhole
                             }
                         }
 
-                        tempTransform.localPosition = new Vector3(x, (curRow + 1) * gap + curRow * boundsV3.x + halfY, 0) - offset;
+                        tempTransform.localPosition = new Vector3(x, (curRow + 1) * gap + curRow * boundsV3.y + halfY, 0) - offset;
                         break;
                     }
                 case AlignType.BottomRight:
 
-                    tempTransform.localPosition = new Vector3(-((curColumn + 1) * gap + curColumn * boundsV3.x + halfX), (curRow + 1) * gap + curRow * boundsV3.x + halfY, 0) - offset;
+                    tempTransform.localPosition = new Vector3(-((curColumn + 1) * gap + curColumn * boundsV3.x + halfX), (curRow + 1) * gap + curRow * boundsV3.y + halfY, 0) - offset;
                     break;
                 default:
                     break;
