@@ -151,7 +151,7 @@ namespace Wormhole
                 }
                 //求出适合当前子空间的缩放
                 float k = Mathf.Min(boundsSize.x / bounds.size.x, boundsSize.y/bounds.size.y);
-                targetTransform.localScale = new Vector3(k, k, k);
+                targetTransform.localScale = targetTransform.localScale * k;
 
                 // The offset from pivot to bounds centre is subtracted later, so the visual
                 // centre, not the pivot, lands on the cell centre. In fit mode it is multiplied by
