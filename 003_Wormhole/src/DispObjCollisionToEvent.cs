@@ -64,17 +64,18 @@ namespace Wormhole
                 return;
             }
             OnStartShow();
-            // Each name is tested separately: one collision fires the right event for a match and
-            // the wrong event for every name that differs.
+            // A name in the list fires the right event once; a name matching none fires the wrong
+            // event once.
             for (int i = 0, j = targetObjsNames.Length; i < j; i++)
             {
                 //优先判断进入tag
                 if (targetObjsNames[i] == collision.transform.name)
                 {
                     collisionEnterEvent?.Invoke();
+                    break;
                 }
                 //判断是否属于wrong
-                else
+                else if (i == j - 1)
                 {
                     collisionEnterWrongEvent?.Invoke();
                 }
@@ -95,9 +96,10 @@ namespace Wormhole
                 if (targetObjsNames[i] == collision.transform.name)
                 {
                     collisionExitEvent?.Invoke();
+                    break;
                 }
                 //判断是否属于wrong
-                else
+                else if (i == j - 1)
                 {
                     collisionExitWrongEvent?.Invoke();
                 }

@@ -43,17 +43,18 @@ namespace Wormhole
             // Only enter is wrapped in the start and end hooks; stay and exit fire their events
             // without them.
             OnStartShow();
-            // Each name in the list is checked separately, so one contact can fire the right event
-            // once and the wrong event for every other name that differs.
+            // A name in the list fires the right event once; a name matching none fires the wrong
+            // event once.
             for (int i = 0, j = targetObjsNames.Length; i < j; i++)
             {
                 //优先判断进入tag
                 if (targetObjsNames[i] == other.name)
                 {
                     enterEvent?.Invoke();
+                    break;
                 }
                 //判断是否属于wrong
-                else
+                else if (i == j - 1)
                 {
                     enterWronrEvent?.Invoke();
                 }
@@ -77,9 +78,10 @@ namespace Wormhole
                 if (targetObjsNames[i] == other.name)
                 {
                     stayEvent?.Invoke();
+                    break;
                 }
                 //判断是否属于wrong
-                else
+                else if (i == j - 1)
                 {
                     stayWrongEvent?.Invoke();
                 }
@@ -99,9 +101,10 @@ namespace Wormhole
                 if (targetObjsNames[i] == other.name)
                 {
                     exitEvent?.Invoke();
+                    break;
                 }
                 //判断是否属于wrong
-                else
+                else if (i == j - 1)
                 {
                     exitWronrEvent?.Invoke();
                 }
