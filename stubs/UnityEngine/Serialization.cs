@@ -225,16 +225,17 @@ namespace UnityEngine
             foreach (var pair in map.ToArray())
                 if (pair.Key is Component from && !(from is Transform)) CopyFields(from, pair.Value, map);
 
-            root.transform.SetParent(parent, false);
+            if (parent != null && worldPositionStays && !position.HasValue)
+            {
+                root.transform.position = source.transform.position;
+                root.transform.rotation = source.transform.rotation;
+                root.transform.localScale = source.transform.lossyScale;
+            }
+            root.transform.SetParent(parent, worldPositionStays);
             if (position.HasValue)
             {
                 root.transform.position = position.Value;
                 root.transform.rotation = rotation.Value;
-            }
-            else if (parent != null && worldPositionStays)
-            {
-                root.transform.position = source.transform.position;
-                root.transform.rotation = source.transform.rotation;
             }
             foreach (var pair in wantActive)
                 if (pair.Key != root) pair.Key.SetActive(pair.Value);
