@@ -1,5 +1,6 @@
-// Part of the stand-in for the Unity engine: rigid bodies as data holders. Nothing is simulated; a
-// body keeps the forces and torques it is given, in world space, with their ForceMode.
+// Part of the stand-in for the Unity engine: rigid bodies, colliders and contacts as data holders.
+// Nothing is simulated: a body keeps the forces and torques it is given, in world space, with their
+// ForceMode; the host's part sends OnCollision*/OnTrigger* messages as the physics engine would.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -15,5 +16,20 @@ namespace UnityEngine
         public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(transform.TransformDirection(force), mode);
         public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => torques.Add((torque, mode));
         public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => AddTorque(transform.TransformDirection(torque), mode);
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+    }
+
+    /// <summary>A contact with another collider, as OnCollisionEnter/Exit receive it.</summary>
+    public class Collision
+    {
+        public Collision(Collider other) => collider = other;
+
+        public Collider collider { get; }
+        public GameObject gameObject => collider.gameObject;
+        public Transform transform => collider.transform;
     }
 }
