@@ -104,6 +104,7 @@ namespace Wormhole
 
         public override void ClosePort()
         {
+            serialPort?.Close();
         }
     }
 }

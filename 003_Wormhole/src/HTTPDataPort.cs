@@ -100,6 +100,7 @@ namespace Wormhole
         }
         public override void ClosePort()
         {
+            serialPort?.Close();
         }
     }
 }

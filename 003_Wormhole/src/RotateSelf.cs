@@ -356,6 +356,7 @@ namespace Wormhole
         {
 
             base.EndTransData();
+            dataPort.ClosePort();
 
             /// 重置数据赋值为null/false
             Reset();

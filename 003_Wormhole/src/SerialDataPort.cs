@@ -119,10 +119,9 @@ namespace Wormhole
                 {
                     serialPort.Open();
                     isRunning = true;
-                    // The reader loop never exits and the thread is not kept, so it keeps running
-                    // after ClosePort.
-                    Thread m_thd = new Thread(new ThreadStart(ReceiveData));//启动线程不断监测串口        
-                    m_thd.Start();
+                    // The reader loop ends at ClosePort, or when a newer thread has replaced it.
+                    readThread = new Thread(new ThreadStart(ReceiveData));//启动线程不断监测串口        
+                    readThread.Start();
                 }
             }
             catch (Exception ex)
@@ -138,7 +137,6 @@ namespace Wormhole
         {
             if (serialPort != null && serialPort.IsOpen)
             {
-                // isRunning is cleared only here, not when OnDisable closes the port.
                 serialPort.Close();
                 isRunning = false;
             }
@@ -149,7 +147,7 @@ namespace Wormhole
         /// </summary>
         internal void ReceiveData()
         {
-            while (true)
+            while (isRunning && readThread == Thread.CurrentThread)
             {
                 // Once the buffer passes the limit, everything up to and including the last CR or
                 // LF is dropped, keeping only the unfinished tail. Example: limit 100, 120 bytes,
@@ -248,11 +246,11 @@ namespace Wormhole
         /// </summary>
         private void OnDisable()
         {
-            // Closes when the component is disabled; the reader thread keeps looping but skips
-            // reads while the port is closed.
+            // Closes when the component is disabled, and ends the reader thread.
             if (serialPort != null && serialPort.IsOpen)
             {
                 serialPort.Close();
+                isRunning = false;
             }
         }
     }

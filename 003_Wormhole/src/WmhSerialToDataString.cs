@@ -164,7 +164,8 @@ namespace Wormhole
         public override void EndTransData()
         {
             base.EndTransData();
-            // Reset clears the lock so StartTransData can be called again.
+            // Releases the port, and Reset clears the lock, so StartTransData can open it again.
+            dataPort.ClosePort();
             Reset();
         }
     }
