@@ -156,8 +156,8 @@ namespace Wormhole
             if (Instance != null)
             {
                 Debug.Log("1.2");
-                if (IsOpen)
-                    ClosePort();
+                if (Instance.IsOpen)
+                    Instance.ClosePort();
                 Debug.Log("1.3");
                 Instance = null;
             }
