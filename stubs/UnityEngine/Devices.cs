@@ -8,7 +8,6 @@ namespace UnityEngine
     public struct WebCamDevice
     {
         public string name { get; internal set; }
-        public bool isFrontFacing => false;
     }
 
     /// <summary>
@@ -25,7 +24,7 @@ namespace UnityEngine
         Color[] image;
 
         public static WebCamDevice[] devices => Array.ConvertAll(deviceNames, n => new WebCamDevice { name = n });
-        public string deviceName { get; set; }
+        public string deviceName { get; }
         public bool isPlaying { get; private set; }
 
         public WebCamTexture() : this(deviceNames.Length > 0 ? deviceNames[0] : "") { }
