@@ -41,7 +41,8 @@ public abstract class SerialTest : SceneTest
         socat = Process.Start(new ProcessStartInfo("socat", $"-d -d pty,raw,echo=0,link={port} pty,raw,echo=0,link={end}") { RedirectStandardError = true });
         while (!socat.StandardError.ReadLine().Contains("starting data transfer loop")) { }
         device = new SerialPort(end, 9600) { ReadTimeout = 3000 };
-        device.Open();
+        try { device.Open(); }
+        catch { Dispose(); throw; }
     }
 
     public override void Dispose()
