@@ -81,7 +81,7 @@ namespace UnityEngine
         public void SetPixels(Color[] colors) => pixels = Array.ConvertAll(colors, c => (Color32)c);
         public void SetPixels32(Color32[] colors) => pixels = (Color32[])colors.Clone();
         public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
-        public void Apply() { }
+        public void Apply(bool updateMipmaps = true) { }
     }
 
     public class Sprite : Object
