@@ -276,7 +276,7 @@ namespace Wormhole
                 case SuffixType.Time:
                     // The suffix is 17 digits: the date, then hour, minute, second and
                     // millisecond.
-                    return Path.Combine(_targetDirPath, _nameWithoutExt + "_" + DateTime.Now.ToString("yyyyMMddhhmmssfff")  + _extNameWithDot);
+                    return Path.Combine(_targetDirPath, _nameWithoutExt + "_" + DateTime.Now.ToString("yyyyMMddHHmmssfff")  + _extNameWithDot);
                 case SuffixType.Number:
                     // Counts every file in the folder whose name starts with the given name,
                     // whatever its extension. Example: "log_1.txt", "log_2.png" and "logbook.txt"
