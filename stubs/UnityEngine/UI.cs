@@ -32,6 +32,8 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine
 {
+    public class Canvas : Behaviour { }
+
     public class TextMesh : Component
     {
         public string text { get; set; } = "";
