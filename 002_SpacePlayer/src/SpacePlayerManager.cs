@@ -24,9 +24,24 @@ namespace SpacePlayer
         [Header("控制屏的画布")]
         public Canvas controlCanvas;
 
+        /// <summary>
+        /// 当前空间的播放器视窗，在Start中创建
+        /// </summary>
+        public SpacePlayerViewer viewer { get; private set; }
+
         private void Awake()
         {
             Instance = this;
+        }
+
+        /// <summary>
+        /// 播放器的起点：为当前空间创建视窗并初始化
+        /// </summary>
+        private void Start()
+        {
+            viewer = new GameObject("SpacePlayerViewer").AddComponent<SpaceViewer>();
+            viewer.transform.SetParent(transform, false);
+            viewer.InitializeViewer(space);
         }
 
         private void OnDestroy()
