@@ -28,6 +28,7 @@ namespace SpacePlayer
                 // Play starts at startTime; stopTime is only enforced by the owner pausing the
                 // director.
                 playableDirector.initialTime = startTime;
+                playableDirector.time = startTime;
                 playableDirector.Play();
             }
         }
