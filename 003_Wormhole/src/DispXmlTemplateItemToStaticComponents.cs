@@ -257,10 +257,10 @@ namespace Wormhole
 						// "intro.txt".
 						if (xmlElement.InnerText.StartsWith("@"))
 						{
-							// For read-only assets, a WormholeSrc parent with a non-empty main
+							// For WormholeProject, a WormholeSrc parent with a non-empty main
 							// directory takes priority; otherwise the shared utility resolves the
 							// path by directory type.
-							if (xmlItemTemplate.targetDirType == TargetDirType.ReadOnlyAssets)
+							if (xmlItemTemplate.targetDirType == DirType.WormholeProject)
                             {
                                 WormholeSrc currP = GetComponentInParent<WormholeSrc>();
                                 if (currP != null)
@@ -290,7 +290,7 @@ namespace Wormhole
                     {
 						// Non-text types always treat the node text as a file path, resolved the
 						// same way as the "@" branch above.
-						if (xmlItemTemplate.targetDirType == TargetDirType.ReadOnlyAssets)
+						if (xmlItemTemplate.targetDirType == DirType.WormholeProject)
 						{
 							WormholeSrc currP = GetComponentInParent<WormholeSrc>();
 							if (currP != null)

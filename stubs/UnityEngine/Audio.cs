@@ -7,5 +7,6 @@ namespace UnityEngine
 
         public void Play() => isPlaying = true;
         public void Pause() => isPlaying = false;
+        public AudioClip clip { get; set; }
     }
 }

@@ -7,5 +7,6 @@ namespace UnityEngine.Video
 
         public void Play() => isPlaying = true;
         public void Pause() => isPlaying = false;
+        public string url { get; set; }
     }
 }
