@@ -145,6 +145,24 @@ public class DisplayTextureTests : MediaTest
         Assert.True(Logged("web/none.png)加载出错"));
     }
 
+    [Fact]
+    public void FolderPicturesFillTheRenderersAndPlaceholdersTheRest()
+    {
+        Png("Assets/StreamingAssets/pics/old.png", 1);
+        System.Threading.Thread.Sleep(20);
+        Png("Assets/StreamingAssets/pics/new.png", 2);
+        var d = Make<DispTexturesDirectoryToRenderers>();
+        d.outDirType = DirType.StreamingAssets;
+        d.middlePath = "pics";
+        d.fileFilterType = FileFilterSortType.FromLatestToEarly;
+        d.target = new[] { Rend("0"), Rend("1"), Rend("2") };
+        d.nullTextures = new[] { Tex(9) };
+        EngineLoop.Frame();
+        d.SendMessage("Show");
+        Assert.True(EngineLoop.RunUntil(() => d.target.All(r => r.material.mainTexture != null), 5));
+        Assert.Equal(new[] { 2, 1, 9 }, d.target.Select(r => Id(r.material.mainTexture)));
+    }
+
     /// <summary>Four pictures made oldest first (ids 0..3) in the folder of a WormholeSrc, shown on three renderers.</summary>
     [Theory]
     [InlineData(FileFilterSortType.FromLatestToEarly, "321", "")]
@@ -177,24 +195,6 @@ public class DisplayTextureTests : MediaTest
         string picked = shown.Substring(first.Length);
         Assert.All(picked, c => Assert.Contains(c, rest));
         Assert.Equal(picked.Length, picked.Distinct().Count());
-    }
-
-    [Fact]
-    public void FolderPicturesFillTheRenderersAndPlaceholdersTheRest()
-    {
-        Png("Assets/StreamingAssets/pics/old.png", 1);
-        System.Threading.Thread.Sleep(20);
-        Png("Assets/StreamingAssets/pics/new.png", 2);
-        var d = Make<DispTexturesDirectoryToRenderers>();
-        d.outDirType = DirType.StreamingAssets;
-        d.middlePath = "pics";
-        d.fileFilterType = FileFilterSortType.FromLatestToEarly;
-        d.target = new[] { Rend("0"), Rend("1"), Rend("2") };
-        d.nullTextures = new[] { Tex(9) };
-        EngineLoop.Frame();
-        d.SendMessage("Show");
-        Assert.True(EngineLoop.RunUntil(() => d.target.All(r => r.material.mainTexture != null), 5));
-        Assert.Equal(new[] { 2, 1, 9 }, d.target.Select(r => Id(r.material.mainTexture)));
     }
 
     [Fact]

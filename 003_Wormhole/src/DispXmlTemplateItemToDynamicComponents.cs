@@ -48,8 +48,8 @@ namespace Wormhole
         public XMLNodePrefab[] xmlNodePrefabList;
 
         /// <summary>
-        /// Starts true so the first Show builds instances; only the XmlContent setter sets it
-        /// again, ShowContent writes the field directly and does not.
+        /// Starts true so the first Show builds instances; the XmlContent setter, used by
+        /// ShowContent, sets it again.
         /// </summary>
         private bool xmlChanged = true;
 
@@ -100,7 +100,7 @@ namespace Wormhole
             }
             OnStartShow();
 
-            this.xmlContent = _xmlNodeContetn;
+            this.XmlContent = _xmlNodeContetn;
             ParseXMLItems(xmlContent);
             
             OnEndShow();

@@ -272,10 +272,17 @@ namespace UnityEngine
         {
             bool builtIn = from.GetType().Assembly == typeof(Object).Assembly;
             IEnumerable<FieldInfo> fields = builtIn
-                ? from.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                    .Where(f => f.DeclaringType != typeof(Object) && f.DeclaringType != typeof(Component) && f.DeclaringType != typeof(Behaviour))
+                ? BuiltInFields(from.GetType())
                 : Serialization.Fields(from.GetType());
             foreach (FieldInfo f in fields) f.SetValue(to, Remap(f.GetValue(from), map, 0));
+        }
+
+        /// <summary>A built-in component's fields, the private ones of its base classes too (a MeshRenderer's material).</summary>
+        static IEnumerable<FieldInfo> BuiltInFields(Type type)
+        {
+            for (Type t = type; t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    yield return f;
         }
 
         static object Remap(object value, Dictionary<Object, Object> map, int depth)
