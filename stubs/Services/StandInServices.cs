@@ -56,7 +56,7 @@ namespace Services
             app.MapGet("/kb/{workspaceId}/datacenter/file/{fileId}", kb.GetFile);
             app.MapPut("/data/{**path}", data.Put);
             app.MapMethods("/data/{**path}", new[] { "GET", "POST" }, data.Get);
-            app.StartAsync().GetAwaiter().GetResult();
+            Task.Run(() => app.StartAsync()).GetAwaiter().GetResult(); // off the frame loop's context, whose posts only Frame runs
             return app;
         }
 
