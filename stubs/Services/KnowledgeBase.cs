@@ -15,7 +15,7 @@ namespace Services
     {
         private class Leased
         {
-            public string workspace, category, fileName, md5, fileId;
+            public string workspace, category, fileName, md5, fileId, extra = Guid.NewGuid().ToString("N");
             public long size = -1;
             public byte[] bytes;
         }
@@ -62,13 +62,13 @@ namespace Services
             }
             string leaseId = Guid.NewGuid().ToString("N");
             leases[leaseId] = up;
-            JsonObject param = new JsonObject { ["Url"] = c.Request.Scheme + "://" + c.Request.Host + "/kb/upload/" + leaseId, ["Headers"] = new JsonObject(), ["Method"] = "POST" };
+            JsonObject param = new JsonObject { ["Url"] = c.Request.Scheme + "://" + c.Request.Host + "/kb/upload/" + leaseId, ["Headers"] = new JsonObject { ["X-bailian-extra"] = up.extra }, ["Method"] = "POST" };
             JsonObject data = new JsonObject { ["FileUploadLeaseId"] = leaseId, ["Param"] = param, ["Type"] = "HTTP" };
             await StandInServices.WriteJson(c, new JsonObject { ["Code"] = "Success", ["Data"] = data, ["Message"] = "", ["RequestId"] = Guid.NewGuid().ToString(), ["Status"] = 200, ["Success"] = true });
         }
 
         /// <summary>
-        /// POST of Param.Url: multipart with the file in part "file", named and sized as leased.
+        /// POST of Param.Url with the leased headers: multipart with the file in part "file", named and sized as leased.
         /// </summary>
         internal async Task Upload(HttpContext c)
         {
@@ -89,7 +89,8 @@ namespace Services
             string fault;
             lock (leases)
             {
-                fault = file.FileName != up.fileName ? "the file name is not the leased " + up.fileName
+                fault = c.Request.Headers["X-bailian-extra"] != up.extra ? "the leased header X-bailian-extra is missing"
+                    : file.FileName != up.fileName ? "the file name is not the leased " + up.fileName
                     : up.size >= 0 && bytes.Length != up.size ? "the file has " + bytes.Length + " bytes, not the leased " + up.size
                     : up.md5 != null && !md5.Equals(up.md5, StringComparison.OrdinalIgnoreCase) ? "the file's md5 " + md5 + " is not the leased " + up.md5
                     : up.bytes != null ? "this lease has already been used" : null;

@@ -41,6 +41,8 @@ namespace SimpleJSON
         public JSONNode this[int aIndex] =>
             Wrap(token is JArray a && aIndex >= 0 && aIndex < a.Count ? a[aIndex] : null);
 
+        public IEnumerable<string> Keys => token is JObject o ? ((IDictionary<string, JToken>)o).Keys : new string[0];
+
         public bool HasKey(string aKey) => token is JObject o && o.ContainsKey(aKey);
 
         public int Count => token is JContainer c ? c.Count : 0;
