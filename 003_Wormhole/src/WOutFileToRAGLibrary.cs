@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Text;
+using SimpleJSON;
 using UnityEngine;
 using Wormhole;
 
@@ -230,7 +231,7 @@ namespace Wormhole
                 // with it.
                 yield return StartCoroutine(CalculateMd5Coroutine(filePath, md5 => fileMd5 = md5));
 
-                var json = new
+                var json = new LeaseRequest
                 {
                     categoryId = categoryId
                     ,  fileName = fileName
@@ -267,6 +268,8 @@ namespace Wormhole
                     // JsonUtility matches fields by exact, case-sensitive name, so the response
                     // keys must match the LeaseResponse field names.
                     result = JsonUtility.FromJson<LeaseResponse>(responseBody);
+                    JSONNode headers = JSON.Parse(responseBody)["Data"]["Param"]["Headers"];
+                    foreach (string key in headers.Keys) result.Data.Param.Headers[key] = headers[key].Value;
                 }
                 else
                 {
@@ -373,7 +376,7 @@ namespace Wormhole
                 // which is sent as a PUT.
                 string requestUri = apiUrl + "/" + workspaceId + "/datacenter/file";
 
-                var addFileRequest = new
+                var addFileRequest = new AddFileRequest
                 {
                     fileUploadLeaseId = leaseId,
                     sourceType = "DASHSCOPE_DOCMIND",
@@ -452,9 +455,13 @@ namespace Wormhole
         public class LeaseParam
         {
             public string Url;
-            public Dictionary<string, string> Headers;
+            public Dictionary<string, string> Headers = new Dictionary<string, string>(); // JsonUtility skips it: filled from the reply
             public string Method;
         }
+
+        [Serializable] public class LeaseRequest { public string categoryId, fileName, md5, sizeInBytes, workspaceId, parser; }
+
+        [Serializable] public class AddFileRequest { public string fileUploadLeaseId, sourceType, categoryId, workspaceId, parser; public string[] tags; }
 
         #endregion
 
