@@ -129,7 +129,7 @@ namespace SpacePlayer
                         authInfo += "\nuserAgent: \"" + userAgentForWmhMicrophoneToStringByAliCfg + "\"";
                         authInfo += "\nworkspace: \"" + workspaceForWmhMicrophoneToStringByAliCfg + "\"";
                         authInfo += "\ndataInspection: \"" + dataInspectionForWmhMicrophoneToStringByAliCfg + "\"";
-                        authInfo += "\n}";
+                        authInfo = authInfo.Replace("\"\n", "\",\n") + "\n}";
                         setAIAuths[i].SetAuthInfo(authInfo);
                         break;
                     case "WmhQStringToAStringByAli":
@@ -137,7 +137,7 @@ namespace SpacePlayer
                         authInfo += "\nurl : \"" + urlForWmhQStringToAStringByAli + "\"";
                         authInfo += "\napiKey: \"" + apiKeyForWmhQStringToAStringByAli + "\"";
                         authInfo += "\nmodel: \"" + modelForWmhQStringToAStringByAli + "\"";
-                        authInfo += "\n}";
+                        authInfo = authInfo.Replace("\"\n", "\",\n") + "\n}";
                         setAIAuths[i].SetAuthInfo(authInfo);
                         break;
                     case "WmhQStringToAStringStreamByAli":
@@ -145,7 +145,7 @@ namespace SpacePlayer
                         authInfo += "\nurl : \"" + urlForWmhQStringToAStringStreamByAli + "\"";
                         authInfo += "\napiKey: \"" + apiKeyForWmhQStringToAStringStreamByAli + "\"";
                         authInfo += "\nmodel: \"" + modelForWmhQStringToAStringStreamByAli + "\"";
-                        authInfo += "\n}";
+                        authInfo = authInfo.Replace("\"\n", "\",\n") + "\n}";
                         setAIAuths[i].SetAuthInfo(authInfo);
                         break;
                     case "WmhQStringToAStringStreamByAliAgent":
@@ -153,7 +153,7 @@ namespace SpacePlayer
                         authInfo += "\nurl : \"" + urlForWmhQStringToAStringStreamByAliAgent + "\"";
                         authInfo += "\napiKey: \"" + apiKeyForWmhQStringToAStringStreamByAliAgent + "\"";
                         authInfo += "\nmodel: \"" + modelForWmhQStringToAStringStreamByAliAgent + "\"";
-                        authInfo += "\n}";
+                        authInfo = authInfo.Replace("\"\n", "\",\n") + "\n}";
                         setAIAuths[i].SetAuthInfo(authInfo);
                         break;
                     case "WmhStringToSoundByAli":
@@ -164,7 +164,7 @@ namespace SpacePlayer
                         authInfo += "\nmodel: \"" + modelForWmhStringToSoundByAli + "\"";
                         authInfo += "\nuserAgent: \"" + userAgentForWmhStringToSoundByAli + "\"";
                         authInfo += "\ndataInspection: \"" + dataInspectionForWmhStringToSoundByAli + "\"";
-                        authInfo += "\n}";
+                        authInfo = authInfo.Replace("\"\n", "\",\n") + "\n}";
                         setAIAuths[i].SetAuthInfo(authInfo);
                         break;
                     case "WmhStringToSoundStreamByAliSambert":
@@ -175,7 +175,7 @@ namespace SpacePlayer
                         authInfo += "\nmodel: \"" + modelForWmhStringToSoundStreamByAliSambert + "\"";
                         authInfo += "\nuserAgent: \"" + userAgentForWmhStringToSoundStreamByAliSambert + "\"";
                         authInfo += "\ndataInspection: \"" + dataInspectionForWmhStringToSoundStreamByAliSambert + "\"";
-                        authInfo += "\n}";
+                        authInfo = authInfo.Replace("\"\n", "\",\n") + "\n}";
                         setAIAuths[i].SetAuthInfo(authInfo);
                         break;
                 }
