@@ -81,7 +81,7 @@ namespace Wormhole
 
         public string GetAIType()
         {
-            return "WmhQStringToAStringStreamByAli";
+            return "WmhQStringToAStringStreamByAliAgent";
         }
 
 
@@ -151,10 +151,10 @@ namespace Wormhole
             while (true)
             {
                 string response = request.downloadHandler.text;
-                // A stop returns before the isDone branch, so in that case drivingEventByLastDatum
-                // is not fired here.
                 if (!HandleStreamingResponse(response))
                 {
+                    if (!drivenByLastDatum && haveResultData && drivingEventByLastDatum != null)
+                        DriveEventWithString(drivingEventByLastDatum, result, out drivenByLastDatum);
                     break;
                 }
 
