@@ -209,6 +209,8 @@ namespace Wormhole
                 yield return new WaitForSeconds(0.5f);
             }
 
+            // The text of the last pass goes out too, before ResetEvent clears it.
+            OnUpdateDrivingEvent();
             Debug.Log("传送结束");
             transferring = false;
             // Abort closes the connection even if the server is still sending, then the handler is
