@@ -7,8 +7,8 @@ namespace SpacePlayer
     /// </summary>
     public class BaseSpace : MonoBehaviour
     {
-        [Header("空间的机器码")]
-        public string machineCode = "";
+        [Header("空间的机器码，未经授权的机器码含有“.”")]
+        public string machineCode = "0.0.0";
 
         [Header("空间画面的像素宽度")]
         public int pixelWidth = 1920;
