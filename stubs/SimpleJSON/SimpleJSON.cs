@@ -5,6 +5,7 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -40,6 +41,9 @@ namespace SimpleJSON
 
         public JSONNode this[int aIndex] =>
             Wrap(token is JArray a && aIndex >= 0 && aIndex < a.Count ? a[aIndex] : null);
+
+        /// <summary>The keys of an object, in order; none for other nodes.</summary>
+        public IEnumerable<string> Keys => token is JObject o ? o.Properties().Select(p => p.Name) : Enumerable.Empty<string>();
 
         public bool HasKey(string aKey) => token is JObject o && o.ContainsKey(aKey);
 
