@@ -9,8 +9,8 @@
 //   POST     /kb/upload/{leaseId}                   the leased upload: multipart, part "file"
 //   PUT      /kb/{workspaceId}/datacenter/file       adds the uploaded file, answers its FileId
 //   GET      /kb/{workspaceId}/datacenter/file/{fileId}   the stored bytes
-//   PUT      /data/{*path}                          its JSON body becomes the result of that path
-//   GET|POST /data/{*path}                          {"code":1,"result":...}, or code 0 and errMsg (hostUrl = .../data)
+//   PUT      /data/{*path}[?k=v&...]                its JSON body becomes the result of that path (for those params)
+//   GET|POST /data/{*path}                          query or body params -> {"code":1,"result":...}, or code 0 and errMsg (hostUrl = .../data)
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Encodings.Web;
