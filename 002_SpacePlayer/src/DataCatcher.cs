@@ -102,7 +102,7 @@ namespace SpacePlayer
         /// 将SpacePlayerManager传递的基础请求参数和个性化请求参数结合封装为Json结构的字符串参数
         /// </summary>
         /// <returns></returns>
-        private string GetRequestParamsString()
+        protected virtual string GetRequestParamsString()
         {
             string resultStr = "{";
 

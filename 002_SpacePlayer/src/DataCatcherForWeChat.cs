@@ -8,7 +8,7 @@ namespace SpacePlayer
     /// 微信小程序看到的活跃用户列表的数据抓取处理
     /// </summary>
     [System.Serializable]
-    public class WeChatActiveUsersListCatcher : WeChatDataCatcher
+    public class WeChatActiveUsersListCatcher : DataCatcher
     {
         private List<UserInfoForList> usersList = new List<UserInfoForList>();
 
@@ -23,7 +23,7 @@ namespace SpacePlayer
 
             if (useDefaultForImageSpace)
             {
-                // The default body ignores weChatRequestParams and needs space to be set for
+                // The default body ignores webRequestParams and needs space to be set for
                 // machineCode.
                 resultStr += "\"type\":\"getSPAction\",";
                 resultStr += "\"orgID\":\"" + SpacePlayerManager.Instance.space.machineCode + "\",";
@@ -31,11 +31,11 @@ namespace SpacePlayer
             }
             else
             {
-                for (int i = 0; i < weChatRequestParams.Length; i++)
+                for (int i = 0; i < webRequestParams.Length; i++)
                 {
-                    if (!string.IsNullOrEmpty(weChatRequestParams[i].key) && !string.IsNullOrEmpty(weChatRequestParams[i].value))
+                    if (!string.IsNullOrEmpty(webRequestParams[i].key) && !string.IsNullOrEmpty(webRequestParams[i].value))
                     {
-                        resultStr = resultStr + "\"" + weChatRequestParams[i].key + "\":\"" + weChatRequestParams[i].value + "\",";
+                        resultStr = resultStr + "\"" + webRequestParams[i].key + "\":\"" + webRequestParams[i].value + "\",";
                     }
                 }
             }
@@ -47,9 +47,9 @@ namespace SpacePlayer
             Debug.Log("获取活跃用户的的jsonBody：" + resultStr);
             return resultStr;
         }
-        public override void ParseDatumForDriver(JSONNode resultNode)
+        public override void ParseDatum(JSONNode resultNode)
         {
-            base.ParseDatumForDriver(resultNode);
+            base.ParseDatum(resultNode);
             // The list is reused and cleared each poll, so handlers must copy it if they keep it.
             usersList.Clear();
             foreach (JSONNode item in resultNode["data"].AsArray)
