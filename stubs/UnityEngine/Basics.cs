@@ -52,7 +52,7 @@ namespace UnityEngine
     {
         static void Write(LogType type, string message, string stackTrace = "")
         {
-            Console.WriteLine((type == LogType.Log ? "" : type + ": ") + message);
+            Console.Error.WriteLine((type == LogType.Log ? "" : type + ": ") + message);
             Application.Raise(message, stackTrace, type);
         }
 
