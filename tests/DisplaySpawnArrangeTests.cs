@@ -218,6 +218,7 @@ public class DisplaySpawnArrangeTests : SceneTest
         screen.gameObject.AddComponent<Collider>();
         var video = screen.gameObject.AddComponent<VideoPlayer>();
         var audio = screen.gameObject.AddComponent<AudioSource>();
+        audio.clip = AudioClip.Create("sound", 44100, 1, 44100, false);
         var disp = Built<DispTransformsToShowHide>("showHide", d =>
         {
             d.targetTransform = root;
