@@ -9,8 +9,8 @@
 //   POST     /kb/upload/{leaseId}                   the leased upload: multipart, part "file"
 //   PUT      /kb/{workspaceId}/datacenter/file       adds the uploaded file, answers its FileId
 //   GET      /kb/{workspaceId}/datacenter/file/{fileId}   the stored bytes
-//   PUT      /data/{*path}                          its JSON body becomes the result of that path
-//   GET|POST /data/{*path}                          {"code":1,"result":...}, or code 0 and errMsg (hostUrl = .../data)
+//   PUT      /data/{*path}[?k=v&...]                its JSON body becomes the result of that path (for those params)
+//   GET|POST /data/{*path}                          query or body params -> {"code":1,"result":...}, or code 0 and errMsg (hostUrl = .../data)
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Encodings.Web;
@@ -56,7 +56,7 @@ namespace Services
             app.MapGet("/kb/{workspaceId}/datacenter/file/{fileId}", kb.GetFile);
             app.MapPut("/data/{**path}", data.Put);
             app.MapMethods("/data/{**path}", new[] { "GET", "POST" }, data.Get);
-            app.StartAsync().GetAwaiter().GetResult();
+            Task.Run(() => app.StartAsync()).GetAwaiter().GetResult(); // off the frame loop's context, whose posts only Frame runs
             return app;
         }
 
