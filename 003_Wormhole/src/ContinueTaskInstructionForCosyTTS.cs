@@ -13,11 +13,12 @@ namespace Wormhole
         public Payload payload = new Payload();
 
         /// <summary>
-        /// _taskID is not used: the header always gets a new UUID from its constructor.
+        /// The header carries _taskID, the running task's id; without one it gets a new UUID.
         /// </summary>
         public ContinueTaskInstructionForCosyTTS(string _content,string _taskID="")
         {
             header = new Header();
+            if (!string.IsNullOrEmpty(_taskID)) header.task_id = _taskID;
             payload = new Payload();
             payload.input.text = _content;
         }

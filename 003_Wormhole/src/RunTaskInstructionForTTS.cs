@@ -1,5 +1,5 @@
 using System;
-using GeneralUtility;
+using static Wormhole.GeneralUtility;
 using SimpleJSON;
 using UnityEngine;
 

@@ -77,6 +77,7 @@ namespace Wormhole
         private Coroutine sendStreamingAudio;
         private Coroutine sendBytesCoroutine;
         private Coroutine receiveStringCoroutine;
+        private string taskID;
         public string GetResult()
         {
             return result;
@@ -557,6 +558,7 @@ namespace Wormhole
                 header = new RunTaskInstruction.Header(),
                 payload = new RunTaskInstruction.Payload()
             };
+            taskID = runTask.header.task_id;
             return JsonUtility.ToJson(runTask);
         }
 
@@ -566,6 +568,7 @@ namespace Wormhole
                 header = new FinishTaskInstruction.Header(),
                 payload = new FinishTaskInstruction.Payload()
             };
+            finishTask.header.task_id = taskID;
             return JsonUtility.ToJson(finishTask);
         }
         
@@ -598,8 +601,8 @@ namespace Wormhole
 
             public Header()
             {
-                // Each new header gets a fresh task_id, so the finish-task command carries a
-                // different id from the run-task command.
+                // Each new header gets a fresh task_id; the finish-task command is given the
+                // run-task command's.
                 task_id = GeneralUtility.UUIDGenerator.GenerateUUID();
             }
         }

@@ -280,7 +280,7 @@ namespace Wormhole
             }
             string json = CreateRunTaskInstruction(text);//修改传入的文本内容
             StartCoroutine(dataPort.SendText(json,
-            onSuccess: (string str) =>
+            doneAction: (string str) =>
             {
                 Debug.Log("启动指令发送成功." + str);
 
@@ -288,7 +288,7 @@ namespace Wormhole
                 // this task.
                 ReceiveResult();
             },
-            onFailed: (string str) =>
+            failedAction: (string str) =>
             {
                 Debug.LogError("Error sending run-task instruction: " + str);
             }));
@@ -299,7 +299,7 @@ namespace Wormhole
         {
             Debug.Log($"StartCoroutine(dataPort.ReceiveBytes");
             receiveBytesCoroutine = StartCoroutine(dataPort.ReceiveBytes(
-            onGetBytes: (byte[] _bytes) =>
+            doneAction: (byte[] _bytes) =>
             {
                 //要区分音频流是谁的数据
                 string jsonString = System.Text.Encoding.UTF8.GetString(_bytes, 0, _bytes.Length);
@@ -318,22 +318,12 @@ namespace Wormhole
                                 taskstarted = true;
                                 break;
                             case "task-finished":
-                                // ResetEvent stops the audio source and the audio coroutine, so
-                                // playback is cut off here.
-                                ResetEvent();
                                 //task-finished事件：任务完成
                                 //任务将在服务端生成完当前全部文本的音频后返回。
                                 //文本的音频生成完成后认为本次任务已经结束，服务端将关闭本次TCP连接。
                                 //传回这个相当于传送了空白流，客户端可以在这时关闭文件和TCP连接，关闭播放器等
-                                if (voiceRecord)//保存成文件
-                                {
-                                    // The time format uses hh, a 12-hour clock without AM or PM,
-                                    // so morning and evening files can get the same name.
-                                    SoundUtility.SaveWav(
-                                     Path.Combine(Application.persistentDataPath, dirNameForRecordingFile, $"{DateTime.Now.ToString("yyyyMMddhhmmss")}.wav")
-                                     , bytesList.ToArray(), sampleRate, channels, bitsPerSample);
-                                    bytesList.Clear();
-                                }
+                                // The audio may still be playing: ProcessAudioStream saves it and
+                                // resets once it has played.
                                 break;
                             case "result-generated":
                                 ParseResult(message["payload"]);
@@ -358,11 +348,11 @@ namespace Wormhole
                     HandleAudioData(_bytes);
                 }
             },
-            onFailed: (string str) =>
+            failedAction: (string str) =>
             {
             },
-            needRepeat: true,
-            readingBytesPerTime: chunkSize
+            loop: true,
+            chunkSize: chunkSize
             ));
         }
 
@@ -443,6 +433,7 @@ namespace Wormhole
                 bytesList.Clear();
             }
             Debug.Log($"音频结束，重置虫洞");
+            ResetEvent();
             EndTransData();
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
-using GeneralUtility;
 using SimpleJSON;
 using UnityEngine;
 using UnityEngine.Events;
@@ -699,7 +698,7 @@ namespace Wormhole
             var instruction = new RunTaskInstructionForCosyTTS(model,taskID,"duplex");
             instruction.header.action = "run-task";
             instruction.payload.parameters.voice = $"{voice.ToString()}";
-            instruction.payload.model = GeneralUtility.GeneralUtility.GetModelViaVoice(voice);
+            instruction.payload.model = GeneralUtility.GetModelViaVoice(voice);
             instruction.payload.input.text = text;
 
             // The first run-task fixes taskID; continue-task and finish-task reuse it until
