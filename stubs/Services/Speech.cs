@@ -33,7 +33,6 @@ namespace Services
             }
             string streaming = null; // null while no task runs
             JsonObject parameters = null;
-            Stopwatch clock = new Stopwatch();
             double audioSeconds = 0;
             int sentences = 0, characters = 0;
             while (true)
@@ -71,7 +70,6 @@ namespace Services
                     if (fault == null)
                     {
                         streaming = mode;
-                        clock.Restart();
                         audioSeconds = 0;
                         sentences = characters = 0;
                         await s.Event("task-started");
@@ -111,13 +109,6 @@ namespace Services
                 }
                 if (action == "finish-task" || streaming == "out")
                 {
-                    // WmhStringToSoundByAli stops its playback on task-finished, so it comes once
-                    // the audio has had the time to play.
-                    TimeSpan wait = TimeSpan.FromSeconds(audioSeconds + 0.5) - clock.Elapsed;
-                    if (wait > TimeSpan.Zero)
-                    {
-                        await Task.Delay(wait);
-                    }
                     await s.Event("task-finished", new JsonObject { ["output"] = new JsonObject { ["sentence"] = new JsonObject() }, ["usage"] = new JsonObject { ["characters"] = characters } });
                     streaming = null;
                 }
@@ -134,13 +125,7 @@ namespace Services
             byte[] pcm = await Espeak(text, parameters, rate);
             for (int i = 0; i < pcm.Length; i += audioChunk)
             {
-                byte[] part = pcm.AsSpan(i, Math.Min(audioChunk, pcm.Length - i)).ToArray();
-                // The clients take a message that starts with { and ends with } for JSON.
-                if (part[0] == '{' && part[part.Length - 1] == '}')
-                {
-                    part[0]--;
-                }
-                await s.Audio(part);
+                await s.Audio(pcm.AsSpan(i, Math.Min(audioChunk, pcm.Length - i)).ToArray());
             }
             double seconds = pcm.Length / 2.0 / rate;
             JsonObject sentence = new JsonObject { ["index"] = index, ["begin_time"] = (int)(begin * 1000), ["end_time"] = (int)((begin + seconds) * 1000) };
