@@ -70,10 +70,14 @@ namespace UnityEngine
             => string.IsNullOrEmpty(deviceName) ? (deviceNames.Length > 0 ? deviceNames[0] : null)
             : Array.IndexOf(deviceNames, deviceName) >= 0 ? deviceName : null;
 
+        /// <summary>The device's recording, written up to now.</summary>
         static Recording Find(string deviceName)
         {
             string name = Device(deviceName);
-            lock (recordings) return name != null && recordings.TryGetValue(name, out Recording r) ? r : null;
+            Recording r = null;
+            lock (recordings) if (name != null) recordings.TryGetValue(name, out r);
+            r?.Fill();
+            return r;
         }
 
         /// <summary>The first channel of the clip at the given rate, by linear interpolation.</summary>
