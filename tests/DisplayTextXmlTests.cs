@@ -78,7 +78,7 @@ public class DisplayTextXmlTests : MediaTest
         {
             w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(44); w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
             w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
-            w.Write(Encoding.ASCII.GetBytes("data")); w.Write(8); w.Write(new short[] { 0, 16384, -16384, 0 }.SelectMany(System.BitConverter.GetBytes).ToArray());
+            w.Write(Encoding.ASCII.GetBytes("data")); w.Write(32000); w.Write(new short[16000].Select((_, i) => (short)(i % 4 == 1 ? 16384 : i % 4 == 3 ? -16384 : 0)).SelectMany(System.BitConverter.GetBytes).ToArray());
         }
         Put("proj/s.wav", wav.ToArray());
 
@@ -120,7 +120,7 @@ public class DisplayTextXmlTests : MediaTest
         Assert.Equal(new[] { 1, 2, 3 }, new[] { Id(rend.material.mainTexture), Id(img.sprite.texture), Id(raw.texture) });
         Assert.Equal(new[] { "Hello", "From file", "Mesh", "Nested" }, new[] { title.text, body.text, mesh.text, nested.xmlTemplateItems[0].targetViewerTransform.GetComponent<Text>().text });
         Assert.Equal((Path.Combine(root, "proj", "v.mp4"), true), (video.url, video.isPlaying));
-        Assert.Equal((4, 8000, true), (audio.clip.samples, audio.clip.frequency, audio.isPlaying));
+        Assert.Equal((16000, 8000, true), (audio.clip.samples, audio.clip.frequency, audio.isPlaying));
         Assert.Equal(new object[] { "turn" }, order.got);
         Assert.Equal(new object[] { "turn" }, forwarded.got);
         Assert.Equal(new object[] { "go" }, cmd.got);

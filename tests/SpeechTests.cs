@@ -1,0 +1,308 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using UnityEditor.Events;
+using UnityEngine;
+using UnityEngine.Events;
+using Wormhole;
+using Xunit;
+
+/// <summary>Text to speech and microphone to text against the stand-in speech servers (espeak-ng, pocketsphinx).</summary>
+public class SpeechTests : SceneTest
+{
+    // Started and stopped off the frame loop's context: awaits inside would wait for a frame.
+    readonly WebApplication server = Task.Run(() => Services.StandInServices.Start(0)).Result;
+    readonly string root = Path.Combine(Path.GetTempPath(), "wmh-speech-" + Guid.NewGuid().ToString("N"));
+    readonly string oldRoot = Application.rootPath;
+
+    public SpeechTests() => Application.rootPath = root;
+
+    public override void Dispose()
+    {
+        base.Dispose();
+        Task.Run(() => server.StopAsync(new CancellationTokenSource(100).Token)).Wait(); // drops the sockets left open
+        Microphone.wavFile = null;
+        Application.rootPath = oldRoot;
+        if (Directory.Exists(root)) Directory.Delete(root, true);
+    }
+
+    string Settings(string path, string more = "")
+        => "{\"url\":\"" + server.Urls.First().Replace("http:", "ws:") + path + "\",\"apiKey\":\"k\",\"workspace\":\"w\",\"model\":\"m\"" + more + "}";
+
+    static T Built<T>(string json) where T : Component
+    {
+        var g = new GameObject(typeof(T).Name);
+        g.SetActive(false);
+        T c = g.AddComponent<T>();
+        JsonUtility.FromJsonOverwrite(json, c);
+        g.SetActive(true);
+        return c;
+    }
+
+    static Probe Objects(UnityEvent e, string name)
+    {
+        Probe p = Make<Probe>(name);
+        UnityEventTools.AddObjectPersistentListener<UnityEngine.Object>(e, p.OnObject, null);
+        return p;
+    }
+
+    /// <summary>espeak-ng's speech as the stand-in makes it: a WAV file of s16le mono 22050 Hz.</summary>
+    static byte[] Espeak(string text)
+    {
+        var psi = new ProcessStartInfo("espeak-ng") { RedirectStandardInput = true, RedirectStandardOutput = true };
+        foreach (string a in new[] { "--stdout", "-v", "en-us", "-a", "100", "-s", "175", "-p", "50" }) psi.ArgumentList.Add(a);
+        using Process p = Process.Start(psi);
+        p.StandardInput.Write(text);
+        p.StandardInput.Close();
+        var wav = new MemoryStream();
+        p.StandardOutput.BaseStream.CopyTo(wav);
+        p.WaitForExit();
+        return wav.ToArray();
+    }
+
+    static byte[] Pcm(string text) => Espeak(text).Skip(44).ToArray();
+
+    /// <summary>The data of the one WAV file saved in the folder.</summary>
+    static byte[] Saved(string dir) => File.ReadAllBytes(Assert.Single(Directory.GetFiles(Path.Combine(Application.persistentDataPath, dir)))).Skip(44).ToArray();
+
+    static float Loudness(AudioSource source)
+    {
+        var samples = new float[256];
+        source.GetOutputData(samples, 0);
+        return samples.Max(Math.Abs);
+    }
+
+    [Fact]
+    public void PortConnectsWithItsHeadersSendsReceivesAndCloses()
+    {
+        var port = Make<WebsocketDataPort>();
+        port.InitializePort(server.Urls.First().Replace("http:", "ws:") + "/asr", new Dictionary<string, string> { ["Authorization"] = "bearer k" });
+        Assert.True(EngineLoop.RunUntil(() => port.IsOpen, 5));
+        var run = new RunTaskInstruction();
+        var done = new List<string>();
+        byte[] started = null;
+        port.StartCoroutine(port.SendText(JsonUtility.ToJson(run), done.Add));
+        port.StartCoroutine(port.ReceiveBytes(b => started = b, loop: false));
+        Assert.True(EngineLoop.RunUntil(() => started != null, 5));
+        Assert.Contains("\"task-started\"", Encoding.UTF8.GetString(started));
+        port.StartCoroutine(port.SendBytes(new byte[3200], done.Add));
+        var finish = new FinishTaskInstruction();
+        finish.header.task_id = run.header.task_id;
+        port.StartCoroutine(port.SendText(JsonUtility.ToJson(finish), done.Add));
+        var texts = new List<string>();
+        port.StartCoroutine(port.ReceiveString(texts.Add));
+        Assert.True(EngineLoop.RunUntil(() => texts.Count > 0, 10));
+        Assert.Contains("\"task-finished\"", Assert.Single(texts));
+        Assert.Equal(3, done.Count);
+        port.ClosePort();
+        Assert.False(port.IsOpen);
+    }
+
+    [Fact]
+    public void PortWithoutTheKeyIsRefusedAndSendsNothing()
+    {
+        var port = Make<WebsocketDataPort>();
+        port.InitializePort(server.Urls.First().Replace("http:", "ws:") + "/tts", new Dictionary<string, string>());
+        Assert.True(EngineLoop.RunUntil(() => Logged("WebSocket connection failed"), 5));
+        string failed = null;
+        port.StartCoroutine(port.SendText("{}", null, f => failed = f));
+        Assert.False(port.IsOpen);
+        Assert.Equal("WebSocket不存在或没有开启", failed);
+    }
+
+    [Fact]
+    public void StringToSoundPlaysTheWholeSpeechFiresItsEventsAndSavesIt()
+    {
+        const string text = "Hello world, this is a test of speech.";
+        var tts = Built<WmhStringToSoundByAli>(Settings("/tts", ",\"voiceRecord\":true"));
+        Probe first = Probe.On(tts.drivingEventByFirstDatum, "OnVoid", "first");
+        Probe all = Objects(tts.drivingEventAllways, "all");
+        Assert.True(EngineLoop.RunUntil(() => tts.GetComponent<WebsocketDataPort>().IsOpen, 5));
+        tts.SendMessage("StartTransData", text);
+        float from = -1, to = -1, loudest = 0;
+        AudioClip played = null;
+        EngineLoop.RunUntil(() =>
+        {
+            if (tts.playingAudioSource.isPlaying)
+            {
+                if (from < 0) from = Time.time;
+                to = Time.time;
+                played = tts.playingAudioSource.clip;
+                loudest = Math.Max(loudest, Loudness(tts.playingAudioSource));
+            }
+            return from >= 0 && !tts.playingAudioSource.isPlaying;
+        }, 10);
+        byte[] speech = Pcm(text);
+        Assert.Equal(speech, Saved("TFWormholeRealVoice"));
+        Assert.True(to - from >= speech.Length / 2 / 22050f - 0.1f, $"played {to - from} s");
+        Assert.True(loudest > 0.1f);
+        Assert.Equal("void", Assert.Single(first.got));
+        Assert.Same(played, Assert.Single(all.got));
+        Assert.False(tts.GetComponent<WebsocketDataPort>().IsOpen);
+        tts.SendMessage("StartTransData", "Again.");
+        Assert.True(EngineLoop.RunUntil(() => tts.playingAudioSource.isPlaying, 5));
+    }
+
+    [Fact]
+    public void StringToSoundStopsAndClosesOnTaskFailed()
+    {
+        var tts = Built<WmhStringToSoundByAli>(Settings("/tts"));
+        Probe all = Objects(tts.drivingEventAllways, "all");
+        Assert.True(EngineLoop.RunUntil(() => tts.GetComponent<WebsocketDataPort>().IsOpen, 5));
+        tts.SendMessage("StartTransData", " ");
+        Assert.True(EngineLoop.RunUntil(() => Logged("task-failed事件"), 5));
+        EngineLoop.Run(0.2f);
+        Assert.False(tts.GetComponent<WebsocketDataPort>().IsOpen || tts.playingAudioSource.isPlaying);
+        Assert.Empty(all.got);
+    }
+
+    [Fact]
+    public void StreamSendsRunContinueAndFinishPlaysAsItStreamsAndSavesOnInterrupt()
+    {
+        var tts = Built<WmhStringToSoundStreamByAliCosy>(Settings("/tts", ",\"voiceRecord\":true"));
+        Probe first = Probe.On(tts.drivingEventByFirstDatum, "OnVoid", "first");
+        Probe all = Objects(tts.drivingEventAllways, "all");
+        Assert.True(EngineLoop.RunUntil(() => tts.GetComponent<WebsocketDataPort>().IsOpen, 5));
+        tts.SendMessage("StartTransData", "Hello world. ");
+        EngineLoop.Run(0.3f);
+        tts.SendMessage("StartTransData", "This is streamed speech. ");
+        Assert.True(EngineLoop.RunUntil(() => tts.playingAudioSource.isPlaying, 5));
+        tts.SendMessage("StartTransData", "And more words.");
+        bool heardBeforeMore = false;
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            heardBeforeMore |= !Logged("文本发送成功.And more words.") && Loudness(tts.playingAudioSource) > 0.1f;
+            return Logged("文本发送成功.And more words.");
+        }, 6));
+        EngineLoop.Run(0.5f);
+        Assert.True(tts.playingAudioSource.isPlaying);
+        tts.SendMessage("EndTransData");
+        Assert.False(tts.playingAudioSource.isPlaying);
+        Assert.True(EngineLoop.RunUntil(() => !tts.GetComponent<WebsocketDataPort>().IsOpen, 5));
+        Assert.True(heardBeforeMore);
+        Assert.True(Logged("文本结束指令发送成功"));
+        Assert.False(Logged("任务失败"));
+        Assert.Equal(Pcm("Hello world. This is streamed speech. ").Concat(Pcm("And more words.")), Saved("TFWormholeStringToVoice"));
+        Assert.Equal("void", Assert.Single(first.got));
+        Assert.IsType<AudioClip>(Assert.Single(all.got));
+    }
+
+    [Fact]
+    public void StreamEndsTwoSecondsAfterTheAudioRunsOutSavesItAndOpensAgain()
+    {
+        const string text = "Hello world, this is a test of streamed speech.";
+        var tts = Built<WmhStringToSoundStreamByAliCosy>(Settings("/tts", ",\"voiceRecord\":true"));
+        Assert.True(EngineLoop.RunUntil(() => tts.GetComponent<WebsocketDataPort>().IsOpen, 5));
+        tts.SendMessage("StartTransData", text);
+        Assert.True(EngineLoop.RunUntil(() => tts.playingAudioSource.isPlaying, 5));
+        float start = Time.time;
+        Assert.True(EngineLoop.RunUntil(() => !tts.playingAudioSource.isPlaying, 10));
+        byte[] speech = Pcm(text);
+        Assert.InRange(Time.time - start, speech.Length / 2 / 22050f + 1.8f, speech.Length / 2 / 22050f + 3f);
+        Assert.Equal(speech, Saved("TFWormholeStringToVoice"));
+        tts.SendMessage("StartTransData", "Again.");
+        Assert.True(Logged("要转语音的文本内容：Again."));
+    }
+
+    [Fact]
+    public void MicrophoneSpeechIsRecognisedAndEndsOnSilence()
+    {
+        Directory.CreateDirectory(root);
+        Microphone.wavFile = Path.Combine(root, "heard.wav");
+        File.WriteAllBytes(Microphone.wavFile, Espeak("hello world"));
+        var asr = Built<WmhMicrophoneToStringByAli>(Settings("/asr"));
+        Probe all = Probe.On(asr.drivingEventAllways, "OnString", "all");
+        Probe last = Probe.On(asr.drivingEventByLastDatum, "OnString", "last");
+        Probe recording = Objects(asr.drivingAudioClipEventByEndingTransData, "recording");
+        Assert.True(EngineLoop.RunUntil(() => asr.GetComponent<WebsocketDataPort>().IsOpen, 5));
+        asr.SendMessage("StartTransData");
+        Assert.True(EngineLoop.RunUntil(() => last.got.Count > 0, 12));
+        Assert.Equal("hello world", Assert.Single(last.got));
+        Assert.Equal(new object[] { "hello world" }, all.got.Distinct());
+        var clip = (AudioClip)Assert.Single(recording.got);
+        Assert.Equal(16000, clip.frequency);
+        Assert.InRange(clip.length, 3.5f, 5f);
+        Assert.False(Microphone.IsRecording(null));
+        Assert.True(EngineLoop.RunUntil(() => !asr.GetComponent<WebsocketDataPort>().IsOpen, 2));
+    }
+
+    [Fact]
+    public void MicrophoneEndTransDataEndsAtOnceWithTheRecordingSoFar()
+    {
+        var asr = Built<WmhMicrophoneToStringByAli>(Settings("/asr"));
+        Probe last = Probe.On(asr.drivingEventByLastDatum, "OnString", "last");
+        Probe recording = Objects(asr.drivingAudioClipEventByEndingTransData, "recording");
+        Assert.True(EngineLoop.RunUntil(() => asr.GetComponent<WebsocketDataPort>().IsOpen, 5));
+        asr.SendMessage("StartTransData");
+        Assert.True(EngineLoop.RunUntil(() => Microphone.GetPosition(null) > 16000, 5));
+        asr.SendMessage("EndTransData");
+        var clip = (AudioClip)Assert.Single(recording.got);
+        Assert.InRange(clip.length, 1f, 1.5f);
+        var samples = new float[clip.samples];
+        clip.GetData(samples, 0);
+        Assert.All(samples, s => Assert.Equal(0, s));
+        Assert.True(EngineLoop.RunUntil(() => Logged("task-finished"), 5));
+        Assert.Empty(last.got);
+    }
+
+    [Fact]
+    public void SoundUtilityWavRoundTripsAndJudgesSilence()
+    {
+        Directory.CreateDirectory(root);
+        string path = Path.Combine(root, "round.wav");
+        float[] samples = Enumerable.Range(0, 800).Select(i => (float)Math.Sin(i / 5.0) * 0.8f).ToArray();
+        SoundUtility.SaveWav(path, samples, 8000);
+        AudioClip clip = SoundUtility.ToAudioClip(File.ReadAllBytes(path));
+        float[] back = Decode(clip);
+        Assert.Equal((8000, 1, 800), (clip.frequency, clip.channels, clip.samples));
+        Assert.All(samples.Zip(back), p => Assert.Equal(p.First, p.Second, 1e-4));
+        SoundUtility.SaveWav(path, SoundUtility.ConvertFloatArrayToByteArray(samples, 16), 8000, 1, 16);
+        Assert.Equal(back, Decode(SoundUtility.ToAudioClip(File.ReadAllBytes(path))));
+        Assert.True(SoundUtility.IsSilent(samples.Select(s => s / 1000).ToArray(), 0.002f));
+        Assert.False(SoundUtility.IsSilent(samples, 0.002f));
+    }
+
+    static float[] Decode(AudioClip clip)
+    {
+        var data = new float[clip.samples];
+        clip.GetData(data, 0);
+        return data;
+    }
+
+    [Theory]
+    [InlineData(typeof(WmhStringToSoundByAli))]
+    [InlineData(typeof(WmhStringToSoundStreamByAliCosy))]
+    public void TextToSpeechTestModePlaysTheTipsClip(Type type)
+    {
+        AudioClip tips = AudioClip.Create("WmhTestModeTips", 22050, 1, 22050, false);
+        Resources.Register("WmhTestModeTips", tips);
+        dynamic tts = new GameObject("tts").AddComponent(type);
+        Probe all = Objects(tts.drivingEventAllways, "all");
+        EngineLoop.Frame();
+        ((Component)tts).SendMessage("StartTransData", "hello");
+        EngineLoop.Run(0.1f);
+        AudioSource source = tts.playingAudioSource;
+        Assert.Same(tips, source.clip);
+        Assert.True(source.isPlaying);
+        Assert.Same(tips, Assert.Single(all.got));
+    }
+
+    [Fact]
+    public void MicrophoneTestModeSendsItsTextAfterTwoSeconds()
+    {
+        var asr = Make<WmhMicrophoneToStringByAli>();
+        Probe last = Probe.On(asr.drivingEventByLastDatum, "OnString", "last");
+        EngineLoop.Frame();
+        asr.SendMessage("StartTransData");
+        EngineLoop.Run(1.8f);
+        Assert.Empty(last.got);
+        Assert.True(EngineLoop.RunUntil(() => last.got.Count > 0, 1));
+        Assert.StartsWith("当前为测试模式", (string)Assert.Single(last.got));
+    }
+}
