@@ -29,6 +29,7 @@ static class Program
         string question = string.Join(" ", args, 1, args.Length - 1);
         Application.rootPath = Path.Combine(Directory.GetCurrentDirectory(), "SceneData");
 
+        DateTime startTime = DateTime.UtcNow;
         EngineLoop.Clear();
         var chat = new GameObject("Chat").AddComponent<WmhQStringToAStringStreamByAli>();
         JsonUtility.FromJsonOverwrite("{\"url\":\"" + services + "/chat/completions\",\"apiKey\":\"sk-example\",\"model\":\"qwen-plus\"}", chat);
@@ -38,11 +39,19 @@ static class Program
         var display = answer.AddComponent<DispStringIntFloatToTextComponent>();
         display.targetTextMesh = textMesh;
 
-        UnityEventTools.AddStringPersistentListener(chat.drivingEventAllways, display.ShowString, "");
+        var voiceObject = new GameObject("Voice");
+        AudioSource speaker = voiceObject.AddComponent<AudioSource>();
+        var voice = voiceObject.AddComponent<WmhStringToSoundStreamByAliCosy>();
+        JsonUtility.FromJsonOverwrite("{\"url\":\"" + services.Replace("http", "ws") + "/tts\",\"apiKey\":\"sk-example\",\"workspace\":\"ws-example\",\"model\":\"cosyvoice-v1\",\"voiceRecord\":true}", voice);
+        voice.playingAudioSource = speaker;
 
-        bool started = false, answered = false;
+        UnityEventTools.AddStringPersistentListener(chat.drivingEventAllways, display.ShowString, "");
+        UnityEventTools.AddStringPersistentListener(chat.drivingEventByLastDatum, voice.StartTransData, "");
+
+        bool started = false, spoken = false;
         chat.startingEvent.AddListener(() => started = true);
-        chat.drivingEventByLastDatum.AddListener(() => answered = true);
+        voice.drivingEventByFirstDatum.AddListener(() => Console.WriteLine("[Voice] speaking"));
+        voice.endingEvent.AddListener(() => spoken = true);
 
         EngineLoop.Frame();
         chat.gameObject.SendMessage("StartTransData", question);
@@ -54,13 +63,18 @@ static class Program
                 shown = textMesh.text;
                 Console.WriteLine("[TextMesh] " + shown);
             }
-            return !started || answered;
-        }, 60);
+            return !started || spoken;
+        }, 120);
         if (!started)
         {
             Console.WriteLine("Nothing was started.");
             return 1;
         }
+        string records = Path.Combine(Application.persistentDataPath, "TFWormholeStringToVoice");
+        if (Directory.Exists(records))
+            foreach (string wav in Directory.GetFiles(records, "*.wav"))
+                if (File.GetLastWriteTimeUtc(wav) >= startTime)
+                    Console.WriteLine("[Voice] saved " + wav + " (" + new FileInfo(wav).Length + " bytes)");
         Console.WriteLine(done ? "Done." : "Timed out.");
         return done ? 0 : 1;
     }
