@@ -10,19 +10,9 @@ using Wormhole;
 using Xunit;
 
 /// <summary>LLM chat components and the AI settings hand-over, against the stand-in chat server.</summary>
-public class AIChatTests : SceneTest
+public class AIChatTests : ServicesTest
 {
-    // Started and stopped off the frame loop's context: awaits inside would wait for a frame.
-    readonly WebApplication server = Task.Run(() => Services.StandInServices.Start(0)).Result;
     const string testModeText = "当前为测试模式，当你看到这个文本，说明你当前配置没问题，正确填入虫洞的URL、apiKey、Model便可正常输出，或者发布到SpacePlayer中进行运行";
-
-    public override void Dispose()
-    {
-        base.Dispose();
-        Task.Run(() => server.StopAsync()).Wait();
-    }
-
-    string Url(string path) => server.Urls.First() + path;
 
     static void Set(Component c, string url, string apiKey = "sk-test", string model = "qwen-plus")
         => JsonUtility.FromJsonOverwrite("{\"url\":\"" + url + "\",\"apiKey\":\"" + apiKey + "\",\"model\":\"" + model + "\"}", c);

@@ -12,22 +12,12 @@ using Xunit;
 /// <summary>A temp root for the player's folders, small PNGs told apart by their red value, and an http server of the files under the root.</summary>
 public abstract class MediaTest : SceneTest
 {
-    protected readonly string root = Path.Combine(Path.GetTempPath(), "wmh-media-" + Guid.NewGuid().ToString("N"));
-    readonly string oldRoot = Application.rootPath;
     HttpListener http;
-
-    protected MediaTest()
-    {
-        Application.rootPath = root;
-        Directory.CreateDirectory(root);
-    }
 
     public override void Dispose()
     {
-        base.Dispose();
         http?.Close();
-        Application.rootPath = oldRoot;
-        Directory.Delete(root, true);
+        base.Dispose();
     }
 
     /// <summary>A 2x1 texture whose first pixel has red value id.</summary>

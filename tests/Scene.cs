@@ -1,5 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
 using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.Events;
@@ -8,16 +13,20 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// The host's part for a test: a new scene (objects, Time, logs) for each test, objects made with
-/// their components, and a probe that records what its persistent listeners receive.
+/// The host's part for a test: a new scene (objects, Time, logs) and a new temp root for the
+/// player's folders for each test, objects made with their components, and a probe that records
+/// what its persistent listeners receive.
 /// </summary>
 public abstract class SceneTest : IDisposable
 {
     protected readonly List<string> logs = new List<string>();
+    protected readonly string root = Directory.CreateTempSubdirectory("wmh-test-").FullName;
+    readonly string oldRoot = Application.rootPath;
     readonly Application.LogCallback onLog;
 
     protected SceneTest()
     {
+        Application.rootPath = root;
         EngineLoop.Clear();
         Resources.Clear();
         onLog = (condition, stack, type) => { lock (logs) logs.Add(type + ": " + condition); };
@@ -28,6 +37,8 @@ public abstract class SceneTest : IDisposable
     {
         Application.logMessageReceived -= onLog;
         EngineLoop.Clear();
+        Application.rootPath = oldRoot;
+        Directory.Delete(root, true);
     }
 
     protected static T Make<T>(string name = null, Transform parent = null) where T : Component
@@ -41,6 +52,23 @@ public abstract class SceneTest : IDisposable
     {
         lock (logs) return logs.Exists(l => l.Contains(part));
     }
+}
+
+/// <summary>
+/// A scene with the stand-in services on a free port, started and stopped off the frame loop's
+/// context (awaits inside would wait for a frame); the stop drops sockets a component left open.
+/// </summary>
+public abstract class ServicesTest : SceneTest
+{
+    protected readonly WebApplication server = Services.StandInServices.Start(0);
+
+    public override void Dispose()
+    {
+        base.Dispose();
+        Task.Run(() => server.StopAsync(new CancellationTokenSource(100).Token)).Wait();
+    }
+
+    protected string Url(string path) => server.Urls.First() + path;
 }
 
 /// <summary>Receives values from persistent calls and SendMessage and keeps them in order.</summary>

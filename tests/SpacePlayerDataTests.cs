@@ -15,16 +15,14 @@ using Xunit;
 /// DataCatcher and the WeChat users catcher poll the stand-in data backend, with the player's base
 /// params, and hand what they get to their drivers, or a tip when it fails.
 /// </summary>
-public class SpacePlayerDataTests : SceneTest
+public class SpacePlayerDataTests : ServicesTest
 {
-    // Started and stopped off the engine's main-thread context, whose continuations run only in frames.
-    readonly WebApplication app = Task.Run(() => Services.StandInServices.Start(0)).Result;
     readonly string url;
     readonly SpacePlayerManager player;
 
     public SpacePlayerDataTests()
     {
-        url = app.Urls.First();
+        url = Url("");
         WebRequestUtility.hostUrl = url + "/data";
         player = Make<SpacePlayerManager>();
         player.webRequestBaseParams = new[] { new RequestParamKeyValue { key = "machineCode", value = "M1" }, new RequestParamKeyValue { key = "empty", value = "" } };
@@ -34,12 +32,6 @@ public class SpacePlayerDataTests : SceneTest
         win.tipsWin = new GameObject("win");
         win.tipsWin.SetActive(false);
         win.tipsText = Make<Text>("tips", win.tipsWin.transform);
-    }
-
-    public override void Dispose()
-    {
-        base.Dispose();
-        Task.Run(() => app.StopAsync()).Wait();
     }
 
     void Put(string path, string json)

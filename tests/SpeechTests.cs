@@ -14,22 +14,12 @@ using Wormhole;
 using Xunit;
 
 /// <summary>Text to speech and microphone to text against the stand-in speech servers (espeak-ng, pocketsphinx).</summary>
-public class SpeechTests : SceneTest
+public class SpeechTests : ServicesTest
 {
-    // Started and stopped off the frame loop's context: awaits inside would wait for a frame.
-    readonly WebApplication server = Task.Run(() => Services.StandInServices.Start(0)).Result;
-    readonly string root = Path.Combine(Path.GetTempPath(), "wmh-speech-" + Guid.NewGuid().ToString("N"));
-    readonly string oldRoot = Application.rootPath;
-
-    public SpeechTests() => Application.rootPath = root;
-
     public override void Dispose()
     {
         base.Dispose();
-        Task.Run(() => server.StopAsync(new CancellationTokenSource(100).Token)).Wait(); // drops the sockets left open
         Microphone.wavFile = null;
-        Application.rootPath = oldRoot;
-        if (Directory.Exists(root)) Directory.Delete(root, true);
     }
 
     string Settings(string path, string more = "")
@@ -213,7 +203,6 @@ public class SpeechTests : SceneTest
     [Fact]
     public void MicrophoneSpeechIsRecognisedAndEndsOnSilence()
     {
-        Directory.CreateDirectory(root);
         Microphone.wavFile = Path.Combine(root, "heard.wav");
         File.WriteAllBytes(Microphone.wavFile, Espeak("hello world"));
         var asr = Built<WmhMicrophoneToStringByAli>(Settings("/asr"));
@@ -254,7 +243,6 @@ public class SpeechTests : SceneTest
     [Fact]
     public void SoundUtilityWavRoundTripsAndJudgesSilence()
     {
-        Directory.CreateDirectory(root);
         string path = Path.Combine(root, "round.wav");
         float[] samples = Enumerable.Range(0, 800).Select(i => (float)Math.Sin(i / 5.0) * 0.8f).ToArray();
         SoundUtility.SaveWav(path, samples, 8000);

@@ -8,12 +8,10 @@ using Xunit;
 /// <summary>Text files written into the folders that DirType resolves to, under a temp root and a temp HOME.</summary>
 public class WormholeFileTests : SceneTest
 {
-    readonly string root = Path.Combine(Path.GetTempPath(), "wmh-files-" + Guid.NewGuid().ToString("N"));
-    readonly string oldRoot = Application.rootPath, oldHome = Environment.GetEnvironmentVariable("HOME");
+    readonly string oldHome = Environment.GetEnvironmentVariable("HOME");
 
     public WormholeFileTests()
     {
-        Application.rootPath = root;
         Environment.SetEnvironmentVariable("HOME", Path.Combine(root, "home"));
         Directory.CreateDirectory(Path.Combine(root, "home", "Desktop"));
         Directory.CreateDirectory(Path.Combine(root, "home", "Documents"));
@@ -21,10 +19,8 @@ public class WormholeFileTests : SceneTest
 
     public override void Dispose()
     {
-        base.Dispose();
-        Application.rootPath = oldRoot;
         Environment.SetEnvironmentVariable("HOME", oldHome);
-        Directory.Delete(root, true);
+        base.Dispose();
     }
 
     WOutTextToTxtFile Writer(DirType type, SuffixType suffix, string srcMainDir = null)

@@ -11,22 +11,13 @@ using Wormhole;
 using Xunit;
 
 /// <summary>A file uploaded to the knowledge-base stand-in: lease, upload, add file.</summary>
-public class WormholeRagTests : SceneTest
+public class WormholeRagTests : ServicesTest
 {
-    readonly WebApplication kb = Services.StandInServices.Start(0);
-    readonly string dir = Directory.CreateTempSubdirectory("wmh-rag-").FullName;
-
-    public override void Dispose()
-    {
-        base.Dispose();
-        System.Threading.Tasks.Task.Run(() => kb.StopAsync()).Wait();
-        Directory.Delete(dir, true);
-    }
 
     (WOutFileToRAGLibrary, Probe) Uploader(string categoryId)
     {
         var w = Make<WOutFileToRAGLibrary>("rag");
-        JsonUtility.FromJsonOverwrite($"{{\"apiUrl\":\"{kb.Urls.First()}/kb\",\"apiKey\":\"sk-1\",\"workspaceId\":\"ws1\",\"categoryId\":\"{categoryId}\",\"accessKeyId\":\"AK1\"}}", w);
+        JsonUtility.FromJsonOverwrite($"{{\"apiUrl\":\"{Url("/kb")}\",\"apiKey\":\"sk-1\",\"workspaceId\":\"ws1\",\"categoryId\":\"{categoryId}\",\"accessKeyId\":\"AK1\"}}", w);
         var started = Probe.On(w.startingEvent, "OnVoid");
         EngineLoop.Frame();
         return (w, started);
@@ -36,14 +27,14 @@ public class WormholeRagTests : SceneTest
     public void FileIsLeasedUploadedAndAdded()
     {
         byte[] bytes = Encoding.UTF8.GetBytes("产品介绍 v1\n");
-        string path = Path.Combine(dir, "intro.txt");
+        string path = Path.Combine(root, "intro.txt");
         File.WriteAllBytes(path, bytes);
         var (w, started) = Uploader("cat1");
         w.SendMessage("Out", path);
         Assert.True(EngineLoop.RunUntil(() => Logged("文件ID: ") || Logged("Error: "), 10));
         string fileId = logs.Single(l => l.Contains("文件ID: ")).Split("文件ID: ")[1];
         Assert.Equal(new object[] { "void" }, started.got);
-        Assert.Equal(bytes, new HttpClient().GetByteArrayAsync($"{kb.Urls.First()}/kb/ws1/datacenter/file/{fileId}").Result);
+        Assert.Equal(bytes, new HttpClient().GetByteArrayAsync(Url("/kb/ws1/datacenter/file/" + fileId)).Result);
     }
 
     [Theory]
@@ -51,9 +42,9 @@ public class WormholeRagTests : SceneTest
     [InlineData("intro.txt", "", "categoryId is missing", 1)]
     public void MissingFileOrRefusedLeaseEndsTheUpload(string name, string categoryId, string line, int starts)
     {
-        File.WriteAllText(Path.Combine(dir, "intro.txt"), "x");
+        File.WriteAllText(Path.Combine(root, "intro.txt"), "x");
         var (w, started) = Uploader(categoryId);
-        w.SendMessage("Out", Path.Combine(dir, name));
+        w.SendMessage("Out", Path.Combine(root, name));
         Assert.True(EngineLoop.RunUntil(() => Logged(line) && (starts == 0 || Logged("添加文件失败: Bad Request")), 10));
         Assert.Equal(starts, started.got.Count);
         Assert.False(Logged("文件ID"));
