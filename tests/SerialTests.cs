@@ -18,7 +18,6 @@ using Xunit;
 /// </summary>
 public abstract class SerialTest : SceneTest
 {
-    readonly string dir = Directory.CreateTempSubdirectory("pty").FullName;
     readonly Process socat;
     protected readonly string port;
     protected readonly SerialPort device;
@@ -36,8 +35,8 @@ public abstract class SerialTest : SceneTest
 
     protected SerialTest()
     {
-        port = Path.Combine(dir, "a");
-        string end = Path.Combine(dir, "b");
+        port = Path.Combine(root, "a");
+        string end = Path.Combine(root, "b");
         socat = Process.Start(new ProcessStartInfo("socat", $"-d -d pty,raw,echo=0,link={port} pty,raw,echo=0,link={end}") { RedirectStandardError = true });
         while (!socat.StandardError.ReadLine().Contains("starting data transfer loop")) { }
         device = new SerialPort(end, 9600) { ReadTimeout = 3000 };
@@ -47,11 +46,10 @@ public abstract class SerialTest : SceneTest
 
     public override void Dispose()
     {
-        base.Dispose();
         device.Close();
         socat.Kill();
         socat.WaitForExit();
-        Directory.Delete(dir, true);
+        base.Dispose();
     }
 
     protected string Received(int count)
@@ -62,7 +60,16 @@ public abstract class SerialTest : SceneTest
     }
 
     /// <summary>Whether this process holds the pty open.</summary>
-    protected bool Held() => new DirectoryInfo("/proc/self/fd").GetFiles().Any(f => f.ResolveLinkTarget(false)?.FullName == new FileInfo(port).ResolveLinkTarget(true).FullName);
+    protected bool Held()
+    {
+        string pty = new FileInfo(port).ResolveLinkTarget(true).FullName;
+        foreach (FileInfo fd in new DirectoryInfo("/proc/self/fd").GetFiles())
+        {
+            try { if (fd.ResolveLinkTarget(false)?.FullName == pty) return true; }
+            catch (IOException) { } // an fd that another thread closed after the listing
+        }
+        return false;
+    }
 
     /// <summary>A start event with the persistent calls SetCOM(port), SetBaute(9600) and StartTransData, as a scene wires them.</summary>
     protected UnityEvent Starter(UnityAction<string> setCom, UnityAction<int> setBaute, UnityAction start)
