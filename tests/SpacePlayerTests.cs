@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using DG.Tweening;
 using SpacePlayer;
 using UnityEngine;
@@ -119,7 +120,6 @@ public class SpacePlayerTests : SceneTest
     {
         LayerMask.layerNames[8] = "Screen";
         var source = new GameObject("VideoPlayerPrefab", typeof(VideoPlayer), typeof(AudioSource));
-        source.GetComponent<VideoPlayer>().clip = new VideoClip { length = 12 };
         source.GetComponent<AudioSource>().enabled = false;
         Resources.Register("VideoPlayer", source);
         Canvas extend = Make<Canvas>("ExtendCanvas"), control = Make<Canvas>("ControlCanvas");
@@ -157,17 +157,20 @@ public class SpacePlayerTests : SceneTest
         viewer.SetRendererCameraParam(camera);
         Assert.Equal(3840f / 1080, camera.aspect);
 
-        float length = 0;
-        viewer.PlayVideo("file:///videos/a.mp4", l => length = l);
+        var lengths = new List<float>();
+        VideoPlayer.RegisterUrl("file:///videos/a.mp4", 12);
+        VideoPlayer.RegisterUrl("file:///videos/b.mp4", 30);
+        viewer.PlayVideo("file:///videos/a.mp4", lengths.Add);
         audio.Play();
         Assert.True(video.isPlaying && audio.enabled);
         Assert.Equal("file:///videos/a.mp4", video.url);
         EngineLoop.Frame();
-        Assert.Equal(12, length);
         viewer.StopVideo();
         Assert.False(video.isPlaying || audio.isPlaying);
 
-        viewer.PlayVideo("file:///videos/b.mp4", l => { });
+        viewer.PlayVideo("file:///videos/b.mp4", lengths.Add);
+        EngineLoop.Frame();
+        Assert.Equal(new[] { 12f, 30f }, lengths);
         viewer.FadeOutFrom3DSourceScreen(0.1f);
         Assert.True(EngineLoop.RunUntil(() => !space.activeSelf, 2));
         Assert.Equal(1, fading.color.a);

@@ -139,19 +139,16 @@ namespace SpacePlayer
             videoPlayer.Play();
             audioSource.enabled = true;
 
-            // clip stays null while playing from a url, so this coroutine only reports a duration
-            // when a clip is assigned.
             StartCoroutine(GetVideoDuration(action));
         }
         //获取视频的播放时长
         internal System.Collections.IEnumerator GetVideoDuration(System.Action<float> action)
         {
-            // The loop waits one frame per pass until a clip is present; it never times out.
-            while (videoPlayer.clip == null)
+            while (!videoPlayer.isPrepared)
             {
                 yield return 0;
             }
-            action((float)videoPlayer.clip.length);
+            action((float)videoPlayer.length);
         }
         /// <summary>
         /// 停止视频播放
