@@ -47,15 +47,15 @@ public class DisplayAnimationTests : SceneTest
 
         disp.SendMessage("Show", 1.2f);
         EngineLoop.Run(0.05f);
-        Assert.Equal(0.6f, animator.GetCurrentAnimatorStateInfo(0).normalizedTime, 4);
+        Assert.Equal(0.3f, animator.GetCurrentAnimatorStateInfo(0).normalizedTime, 4);
         Assert.Equal(0f, animator.speed);
         disp.SendMessage("Show", 10f);
-        Assert.Equal(2f, animator.GetCurrentAnimatorStateInfo(0).normalizedTime, 4);
+        Assert.Equal(1f, animator.GetCurrentAnimatorStateInfo(0).normalizedTime, 4);
 
         disp.SendMessage("Reset");
         EngineLoop.Run(0.05f);
         Assert.Equal(1f, animator.speed);
-        Assert.True(animator.GetCurrentAnimatorStateInfo(0).normalizedTime > 2f);
+        Assert.True(animator.GetCurrentAnimatorStateInfo(0).normalizedTime > 1f);
     }
 
     DispFloatToTimeline Timeline(PlayableDirector director)

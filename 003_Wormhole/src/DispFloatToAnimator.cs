@@ -46,8 +46,8 @@ namespace Wormhole
 
                 var layer = stateInfo.fullPathHash;
                 // This replays the same state (by its full path hash on layer 0) at the computed
-                // time.
-                targetAnimator.Play(layer, 0, value); //fullPathHash to target a specific state on a specific layer   
+                // time, given as a fraction of the state's length (normalised time).
+                targetAnimator.Play(layer, 0, value / stateInfo.length); //fullPathHash to target a specific state on a specific layer   
                 // Speed 0 followed by Update(0) applies the pose right away and holds it there.
                 targetAnimator.speed = 0f;
                 targetAnimator.Update(0);
