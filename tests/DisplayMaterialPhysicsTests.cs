@@ -84,9 +84,9 @@ public class DisplayMaterialPhysicsTests : SceneTest
 
     /// <summary>The renderers share one material; each gets its own colour and the shared one keeps its.</summary>
     [Theory]
-    [InlineData(false, 2)]
-    [InlineData(true, 1)]
-    public void FloatsStringColoursRenderersAlongTheGradient(bool average, int thirdFrom)
+    [InlineData(false)]
+    [InlineData(true)]
+    public void FloatsStringColoursRenderersAlongTheGradient(bool average)
     {
         var shared = new Material(Shader.Find("Standard")) { color = Color.red };
         var row = new GameObject("row");
@@ -100,8 +100,8 @@ public class DisplayMaterialPhysicsTests : SceneTest
         disp.SendMessage("Show", "0,10");
         Renderer[] r = row.GetComponentsInChildren<Renderer>();
         Same(Color.black, r[0].material.color);
-        Same(Color.white, r[1].material.color);
-        Same(thirdFrom == 1 ? Color.white : Color.red, r[2].material.color);
+        Same(average ? Color.black : Color.white, r[1].material.color);
+        Same(average ? Color.white : Color.red, r[2].material.color);
         Same(Color.red, shared.color);
 
         disp.SendMessage("Reset");

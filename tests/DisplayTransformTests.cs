@@ -93,13 +93,13 @@ public class DisplayTransformTests : SceneTest
 
     /// <summary>
     /// Without averaging, children are matched to values from the first until the values run out;
-    /// with it, the values are spread over every child.
+    /// with it, the first child takes the first value, the last the last, and those between are spread.
     /// </summary>
     [Theory]
     [InlineData("Position", false, "5,6,0")]
-    [InlineData("Position", true, "5,6,6")]
+    [InlineData("Position", true, "5,5,6")]
     [InlineData("Scale", false, "5,6,1")]
-    [InlineData("Scale", true, "5,6,6")]
+    [InlineData("Scale", true, "5,5,6")]
     public void FloatsStringDrivesChildrenInOrderAndResetPutsThemBack(string part, bool average, string expected)
     {
         var row = new GameObject("row");

@@ -67,9 +67,10 @@ namespace Wormhole
                 float radio = 1;
                 if (averageToTarget)
                 {
-                    // Maps the first target to the first value and spreads the rest. For example,
-                    // 4 values on 8 targets gives radio 0.5, so target i uses value round(0.5*i).
-                    radio = (float)valueCount / targetCount;
+                    // Maps the first target to the first value, the last to the last, and spreads the
+                    // rest. For example, 4 values on 8 targets gives radio 3/7, so target i uses
+                    // value round(3*i/7).
+                    radio = (float)(valueCount - 1) / (targetCount - 1);
                 }
 
                 for (int i = 0; i <  targetCount && Mathf.RoundToInt(radio * i) < valueCount; i++)

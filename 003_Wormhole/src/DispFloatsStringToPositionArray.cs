@@ -55,9 +55,9 @@ namespace Wormhole
                 float radio= 1;
                 if (averageToTarget)
                 {
-                    // If the parent has no children, this divides by zero and gives Infinity, but
-                    // the loop below does not run.
-                    radio = (float)valueCount / targetCount;
+                    // The first child takes the first value and the last child the last. With a single
+                    // child this divides by zero, and the clamp below gives it the first value.
+                    radio = (float)(valueCount - 1) / (targetCount - 1);
                 }
 
                 switch (drivingAxis)

@@ -64,9 +64,9 @@ namespace Wormhole
                 float radio = 1;
                 if (averageToTarget)
                 {
-                    // For example, 3 values on 6 children gives 0.5, so children 0..5 use values
-                    // 0,1,1,2,2,3→clamped 2.
-                    radio = (float)valueCount / targetCount;
+                    // For example, 3 values on 6 children gives 0.4, so children 0..5 use values
+                    // 0,0,1,1,2,2.
+                    radio = (float)(valueCount - 1) / (targetCount - 1);
                 }
 
                 switch (drivingAxis)
