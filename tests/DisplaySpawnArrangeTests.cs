@@ -46,10 +46,11 @@ public class DisplaySpawnArrangeTests : SceneTest
         for (int i = 0; i < want.Length; i++) Near(want[i], parent.GetChild(i).localPosition);
     }
 
-    DispIntToPrefabCountSpawn CountSpawner(Transform prefab, AlignType align, bool delta, Transform spawnParent = null)
+    DispIntToPrefabCountSpawn CountSpawner(Transform prefab, AlignType align, bool delta, Transform spawnParent = null, float scale = 1)
         => Built<DispIntToPrefabCountSpawn>("spawner", s =>
         {
             s.targetPrefab = prefab;
+            s.scaleRatio = scale;
             s.spawnParent = spawnParent;
             s.alignType = align;
             s.showAsDelta = delta;
@@ -60,7 +61,7 @@ public class DisplaySpawnArrangeTests : SceneTest
     public void CountSpawnCopiesTheHiddenPrefabOntoTheGridAndResetDestroysThem()
     {
         Transform prefab = Card("card", new Vector3(2, 1, 1), new Vector3(0, 0.5f, 0), false);
-        var spawner = CountSpawner(prefab, AlignType.TopLeft, false);
+        var spawner = CountSpawner(prefab, AlignType.TopLeft, false, null, 2);
         EngineLoop.Frame();
 
         spawner.SendMessage("Show", 3);
@@ -70,9 +71,9 @@ public class DisplaySpawnArrangeTests : SceneTest
         Transform first = spawner.transform.GetChild(0);
         Assert.True(first.gameObject.activeSelf && first.name == "card(Clone)" && first.GetComponent<Renderer>() != null);
         Assert.False(prefab.gameObject.activeSelf);
-        Near(V("1.5,-1.5"), first.localPosition);
-        Near(V("4,-1.5"), spawner.transform.GetChild(1).localPosition);
-        Near(V("1.5,-3"), spawner.transform.GetChild(2).localPosition);
+        Near(V("2.5,-2.5"), first.localPosition);
+        Near(V("7,-2.5"), spawner.transform.GetChild(1).localPosition);
+        Near(V("2.5,-5"), spawner.transform.GetChild(2).localPosition);
 
         spawner.SendMessage("Show", 9);
         EngineLoop.Frame();

@@ -74,7 +74,7 @@ namespace Wormhole
 
 
             //初始化获得一次原型尺寸
-            boundsV3 = targetPrefab.GetComponent<Renderer>().bounds.size;
+            boundsV3 = targetPrefab.GetComponent<Renderer>().bounds.size * scaleRatio;
             // The offset is the gap between the renderer bounds centre and the prefab pivot,
             // scaled like the spawned copies, so each position below is shifted back by it to
             // place the visual centre rather than the pivot on the grid point.
