@@ -167,7 +167,7 @@ public class DisplaySpawnArrangeTests : SceneTest
             s.maxCount = 2;
             s.deleteWhenOverMax = deleteWhenOverMax;
         });
-        foreach (int i in new[] { 1, 0, 1 }) spawner.Show(i);
+        foreach (int i in new[] { 1, 0, 1, 7 }) spawner.Show(i);
         EngineLoop.Frame();
         Assert.Equal(kept, string.Join(" ", spawner.transform.Cast<Transform>().Select(t => t.name)));
     }

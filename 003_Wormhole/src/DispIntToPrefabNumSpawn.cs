@@ -57,7 +57,7 @@ namespace Wormhole
             }
 
             //如果超过最大数量了，根据指定的方式删除或停止生成
-            if (resultTransforms != null && resultTransforms.Count >= maxCount)
+            if (resultTransforms != null && resultTransforms.Count >= maxCount && _targetNum < targetPrefabs.Length)
             {
                 //如果要删除
                 if (deleteWhenOverMax)
@@ -78,7 +78,7 @@ namespace Wormhole
             OnStartShow();
 
             // The input is used as an index into targetPrefabs; a value too large is logged and
-            // nothing is spawned, but the start and end hooks still run.
+            // nothing is spawned or destroyed, but the start and end hooks still run.
             if (_targetNum < targetPrefabs.Length)
             {
                 SpawnTransform(targetPrefabs[_targetNum]);
