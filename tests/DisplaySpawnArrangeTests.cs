@@ -201,12 +201,13 @@ public class DisplaySpawnArrangeTests : SceneTest
     [Fact]
     public void RowRankFitScalesEachChildIntoItsCellAndKeepsTheScaleOnTheNextShow()
     {
-        var rank = Built<DispTransformsToRowRank>("rank", r => r.forceFixToSpace = true);
-        Transform big = Card("big", new Vector3(2, 4, 1), Vector3.zero, true, rank.transform);
+        var rank = Built<DispTransformsToRowRank>("rank", r => { r.forceFixToSpace = true; r.transform.localScale = Vector3.one * 2; });
+        Transform big = Card("big", new Vector3(2, 4, 1), new Vector3(0.4f, 0, 0), true, rank.transform);
         Make<Transform>("empty", rank.transform);
         rank.Show();
         rank.Show();
-        Near(Vector3.one * 0.25f, big.localScale);
+        Near(Vector3.one * 0.5f, big.localScale);
+        Near(V("0.4,-0.5"), big.localPosition);
         Assert.True(Logged("第2个物体下面没有Renderer组件无法计算大小"));
     }
 

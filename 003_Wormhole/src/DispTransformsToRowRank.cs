@@ -63,10 +63,6 @@ namespace Wormhole
             {
                 maxCountInARow = maxInARow;
             }
-            // Converts the cell size from parent-local units into world units by multiplying by
-            // the parent's lossy scale. This runs once in Awake, so later scale changes are not
-            // picked up.
-            boundsSize = new Vector3(targetTransformsParent.lossyScale.x * boundsSize.x, targetTransformsParent.lossyScale.y * boundsSize.y, targetTransformsParent.lossyScale.z * boundsSize.z);
         }
 
         public void Show()
@@ -150,13 +146,13 @@ namespace Wormhole
                     bounds.Encapsulate(_b);
                 }
                 //求出适合当前子空间的缩放
-                float k = Mathf.Min(boundsSize.x / bounds.size.x, boundsSize.y/bounds.size.y);
+                float k = Mathf.Min(boundsSize.x * targetTransformsParent.lossyScale.x / bounds.size.x, boundsSize.y * targetTransformsParent.lossyScale.y / bounds.size.y);
                 targetTransform.localScale = targetTransform.localScale * k;
 
-                // The offset from pivot to bounds centre is subtracted later, so the visual
-                // centre, not the pivot, lands on the cell centre. In fit mode it is multiplied by
-                // k to match the new scale.
-                offset = (bounds.center - targetTransform.position) * k;
+                // The offset from pivot to bounds centre, in the parent's local units, is subtracted
+                // later, so the visual centre, not the pivot, lands on the cell centre. In fit mode
+                // it is multiplied by k to match the new scale.
+                offset = (targetTransformsParent.InverseTransformPoint(bounds.center) - targetTransform.localPosition) * k;
                 halfX = boundsSize.x / 2f;
                 halfY = boundsSize.y / 2f;
             }
@@ -176,7 +172,7 @@ namespace Wormhole
                 }
                 // Without fit mode, children keep their own scale and only the bounds centre is
                 // aligned; the cell size still sets the spacing.
-                offset = bounds.center - targetTransform.position;
+                offset = targetTransformsParent.InverseTransformPoint(bounds.center) - targetTransform.localPosition;
                 halfX = boundsSize.x / 2f;
                 halfY =  boundsSize.y / 2f;
             }
