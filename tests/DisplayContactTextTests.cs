@@ -34,16 +34,20 @@ public class DisplayContactTextTests : SceneTest
         var goal = Make<DispObjCollisionToEvent>("goal");
         Assert.NotNull(goal.GetComponent<Rigidbody>());
         Watch(goal.collisionEnterEvent, "enter");
+        Watch(goal.stayEvent, "stay");
+        Watch(goal.stayWrongEvent, "stayWrong");
         Watch(goal.collisionExitEvent, "exit");
         Watch(goal.collisionEnterWrongEvent, "enterWrong");
         Watch(goal.collisionExitWrongEvent, "exitWrong");
         goal.SendMessage("SetTargetObjs", "ball");
         goal.SendMessage("OnCollisionEnter", new Collision(ball));
         goal.SendMessage("OnCollisionEnter", new Collision(rock));
+        goal.SendMessage("OnCollisionStay", new Collision(ball));
+        goal.SendMessage("OnCollisionStay", new Collision(rock));
         goal.SendMessage("OnCollisionExit", new Collision(ball));
         goal.SendMessage("SetTargetObjs", "rock");
         goal.SendMessage("OnCollisionExit", new Collision(ball));
-        Assert.Equal("enter enterWrong exit exitWrong", Got());
+        Assert.Equal("enter enterWrong stay stayWrong exit exitWrong", Got());
 
         got.Clear();
         var area = TriggerArea();

@@ -83,7 +83,14 @@ namespace Wormhole
             OnEndShow();
         }
 
-        private void OnCollisionExit(Collision collision)
+        private void OnCollisionStay(Collision collision) => FireByName(collision, stayEvent, stayWrongEvent);
+
+        private void OnCollisionExit(Collision collision) => FireByName(collision, collisionExitEvent, collisionExitWrongEvent);
+
+        /// <summary>
+        /// Stay and exit: a listed name fires the right event once, any other the wrong event once.
+        /// </summary>
+        private void FireByName(Collision collision, UnityEvent rightEvent, UnityEvent wrongEvent)
         {
             if (targetObjsNames == null || targetObjsNames.Length == 0)
             {
@@ -95,13 +102,13 @@ namespace Wormhole
                 //优先判断进入right
                 if (targetObjsNames[i] == collision.transform.name)
                 {
-                    collisionExitEvent?.Invoke();
+                    rightEvent?.Invoke();
                     break;
                 }
                 //判断是否属于wrong
                 else if (i == j - 1)
                 {
-                    collisionExitWrongEvent?.Invoke();
+                    wrongEvent?.Invoke();
                 }
             }
         }
