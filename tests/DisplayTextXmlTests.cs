@@ -27,7 +27,7 @@ public class DisplayTextXmlTests : MediaTest
 
     static T With<T>(Component c) where T : Component => c.gameObject.AddComponent<T>();
 
-    /// <summary>The lines a\nb\nc from a TextAsset (folder null) or from t/lines.txt in folder, on two Texts and two TextMeshes.</summary>
+    /// <summary>The lines a\nb\nc from a TextAsset (folder null) or from t/lines.txt in folder (ending in a line end), on two Texts and two TextMeshes.</summary>
     [Theory]
     [InlineData(null, DirType.AppPersistantPath, null, false, "b|c")]
     [InlineData(null, DirType.AppPersistantPath, "Persistent", true, "a|b")]
@@ -36,7 +36,7 @@ public class DisplayTextXmlTests : MediaTest
     [InlineData(null, DirType.WormholeProject, "Assets/StreamingAssets", true, "a|b")]
     public void TextFileLinesFillTheTextsFromTheHeadOrTheTail(string srcMain, DirType dir, string folder, bool head, string expected)
     {
-        if (folder != null) Txt(Path.Combine(folder, "t/lines.txt"), "a\nb\nc");
+        if (folder != null) Txt(Path.Combine(folder, "t/lines.txt"), "a\nb\nc\n");
         var d = Make<DispTxtFileToTextComponents>("d", Src(srcMain));
         if (folder == null) d.txtAsset = new TextAsset("a\nb\nc");
         d.dirType = dir;

@@ -191,9 +191,9 @@ namespace Wormhole
                 return;
             }
 
-            // Only '\n' splits and empty entries are kept: "a\r\nb\n" gives "a\r", "b" and "", so
-            // a trailing newline makes an empty last line.
-            this.sourceStrings = value.Split(new char[] { '\n' }, System.StringSplitOptions.None);
+            // Only '\n' splits and empty entries are kept, but a final line end ends the last line
+            // rather than starting an empty one: "a\r\n\nb\n" gives "a\r", "" and "b".
+            this.sourceStrings = (value.EndsWith("\n") ? value.Remove(value.Length - 1) : value).Split(new char[] { '\n' }, System.StringSplitOptions.None);
 
             if (sourceStrings.Length != 0)
             {
