@@ -46,10 +46,11 @@ public class DisplaySpawnArrangeTests : SceneTest
         for (int i = 0; i < want.Length; i++) Near(want[i], parent.GetChild(i).localPosition);
     }
 
-    DispIntToPrefabCountSpawn CountSpawner(Transform prefab, AlignType align, bool delta, Transform spawnParent = null)
+    DispIntToPrefabCountSpawn CountSpawner(Transform prefab, AlignType align, bool delta, Transform spawnParent = null, float scale = 1)
         => Built<DispIntToPrefabCountSpawn>("spawner", s =>
         {
             s.targetPrefab = prefab;
+            s.scaleRatio = scale;
             s.spawnParent = spawnParent;
             s.alignType = align;
             s.showAsDelta = delta;
@@ -60,7 +61,7 @@ public class DisplaySpawnArrangeTests : SceneTest
     public void CountSpawnCopiesTheHiddenPrefabOntoTheGridAndResetDestroysThem()
     {
         Transform prefab = Card("card", new Vector3(2, 1, 1), new Vector3(0, 0.5f, 0), false);
-        var spawner = CountSpawner(prefab, AlignType.TopLeft, false);
+        var spawner = CountSpawner(prefab, AlignType.TopLeft, false, null, 2);
         EngineLoop.Frame();
 
         spawner.SendMessage("Show", 3);
@@ -70,9 +71,9 @@ public class DisplaySpawnArrangeTests : SceneTest
         Transform first = spawner.transform.GetChild(0);
         Assert.True(first.gameObject.activeSelf && first.name == "card(Clone)" && first.GetComponent<Renderer>() != null);
         Assert.False(prefab.gameObject.activeSelf);
-        Near(V("1.5,-1.5"), first.localPosition);
-        Near(V("4,-1.5"), spawner.transform.GetChild(1).localPosition);
-        Near(V("1.5,-3"), spawner.transform.GetChild(2).localPosition);
+        Near(V("2.5,-2.5"), first.localPosition);
+        Near(V("7,-2.5"), spawner.transform.GetChild(1).localPosition);
+        Near(V("2.5,-5"), spawner.transform.GetChild(2).localPosition);
 
         spawner.SendMessage("Show", 9);
         EngineLoop.Frame();
@@ -166,7 +167,7 @@ public class DisplaySpawnArrangeTests : SceneTest
             s.maxCount = 2;
             s.deleteWhenOverMax = deleteWhenOverMax;
         });
-        foreach (int i in new[] { 1, 0, 1 }) spawner.Show(i);
+        foreach (int i in new[] { 1, 0, 1, 7 }) spawner.Show(i);
         EngineLoop.Frame();
         Assert.Equal(kept, string.Join(" ", spawner.transform.Cast<Transform>().Select(t => t.name)));
     }
@@ -200,12 +201,13 @@ public class DisplaySpawnArrangeTests : SceneTest
     [Fact]
     public void RowRankFitScalesEachChildIntoItsCellAndKeepsTheScaleOnTheNextShow()
     {
-        var rank = Built<DispTransformsToRowRank>("rank", r => r.forceFixToSpace = true);
-        Transform big = Card("big", new Vector3(2, 4, 1), Vector3.zero, true, rank.transform);
+        var rank = Built<DispTransformsToRowRank>("rank", r => { r.forceFixToSpace = true; r.transform.localScale = Vector3.one * 2; });
+        Transform big = Card("big", new Vector3(2, 4, 1), new Vector3(0.4f, 0, 0), true, rank.transform);
         Make<Transform>("empty", rank.transform);
         rank.Show();
         rank.Show();
-        Near(Vector3.one * 0.25f, big.localScale);
+        Near(Vector3.one * 0.5f, big.localScale);
+        Near(V("0.4,-0.5"), big.localPosition);
         Assert.True(Logged("第2个物体下面没有Renderer组件无法计算大小"));
     }
 
