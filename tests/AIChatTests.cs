@@ -17,14 +17,25 @@ public class AIChatTests : ServicesTest
     static void Set(Component c, string url, string apiKey = "sk-test", string model = "qwen-plus")
         => JsonUtility.FromJsonOverwrite("{\"url\":\"" + url + "\",\"apiKey\":\"" + apiKey + "\",\"model\":\"" + model + "\"}", c);
 
+    /// <summary>The parts probe hears the last datum too, so its list shows what came before it.</summary>
     static (Probe parts, Probe text, Probe last) Listen(UnityEngine.Events.UnityEvent parts, UnityEngine.Events.UnityEvent text, UnityEngine.Events.UnityEvent last)
-        => (Probe.On(parts, "OnString"), Probe.On(text, "OnString"), Probe.On(last, "OnString"));
+    {
+        Probe p = Probe.On(parts, "OnString");
+        p.Listen(last, "OnString");
+        return (p, Probe.On(text, "OnString"), Probe.On(last, "OnString"));
+    }
 
-    /// <summary>Parts joined give the answer; the growing text grows to it; the last datum is it.</summary>
-    static void Streamed(string answer, (Probe parts, Probe text, Probe last) p)
+    /// <summary>Parts joined give the answer, then comes the last datum, once, which is it.</summary>
+    static void Ended(string answer, (Probe parts, Probe text, Probe last) p)
     {
         Assert.Equal(new object[] { answer }, p.last.got);
-        Assert.Equal(answer, string.Concat(p.parts.got));
+        Assert.Equal((answer, answer), (string.Concat(p.parts.got.SkipLast(1)), (string)p.parts.got.LastOrDefault()));
+    }
+
+    /// <summary>Ended, and the growing text grows to the answer.</summary>
+    static void Streamed(string answer, (Probe parts, Probe text, Probe last) p)
+    {
+        Ended(answer, p);
         string[] texts = p.text.got.Cast<string>().Distinct().ToArray();
         Assert.True(texts.Length > 1 && texts.Last() == answer && texts.Zip(texts.Skip(1)).All(t => t.Second.StartsWith(t.First)), string.Join("|", texts));
     }
@@ -110,9 +121,26 @@ public class AIChatTests : ServicesTest
         s.SendMessage("StartTransData", "Say hello");
         Assert.True(EngineLoop.RunUntil(() => p.last.got.Count > 0, 2.5f));
         Assert.False(served.IsCompleted);
-        Assert.Equal(new object[] { "Hello world" }, p.last.got);
-        Assert.Equal("Hello world", string.Concat(p.parts.got));
+        Ended("Hello world", p);
         listener.Stop();
+    }
+
+    /// <summary>With an interval the end of each answer still goes out before its last datum, and the next answer has none of it.</summary>
+    [Fact]
+    public void StreamedAnswersEndWholeWithAnInterval()
+    {
+        var s = Make<WmhQStringToAStringStreamByAli>();
+        Set(s, Url("/chat/completions"));
+        s.intervalOfDrivingEventAllways = 0.7f;
+        EngineLoop.Frame();
+        foreach (string q in new[] { "why is the sky red at sunset and blue at noon and grey on a cloudy day please", "Second question: how far is the moon from the earth at its nearest and at its farthest" })
+        {
+            var p = Listen(s.drivingEventAllwaysByStreamStringPart, s.drivingEventAllways, s.drivingEventByLastDatum);
+            s.SendMessage("StartTransData", q);
+            Assert.True(EngineLoop.RunUntil(() => p.last.got.Count > 0, 5));
+            EngineLoop.Frame();
+            Streamed("You asked: " + q, p);
+        }
     }
 
     [Fact]

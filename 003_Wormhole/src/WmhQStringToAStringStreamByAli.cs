@@ -30,7 +30,8 @@ namespace Wormhole
         private int focusPartID = 1;
 
         /// <summary>
-        /// With 0 both streaming events fire every frame; otherwise at most once per interval.
+        /// With 0 both streaming events fire every frame; otherwise at most once per interval, and
+        /// once more, whatever the interval, when the answer ends.
         /// </summary>
         [Header("drivingEventAllways事件驱动的秒计间隔，为0则是每帧都驱动")]
         public float intervalOfDrivingEventAllways = 0;
@@ -175,6 +176,7 @@ namespace Wormhole
                 if (!transferring)
                 {
                     Debug.Log("transferring停止");
+                    OnUpdateDrivingEvent();
                     if (!drivenByLastDatum && haveResultData && drivingEventByLastDatum != null)
                     {
                         DriveEventWithString(drivingEventByLastDatum, result, out drivenByLastDatum);
@@ -186,6 +188,8 @@ namespace Wormhole
                 {
                     Debug.Log("流数据传输完毕");
                     HandleStreamingResponse(response);
+                    transferring = false;
+                    OnUpdateDrivingEvent();
                     if (!drivenByLastDatum && haveResultData && drivingEventByLastDatum != null)
                     {
                         DriveEventWithString(drivingEventByLastDatum, result, out drivenByLastDatum);
@@ -198,6 +202,8 @@ namespace Wormhole
                 if (!HandleStreamingResponse(response))
                 {
                     Debug.Log("流式答案接收结束，result=" + result);
+                    transferring = false;
+                    OnUpdateDrivingEvent();
                     if (!drivenByLastDatum && haveResultData && drivingEventByLastDatum != null)
                     {
                         DriveEventWithString(drivingEventByLastDatum, result, out drivenByLastDatum);
@@ -209,8 +215,6 @@ namespace Wormhole
                 yield return new WaitForSeconds(0.5f);
             }
 
-            // The text of the last pass goes out too, before ResetEvent clears it.
-            OnUpdateDrivingEvent();
             Debug.Log("传送结束");
             transferring = false;
             // Abort closes the connection even if the server is still sending, then the handler is
@@ -307,7 +311,7 @@ namespace Wormhole
         {
             if (intervalOfDrivingEventAllways > 0)
             {
-                if (Time.time - preDrivingTime > intervalOfDrivingEventAllways)
+                if (Time.time - preDrivingTime > intervalOfDrivingEventAllways || !transferring)
                 {
                     bool isDriven = false;
                     if (drivingEventAllways != null && !string.IsNullOrEmpty(result))
@@ -366,6 +370,7 @@ namespace Wormhole
             }
             mainCoroutine = null;
             result = "";
+            resultPart = "";
             Reset();
         }
     }
