@@ -158,6 +158,21 @@ public class AIChatTests : ServicesTest
         }
     }
 
+    /// <summary>An answer read in one poll, stop frame and all, still drives its part and growing text before the last datum.</summary>
+    [Fact]
+    public void AgentAnswerReadInOnePollDrivesItsPartAndText()
+    {
+        var a = Make<WmhQStringToAStringStreamByAliAgent>();
+        Set(a, Url("/apps/app-1/completion?whole"));
+        var p = Listen(a.drivingEventAllwaysByStreamStringPart, a.drivingEventAllways, a.drivingEventByLastDatum);
+        EngineLoop.Frame();
+        a.SendMessage("StartTransData", "one two three");
+        Assert.True(EngineLoop.RunUntil(() => p.last.got.Count > 0, 5));
+        EngineLoop.Frame();
+        Ended("You asked: one two three", p);
+        Assert.Equal(new object[] { "You asked: one two three" }, p.text.got);
+    }
+
     /// <summary>
     /// The Inspector values hold until the config file in Resources overwrites the keys it has,
     /// and SetAuthInfo overwrites those it has in turn.

@@ -153,6 +153,7 @@ namespace Wormhole
                 string response = request.downloadHandler.text;
                 if (!HandleStreamingResponse(response))
                 {
+                    OnUpdateDrivingEvent();
                     if (!drivenByLastDatum && haveResultData && drivingEventByLastDatum != null)
                         DriveEventWithString(drivingEventByLastDatum, result, out drivenByLastDatum);
                     break;

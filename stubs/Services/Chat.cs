@@ -125,15 +125,20 @@ namespace Services
             // incremental_output false sends the whole text so far in each frame.
             bool incremental = body["parameters"]?["incremental_output"] is JsonValue inc && inc.TryGetValue(out bool b) && b;
             c.Response.ContentType = "text/event-stream";
+            // ?whole holds every frame back and sends them with the stop frame in one write.
+            bool whole = c.Request.Query.ContainsKey("whole");
             int id = 0;
-            string sent = "";
+            string sent = "", held = "";
             foreach (string piece in StandInServices.Pieces(answer))
             {
                 sent += piece;
-                await Sse(c, "id:" + (++id) + "\nevent:result\n:HTTP_STATUS/200\ndata:" + Frame(incremental ? piece : sent, "null").ToJsonString(StandInServices.Opts) + "\n\n");
+                held += "id:" + (++id) + "\nevent:result\n:HTTP_STATUS/200\ndata:" + Frame(incremental ? piece : sent, "null").ToJsonString(StandInServices.Opts) + "\n\n";
+                if (whole) continue;
+                await Sse(c, held);
+                held = "";
                 await Task.Delay(pieceDelayMs);
             }
-            await Sse(c, "id:" + (++id) + "\nevent:result\n:HTTP_STATUS/200\ndata:" + Frame(incremental ? "" : sent, "stop").ToJsonString(StandInServices.Opts) + "\n\n");
+            await Sse(c, held + "id:" + (++id) + "\nevent:result\n:HTTP_STATUS/200\ndata:" + Frame(incremental ? "" : sent, "stop").ToJsonString(StandInServices.Opts) + "\n\n");
         }
     }
 }

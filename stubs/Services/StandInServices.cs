@@ -2,7 +2,8 @@
 // synthesis and recognition, the Bailian knowledge base, the SpacePlayer data backend), on 127.0.0.1.
 // Point the Inspector url fields at http://127.0.0.1:<port> plus one of these paths:
 //   POST     /chat/completions                      chat, OpenAI style; "stream":true answers SSE pieces
-//   POST     /apps/{appId}/completion               agent app: SSE frames with session_id, sessions kept
+//   POST     /apps/{appId}/completion[?whole]       agent app: SSE frames with session_id, sessions kept;
+//                                                   ?whole sends the whole answer, stop frame and all, in one write
 //   WS       /tts                                   run-task/continue-task/finish-task -> espeak-ng PCM
 //   WS       /asr                                   run-task, PCM frames, finish-task -> pocketsphinx sentences
 //   POST     /kb/{workspaceId}/datacenter/category/{categoryId}   upload lease (apiUrl = .../kb)
