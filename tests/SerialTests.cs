@@ -102,10 +102,10 @@ public class SerialDataPortTests : SerialTest
     }
 
     [Theory]
-    [InlineData(10, "0123456789AB\nxyz", "xyz")]
+    [InlineData(10, "0123456789AB\nxyz", "\nxyz")]
     [InlineData(10, "0123456789ABCDEF", "0123456789ABCDEF")]
     [InlineData(0, "0123456789AB\nxyz", "0123456789AB\nxyz")]
-    public void PastTheLimitTheBufferKeepsWhatFollowsTheLastLineEnd(int limit, string sent, string kept)
+    public void PastTheLimitTheBufferKeepsFromTheLastLineEnd(int limit, string sent, string kept)
     {
         var p = Make<SerialDataPort>();
         p.maxCountOfBytesList = limit;
@@ -131,10 +131,10 @@ public class SerialToDataStringTests : SerialTest
     }
 
     [Theory]
-    [InlineData("\n", "#", "12\n34#56#", "34")]
-    [InlineData("<", ">", "a<b>c<d>", "b")]
-    [InlineData("<", ">", "a>b<c", "")]
-    public void CutsTheFirstFrameOrGivesEmpty(string head, string end, string sent, string frame)
+    [InlineData("\n", "#", new[] { "\nLUX=310#", "\nLUX=320#", "\nLUX=335#9#" }, new[] { "LUX=310", "LUX=320", "LUX=335" })]
+    [InlineData("$", "*", new[] { "$WIND,12.5,NW*4A", "$WIND,13.0,N*11" }, new[] { "WIND,12.5,NW", "WIND,13.0,N" })]
+    [InlineData("<", ">", new[] { "a>b<c", "d>e<f>" }, new[] { "", "f" })]
+    public void CutsEachNewLastWholeFrameOrGivesEmpty(string head, string end, string[] sent, string[] frames)
     {
         var w = Make<WmhSerialToDataString>();
         w.headStr = head;
@@ -143,9 +143,12 @@ public class SerialToDataStringTests : SerialTest
         Probe probe = Probe.On(w.drivingEventByDataString, "OnString");
         EngineLoop.Frame();
         Starter(w.SetCOM, w.SetBaute, w.StartTransData).Invoke();
-        device.Write(sent);
-        EngineLoop.Run(0.6f);
-        Assert.Equal(frame, probe.got.Last());
+        for (int i = 0; i < sent.Length; i++)
+        {
+            device.Write(sent[i]);
+            EngineLoop.Run(0.6f);
+            Assert.Equal(frames[i], probe.got.Last());
+        }
     }
 
     [Fact]

@@ -149,10 +149,10 @@ namespace Wormhole
         {
             while (isRunning && readThread == Thread.CurrentThread)
             {
-                // Once the buffer passes the limit, everything up to and including the last CR or
-                // LF is dropped, keeping only the unfinished tail. Example: limit 100, 120 bytes,
-                // last LF at index 109 leaves 10 bytes. With no CR or LF the list keeps growing. A
-                // limit of 0 or less disables trimming.
+                // Once the buffer passes the limit, everything before the last CR or LF is dropped,
+                // keeping that CR or LF (it may be a frame's head) and the tail after it. Example:
+                // limit 100, 120 bytes, last LF at index 109 leaves 11 bytes. With no CR or LF the
+                // list keeps growing. A limit of 0 or less disables trimming.
                 if (bytesList.Count > maxCountOfBytesList && maxCountOfBytesList > 0)
                 {
                     int eolIndex = -1;
@@ -168,7 +168,7 @@ namespace Wormhole
                     }
 
                     if(eolIndex!=-1)
-                        bytesList.RemoveRange(0, eolIndex + 1);
+                        bytesList.RemoveRange(0, eolIndex);
                 }
 
                 // serialPort is dereferenced without a null check, so it must have been built
@@ -222,8 +222,9 @@ namespace Wormhole
                 sb.Append((char)data[i]);
             }
 
-            // Trim removes the surrounding CR and LF and spaces.
-            return sb.ToString().Trim();
+            // TrimEnd removes the trailing CR and LF and spaces; the leading ones stay, as a frame's
+            // head may be one (WmhSerialToDataString's default head is "\n").
+            return sb.ToString().TrimEnd();
         }
 
         /// <summary>

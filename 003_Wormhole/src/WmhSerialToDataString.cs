@@ -88,10 +88,12 @@ namespace Wormhole
             while (transferring)
             {
                 resultDataString = dataPort.GetLatestString();
-                // If the head is missing, headStrIndex is -1 and the end search begins at
-                // headStr.Length - 1; the -1 check below then rejects the frame.
-                int headStrIndex = resultDataString.IndexOf(headStr);
-                int endStrIndex = resultDataString.IndexOf(endStr, headStrIndex + headStr.Length);
+                // The last whole frame: the last head before the last end, then the first end after
+                // that head. If the head is missing, headStrIndex is -1 and the -1 check below then
+                // rejects the frame.
+                int endStrIndex = resultDataString.LastIndexOf(endStr);
+                int headStrIndex = endStrIndex > 0 ? resultDataString.LastIndexOf(headStr, endStrIndex - 1) : -1;
+                endStrIndex = resultDataString.IndexOf(endStr, headStrIndex + headStr.Length);
                 if (headStrIndex != -1 && endStrIndex != -1 && endStrIndex > headStrIndex)
                 {
                     // Keeps only the text between the markers, e.g. "\nABC#" becomes "ABC".
