@@ -137,8 +137,8 @@ namespace Wormhole
         {
             if (serialPort != null && serialPort.IsOpen)
             {
-                serialPort.Close();
                 isRunning = false;
+                serialPort.Close();
             }
         }
 
@@ -175,20 +175,23 @@ namespace Wormhole
                 // first.
                 if (serialPort.IsOpen)
                 {
-                    int bytes = serialPort.BytesToRead;
-                    if (bytes > 0)
+                    try
                     {
-                        byte[] byteRead = new byte[bytes];
-                        try
+                        int bytes = serialPort.BytesToRead;
+                        if (bytes > 0)
                         {
+                            byte[] byteRead = new byte[bytes];
                             serialPort.Read(byteRead, 0, bytes);
                             if (byteRead != null && byteRead.Length != 0)
                                 bytesList.AddRange(byteRead);
                         }
-                        catch (Exception ex)
-                        {
-                            Debug.Log(ex.Message);
-                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        // ClosePort/OnDisable 先置 isRunning 为 false 再关串口：读取时被关闭则线程安静结束
+                        if (!isRunning)
+                            break;
+                        Debug.Log(ex.Message);
                     }
                 }
                 // Polls about ten times a second; each pass reads all bytes pending at that
@@ -250,8 +253,8 @@ namespace Wormhole
             // Closes when the component is disabled, and ends the reader thread.
             if (serialPort != null && serialPort.IsOpen)
             {
-                serialPort.Close();
                 isRunning = false;
+                serialPort.Close();
             }
         }
     }
