@@ -229,10 +229,10 @@ public class SerialSettingsPortTests : SerialTest
         DataPortBase p;
         if (http) { var h = Make<HTTPDataPort>(); h.InitializePort(port, 4800); p = h; }
         else { var b = Make<BlueteethDataPort>(); b.InitializePort(port, 4800); p = b; }
-        Assert.True(Held());
+        Assert.True(Held() && p.IsOpen);
         string stty = Process.Start(new ProcessStartInfo("stty", $"-F {port} -a") { RedirectStandardOutput = true }).StandardOutput.ReadToEnd();
         Assert.Contains("speed 4800 baud", stty);
         p.ClosePort();
-        Assert.False(Held());
+        Assert.False(Held() || p.IsOpen);
     }
 }

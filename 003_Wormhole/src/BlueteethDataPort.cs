@@ -42,6 +42,8 @@ namespace Wormhole
         /// </summary>
         private SerialPort serialPort;
 
+        public override bool IsOpen => serialPort != null && serialPort.IsOpen;
+
         /// <summary>
         /// 读取端口数据线程
         /// </summary>
