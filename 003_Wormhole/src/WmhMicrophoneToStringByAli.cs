@@ -453,7 +453,7 @@ namespace Wormhole
             // never cleared here, so later recordings also hold the audio of earlier sessions.
             if (voiceRecord)
             {
-                SoundUtility.SaveWav(Path.Combine(Application.persistentDataPath, dirNameForRecordingFile, DateTime.Now.ToString("yyyyMMddhhmmss") + ".wav"), bytesList.ToArray(), sampleRate, channels, bitsPerSample);
+                SoundUtility.SaveWav(Path.Combine(Application.persistentDataPath, dirNameForRecordingFile, DateTime.Now.ToString("yyyyMMddHHmmss") + ".wav"), bytesList.ToArray(), sampleRate, channels, bitsPerSample);
             }
 
         }

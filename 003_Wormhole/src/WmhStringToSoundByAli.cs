@@ -428,7 +428,7 @@ namespace Wormhole
             if (voiceRecord)//保存成文件
             {
                 SoundUtility.SaveWav(
-                 Path.Combine(Application.persistentDataPath, dirNameForRecordingFile, $"{DateTime.Now.ToString("yyyyMMddhhmmss")}.wav")
+                 Path.Combine(Application.persistentDataPath, dirNameForRecordingFile, $"{DateTime.Now.ToString("yyyyMMddHHmmss")}.wav")
                  , bytesList.ToArray(), sampleRate, channels, bitsPerSample);
                 bytesList.Clear();
             }

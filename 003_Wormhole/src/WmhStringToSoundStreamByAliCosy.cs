@@ -406,7 +406,7 @@ namespace Wormhole
                                                 
                                                 if (voiceRecord)
                                                 {
-                                                    SoundUtility.SaveWav(System.IO.Path.Combine(Application.persistentDataPath,dirNameForRecordingFile,System.DateTime.Now.ToString("yyyyMMddhhmmss")+".wav"),bytesList.ToArray(),sampleRate,1,bitsPerSample);
+                                                    SoundUtility.SaveWav(System.IO.Path.Combine(Application.persistentDataPath,dirNameForRecordingFile,System.DateTime.Now.ToString("yyyyMMddHHmmss")+".wav"),bytesList.ToArray(),sampleRate,1,bitsPerSample);
                                                     bytesList.Clear();
                                                 }
                                             }
@@ -570,7 +570,7 @@ namespace Wormhole
             // two saves in the same second share one path.
             if (voiceRecord)
             {
-                SoundUtility.SaveWav(System.IO.Path.Combine(Application.persistentDataPath,dirNameForRecordingFile,System.DateTime.Now.ToString("yyyyMMddhhmmss")+".wav"),bytesList.ToArray(),sampleRate,1,bitsPerSample);
+                SoundUtility.SaveWav(System.IO.Path.Combine(Application.persistentDataPath,dirNameForRecordingFile,System.DateTime.Now.ToString("yyyyMMddHHmmss")+".wav"),bytesList.ToArray(),sampleRate,1,bitsPerSample);
                 bytesList.Clear();
             }
             ResetEvent();
