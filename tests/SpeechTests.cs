@@ -184,7 +184,7 @@ public class SpeechTests : ServicesTest
     }
 
     [Fact]
-    public void StreamEndsTwoSecondsAfterTheAudioRunsOutSavesItAndOpensAgain()
+    public void StreamEndsTwoSecondsAfterTheAudioRunsOutSavesItClosesAndPlaysAShortTextNext()
     {
         const string text = "Hello world, this is a test of streamed speech.";
         var tts = Built<WmhStringToSoundStreamByAliCosy>(Settings("/tts", ",\"voiceRecord\":true"));
@@ -198,6 +198,10 @@ public class SpeechTests : ServicesTest
         Assert.Equal(speech, Saved("TFWormholeStringToVoice"));
         tts.SendMessage("StartTransData", "Again.");
         Assert.True(Logged("要转语音的文本内容：Again."));
+        Assert.True(EngineLoop.RunUntil(() => tts.playingAudioSource.isPlaying, 15));
+        Assert.True(EngineLoop.RunUntil(() => !tts.GetComponent<WebsocketDataPort>().IsOpen, 5));
+        Assert.Equal(Pcm("Again."), File.ReadAllBytes(Directory.GetFiles(Path.Combine(Application.persistentDataPath, "TFWormholeStringToVoice")).Max()).Skip(44));
+        Assert.False(Logged("Aborted"));
     }
 
     [Fact]

@@ -398,8 +398,9 @@ namespace Wormhole
                                         case "task-finished":
                                             Debug.Log("任务完成");
                                             // task-finished only tears down after an interrupt; on
-                                            // a normal run ProcessAudioStream resets once playback
-                                            // drains.
+                                            // a normal run no more audio comes, so what is queued
+                                            // plays, even under a second, and ProcessAudioStream
+                                            // resets once playback drains.
                                             if (interupt)
                                             {
                                                 ResetEvent();
@@ -409,6 +410,10 @@ namespace Wormhole
                                                     SoundUtility.SaveWav(System.IO.Path.Combine(Application.persistentDataPath,dirNameForRecordingFile,System.DateTime.Now.ToString("yyyyMMddHHmmss")+".wav"),bytesList.ToArray(),sampleRate,1,bitsPerSample);
                                                     bytesList.Clear();
                                                 }
+                                            }
+                                            else
+                                            {
+                                                HandleAudioData(new byte[0], true);
                                             }
                                             break;
                                         case "result-generated":
@@ -445,9 +450,9 @@ namespace Wormhole
 
         /// <summary>
         /// Raw bytes are kept for the WAV file and also converted to float samples for the playback
-        /// queue.
+        /// queue; lastData says no more audio is coming.
         /// </summary>
-        void HandleAudioData(byte[] audioData)
+        void HandleAudioData(byte[] audioData, bool lastData = false)
         {
             if (buffer==null)
             {
@@ -464,9 +469,9 @@ namespace Wormhole
             // 确保 AudioSource 正在播放并且有数据需要播放
             if (playingAudioSource != null && playingAudioSource.clip == null)
             {
-                // Playback starts only once more than sampleRate samples (22050, one second of
-                // mono audio) are queued, to avoid early underruns.
-                if (buffer.Count>sampleRate)
+                // Playback starts once more than sampleRate samples (22050, one second of mono
+                // audio) are queued, to avoid early underruns, or with the last data.
+                if (buffer.Count>sampleRate || (lastData && buffer.Count>0))
                 {
                     if (!drivenByFirstDatum && drivingEventByFirstDatum!=null)
                     {
@@ -669,8 +674,8 @@ namespace Wormhole
             
             if (dataPort!=null)
             {
-                dataPort.ClearTask();
                 dataPort.ClosePort();
+                dataPort.ClearTask();
             }
             if (coroutine!=null)
             {
