@@ -226,9 +226,9 @@ public class SpeechTests : ServicesTest
     }
 
     [Fact]
-    public void MicrophoneEndTransDataEndsAtOnceWithTheRecordingSoFar()
+    public void MicrophoneEndTransDataEndsAtOnceWithTheRecordingSoFarAndSavesEachSession()
     {
-        var asr = Built<WmhMicrophoneToStringByAli>(Settings("/asr"));
+        var asr = Built<WmhMicrophoneToStringByAli>(Settings("/asr", ",\"voiceRecord\":true"));
         Probe last = Probe.On(asr.drivingEventByLastDatum, "OnString", "last");
         Probe recording = Objects(asr.drivingAudioClipEventByEndingTransData, "recording");
         Assert.True(EngineLoop.RunUntil(() => asr.GetComponent<WebsocketDataPort>().IsOpen, 5));
@@ -240,8 +240,15 @@ public class SpeechTests : ServicesTest
         var samples = new float[clip.samples];
         clip.GetData(samples, 0);
         Assert.All(samples, s => Assert.Equal(0, s));
-        Assert.True(EngineLoop.RunUntil(() => Logged("task-finished"), 5));
+        string[] wavs = null;
+        Func<int, bool> saved = n => (wavs = Directory.GetFiles(Path.Combine(Application.persistentDataPath, "TFWormholeRealVoice"))).Length == n;
+        Assert.True(EngineLoop.RunUntil(() => Logged("task-finished") && saved(1), 5));
         Assert.Empty(last.got);
+        asr.SendMessage("StartTransData");
+        Assert.True(EngineLoop.RunUntil(() => Microphone.GetPosition(null) > 16000, 5));
+        asr.SendMessage("EndTransData");
+        Assert.True(EngineLoop.RunUntil(() => saved(2), 5));
+        Assert.All(wavs, w => Assert.InRange(new FileInfo(w).Length, 44 + 3200, 44 + 38400));
     }
 
     [Fact]

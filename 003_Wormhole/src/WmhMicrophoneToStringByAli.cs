@@ -367,6 +367,7 @@ namespace Wormhole
         {
             Debug.Log("Start Getting Streaming Audio");
             startRecordTime = Time.time;
+            bytesList.Clear();
             // Each chunk is 3200 bytes of 16-bit PCM, so 3200 / (16 / 8) = 1600 samples, which is
             // 0.1 s at 16000 Hz and matches the 0.1 s wait at the end of each loop pass.
             samplesPerChunk = chunkSize / (bitsPerSample / 8);
@@ -449,8 +450,7 @@ namespace Wormhole
                 yield return new WaitForSeconds(0.1f);
             }
             
-            // This runs after every loop exit, including when the socket closes. bytesList is
-            // never cleared here, so later recordings also hold the audio of earlier sessions.
+            // This runs after every loop exit, including when the socket closes.
             if (voiceRecord)
             {
                 SoundUtility.SaveWav(Path.Combine(Application.persistentDataPath, dirNameForRecordingFile, DateTime.Now.ToString("yyyyMMddHHmmss") + ".wav"), bytesList.ToArray(), sampleRate, channels, bitsPerSample);
