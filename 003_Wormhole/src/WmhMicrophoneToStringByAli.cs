@@ -406,7 +406,12 @@ namespace Wormhole
             {
                 // The read offset is micPosition minus samplesAvailable. samplesAvailable starts
                 // equal to micPosition, so the first read is at 0 and each later read moves
-                // forward by one chunk (1600 samples), independent of the live write head.
+                // forward by one chunk (1600 samples), read once the microphone has written it
+                // (GetPosition is the sample it writes next).
+                while (Microphone.GetPosition(microphoneName) < micPosition - samplesAvailable + samplesPerChunk && Microphone.IsRecording(microphoneName))
+                {
+                    yield return 0;
+                }
                 microphoneClip.GetData(microphoneDataChunk, micPosition - samplesAvailable);
                 byte[] bytesData = SoundUtility.ConvertFloatArrayToByteArray(microphoneDataChunk, bitsPerSample);
                 samplesAvailable -= samplesPerChunk;
