@@ -184,7 +184,7 @@ public class SpeechTests : ServicesTest
     }
 
     [Fact]
-    public void StreamEndsTwoSecondsAfterTheAudioRunsOutSavesItAndOpensAgain()
+    public void StreamEndsTwoSecondsAfterTheAudioRunsOutSavesItClosesAndPlaysAShortTextNext()
     {
         const string text = "Hello world, this is a test of streamed speech.";
         var tts = Built<WmhStringToSoundStreamByAliCosy>(Settings("/tts", ",\"voiceRecord\":true"));
@@ -198,6 +198,10 @@ public class SpeechTests : ServicesTest
         Assert.Equal(speech, Saved("TFWormholeStringToVoice"));
         tts.SendMessage("StartTransData", "Again.");
         Assert.True(Logged("要转语音的文本内容：Again."));
+        Assert.True(EngineLoop.RunUntil(() => tts.playingAudioSource.isPlaying, 15));
+        Assert.True(EngineLoop.RunUntil(() => !tts.GetComponent<WebsocketDataPort>().IsOpen, 5));
+        Assert.Equal(Pcm("Again."), File.ReadAllBytes(Directory.GetFiles(Path.Combine(Application.persistentDataPath, "TFWormholeStringToVoice")).Max()).Skip(44));
+        Assert.False(Logged("Aborted"));
     }
 
     [Fact]
@@ -222,9 +226,9 @@ public class SpeechTests : ServicesTest
     }
 
     [Fact]
-    public void MicrophoneEndTransDataEndsAtOnceWithTheRecordingSoFar()
+    public void MicrophoneEndTransDataEndsAtOnceWithTheRecordingSoFarAndSavesEachSession()
     {
-        var asr = Built<WmhMicrophoneToStringByAli>(Settings("/asr"));
+        var asr = Built<WmhMicrophoneToStringByAli>(Settings("/asr", ",\"voiceRecord\":true"));
         Probe last = Probe.On(asr.drivingEventByLastDatum, "OnString", "last");
         Probe recording = Objects(asr.drivingAudioClipEventByEndingTransData, "recording");
         Assert.True(EngineLoop.RunUntil(() => asr.GetComponent<WebsocketDataPort>().IsOpen, 5));
@@ -236,8 +240,15 @@ public class SpeechTests : ServicesTest
         var samples = new float[clip.samples];
         clip.GetData(samples, 0);
         Assert.All(samples, s => Assert.Equal(0, s));
-        Assert.True(EngineLoop.RunUntil(() => Logged("task-finished"), 5));
+        string[] wavs = null;
+        Func<int, bool> saved = n => (wavs = Directory.GetFiles(Path.Combine(Application.persistentDataPath, "TFWormholeRealVoice"))).Length == n;
+        Assert.True(EngineLoop.RunUntil(() => Logged("task-finished") && saved(1), 5));
         Assert.Empty(last.got);
+        asr.SendMessage("StartTransData");
+        Assert.True(EngineLoop.RunUntil(() => Microphone.GetPosition(null) > 16000, 5));
+        asr.SendMessage("EndTransData");
+        Assert.True(EngineLoop.RunUntil(() => saved(2), 5));
+        Assert.All(wavs, w => Assert.InRange(new FileInfo(w).Length, 44 + 3200, 44 + 38400));
     }
 
     [Fact]
