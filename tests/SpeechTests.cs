@@ -170,7 +170,9 @@ public class SpeechTests : ServicesTest
             heardBeforeMore |= !Logged("文本发送成功.And more words.") && Loudness(tts.playingAudioSource) > 0.1f;
             return Logged("文本发送成功.And more words.");
         }, 6));
-        EngineLoop.Run(0.5f);
+        int Count(string part) { lock (logs) return logs.Count(l => l.Contains(part)); }
+        // The interrupt comes once every text's audio is in: a result-generated for each text sent.
+        Assert.True(EngineLoop.RunUntil(() => Count("ReceiveResult Received") > Count("文本发送成功."), 5));
         Assert.True(tts.playingAudioSource.isPlaying);
         tts.SendMessage("EndTransData");
         Assert.False(tts.playingAudioSource.isPlaying);
