@@ -101,12 +101,13 @@ public class SpacePlayerTests : SceneTest
     [InlineData(AnimatorControllerParameterType.Int, "3", 3f)]
     [InlineData(AnimatorControllerParameterType.Bool, "True", 1f)]
     [InlineData(AnimatorControllerParameterType.Bool, "yes", 0f)]
+    [InlineData(AnimatorControllerParameterType.Trigger, "", 1f)]
     public void AnimatorUnitSetsTheParameterOfItsTypeFromItsString(AnimatorControllerParameterType type, string value, float expected)
     {
         var animator = Make<Animator>();
         animator.runtimeAnimatorController = new RuntimeAnimatorController
         {
-            parameters = new[] { new AnimatorControllerParameter { name = "p", type = type, defaultBool = true, defaultFloat = 9, defaultInt = 9 } },
+            parameters = new[] { new AnimatorControllerParameter { name = "p", type = type, defaultBool = type == AnimatorControllerParameterType.Bool, defaultFloat = 9, defaultInt = 9 } },
         };
         new BehaviourAnimatorUnit { animator = animator, paraName = "p", paraType = type, value = value }.Play();
         float got = type == AnimatorControllerParameterType.Float ? animator.GetFloat("p")

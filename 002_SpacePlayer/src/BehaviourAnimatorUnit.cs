@@ -49,6 +49,9 @@ namespace SpacePlayer
                         // Any text other than "true", in any case, sets false.
                         animator.SetBool(paraName, value.ToLower() == "true");
                         break;
+                    case AnimatorControllerParameterType.Trigger:
+                        animator.SetTrigger(paraName);
+                        break;
                 }
             }
         }

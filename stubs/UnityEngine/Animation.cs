@@ -140,16 +140,20 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => Set(name, AnimatorControllerParameterType.Float, value);
         public void SetInteger(string name, int value) => Set(name, AnimatorControllerParameterType.Int, value);
         public void SetBool(string name, bool value) => Set(name, AnimatorControllerParameterType.Bool, value ? 1 : 0);
+        public void SetTrigger(string name) => Set(name, AnimatorControllerParameterType.Trigger, 1);
         public float GetFloat(string name) => Get(name, AnimatorControllerParameterType.Float);
         public int GetInteger(string name) => (int)Get(name, AnimatorControllerParameterType.Int);
         public bool GetBool(string name) => Get(name, AnimatorControllerParameterType.Bool) != 0;
 
-        /// <summary>A parameter that is not declared, or is declared with another type, is left alone with a warning.</summary>
+        /// <summary>
+        /// A parameter that is not declared, or is declared with another type, is left alone with a
+        /// warning; a trigger is also read and set as a bool, as in Unity.
+        /// </summary>
         int Find(string name, AnimatorControllerParameterType type)
         {
             int i = Array.FindIndex(parameters, p => p.name == name);
             if (i < 0) Debug.LogWarning("Parameter '" + name + "' does not exist.");
-            else if (parameters[i].type != type) Debug.LogWarning("Parameter '" + name + "' is not of type " + type + ".");
+            else if (parameters[i].type != type && !(type == AnimatorControllerParameterType.Bool && parameters[i].type == AnimatorControllerParameterType.Trigger)) Debug.LogWarning("Parameter '" + name + "' is not of type " + type + ".");
             else return i;
             return -1;
         }
