@@ -119,12 +119,12 @@ public class SpacePlayerDataTests : ServicesTest
     [InlineData(false, "type=list&orgID=O2")]
     public void WeChatCatcherHandsTheUsersOfItsOrgToTheList(bool useDefault, string query)
     {
-        Put("/wechat?" + query, "{\"data\":[{\"userOpenID\":\"o1\",\"avatarUrl\":\"http://a/1.png\",\"nickName\":\"甲\",\"clickCount\":2},{\"userOpenID\":\"o2\",\"nickName\":\"乙\",\"clickCount\":5}]}");
+        Put("/wechat?" + query, "{\"data\":[{\"userOpenID\":\"o1\",\"avatarUrl\":\"http://a/1.png\",\"nickName\":\"甲\",\"clickCount\":2,\"lastTime\":\"2024-05-01 10:30:00\"},{\"userOpenID\":\"o2\",\"nickName\":\"乙\",\"clickCount\":5}]}");
         var c = Catcher<WeChatActiveUsersListCatcher>("{\"requestUrl\":\"/wechat\",\"methodType\":1,\"webRequestParams\":[{\"key\":\"type\",\"value\":\"list\"},{\"key\":\"orgID\",\"value\":\"O2\"}]}");
         c.useDefaultForImageSpace = useDefault;
         var got = new List<string>();
-        c.usersListUIAction = users => got.AddRange(users.Select(u => u.userOpenID + u.nickName + u.clickCount + u.avatarUrl));
+        c.usersListUIAction = users => got.AddRange(users.Select(u => u.userOpenID + u.nickName + u.clickCount + u.avatarUrl + u.lastTime.ToString("s")));
         Assert.True(EngineLoop.RunUntil(() => got.Count > 0, 10), string.Join("\n", logs));
-        Assert.Equal(new[] { "o1甲2http://a/1.png", "o2乙5" }, got);
+        Assert.Equal(new[] { "o1甲2http://a/1.png2024-05-01T10:30:00", "o2乙50001-01-01T00:00:00" }, got);
     }
 }

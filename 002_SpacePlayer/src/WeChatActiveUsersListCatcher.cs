@@ -54,9 +54,12 @@ namespace SpacePlayer
             usersList.Clear();
             foreach (JSONNode item in resultNode["data"].AsArray)
             {
-                // JsonUtility does not fill DateTime fields, so the time fields stay at their
-                // defaults.
+                // JsonUtility does not fill DateTime fields, so the time fields are parsed from
+                // the item; a missing or unreadable time stays at its default.
                 UserInfoForList temp = JsonUtility.FromJson<UserInfoForList>(item.ToString());
+                System.DateTime.TryParse(item["lastStartTime"].Value, out temp.lastStartTime);
+                System.DateTime.TryParse(item["lastTime"].Value, out temp.lastTime);
+                System.DateTime.TryParse(item["startTime"].Value, out temp.startTime);
                 usersList.Add(temp);
             }
             usersListUIAction?.Invoke(usersList);
