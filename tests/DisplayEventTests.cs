@@ -92,13 +92,14 @@ public class DisplayEventTests : SceneTest
     }
 
     [Fact]
-    public void FloatSetsTheDelayAndAShowBeforeItEndsRestartsIt()
+    public void FloatStartsTheSetDelayAndAShowBeforeItEndsRestartsIt()
     {
         var disp = Make<DispFloatToDelayEvent>();
+        disp.delayTime = 0.6f;
         var probe = Probe.On(disp.drivingEvent, "OnVoid");
         EngineLoop.Frame();
 
-        disp.SendMessage("Show", 0.6f);
+        disp.SendMessage("Show", 0f);
         EngineLoop.Run(0.3f);
         disp.SendMessage("Show");
         EngineLoop.Run(0.4f);

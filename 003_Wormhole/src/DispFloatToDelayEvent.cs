@@ -25,10 +25,6 @@ namespace Wormhole
         /// <param name="_floatValue"></param>
         public void Show(float _floatValue)
         {
-            // The input becomes the delay in seconds and stays in place for later calls to the
-            // no-argument Show.
-            delayTime = _floatValue;
-
             OnStartShow();
 
             // Only one delay can be pending at a time. Calling again restarts the countdown, so
