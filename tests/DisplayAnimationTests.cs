@@ -104,5 +104,8 @@ public class DisplayAnimationTests : SceneTest
         double paused = director.time;
         EngineLoop.Run(0.05f);
         Assert.Equal(paused, director.time);
+        director.Play();
+        EngineLoop.Run(0.05f);
+        Assert.Equal(PlayState.Playing, director.state);
     }
 }

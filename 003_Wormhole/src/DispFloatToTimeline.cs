@@ -121,7 +121,7 @@ namespace Wormhole
         }
 
         /// <summary>
-        /// Once the set length has elapsed, the timeline is paused on every frame after that.
+        /// Once the set length has elapsed, the timeline is paused once.
         /// </summary>
         protected void Update()
         {
@@ -131,6 +131,7 @@ namespace Wormhole
                 {
                     playableDirector.extrapolationMode = DirectorWrapMode.Hold;
                     playableDirector.Pause();
+                    isPlaying = false;
                 }
             }
         }
@@ -148,6 +149,7 @@ namespace Wormhole
                 playableDirector.Evaluate();
                 playableDirector.playableGraph.GetRootPlayable(0).SetSpeed(1);
                 playableDirector.Stop();
+                isPlaying = false;
             }
             else
             {Debug.Log("条件（playableDirector != null ）不满足"); }
