@@ -151,7 +151,7 @@ namespace Wormhole
         public override void Reset()
         {
             // oriValue is null when the parent had no children at Start.
-            if (targetTransformsParent != null && targetTransformsParent.childCount > 0 && targetTransformsParent.childCount == oriValue.Length)
+            if (targetTransformsParent != null && targetTransformsParent.childCount > 0 && oriValue != null && targetTransformsParent.childCount == oriValue.Length)
             {
                 for (int i = 0, count = targetTransformsParent.childCount; i < count; i++)
                 {
