@@ -116,4 +116,21 @@ public class DisplayTransformTests : SceneTest
         disp.SendMessage("Reset");
         for (int i = 0; i < 3; i++) Near(part == "Position" ? Vector3.zero : Vector3.one, Read(row.transform.GetChild(i), part));
     }
+
+    /// <summary>A bad entry counts as 0; Reset leaves children that came after Start as they are.</summary>
+    [Theory]
+    [InlineData("Position")]
+    [InlineData("Scale")]
+    public void FloatsStringTakesABadEntryAsZeroAndResetLeavesChildrenAddedAfterStart(string part)
+    {
+        var row = new GameObject("row");
+        DisplayBase disp = Add(row, "DispFloatsStringTo" + part + "Array");
+        EngineLoop.Frame();
+        for (int i = 0; i < 2; i++) Make<Transform>("c" + i, row.transform);
+
+        disp.SendMessage("Show", "4,x");
+        disp.Reset();
+        Assert.Equal(4, Read(row.transform.GetChild(0), part).x);
+        Assert.Equal(0, Read(row.transform.GetChild(1), part).x);
+    }
 }

@@ -37,14 +37,13 @@ namespace Wormhole
             OnStartShow();
 
 
-            // float.Parse throws on any empty or non-numeric entry, which aborts Show before
-            // OnEndShow.
+            // An empty or non-numeric entry becomes 0, as in the scale and colour arrays.
             string[] strs = value.Split(',', '，');
 
             float[] fs = new float[strs.Length];
             for (int i=0,count = strs.Length;i<count;i++)
             {
-                fs[i] = float.Parse(strs[i]);
+                float.TryParse(strs[i], out fs[i]);
                 fs[i] = fs[i] * scaleRatio;
             }
 

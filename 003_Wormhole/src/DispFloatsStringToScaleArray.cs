@@ -3,8 +3,7 @@ using UnityEngine;
 namespace Wormhole
 {
     /// <summary>
-    /// Like the position component, but writes localScale, and parse failures become 0 instead of
-    /// throwing.
+    /// Like the position component, but writes localScale.
     /// </summary>
     public class DispFloatsStringToScaleArray : DisplayBase
     {
