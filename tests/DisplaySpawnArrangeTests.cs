@@ -113,6 +113,9 @@ public class DisplaySpawnArrangeTests : SceneTest
         AllNear("-1.25,-0.75 1.25,-0.75 0,0.75", holder);
         spawner.Show(4);
         Assert.Equal(5, holder.childCount);
+        spawner.Show(-3);
+        EngineLoop.Frame();
+        AllNear("-1.25,0 1.25,0", holder);
         Assert.False(Logged("Error"));
     }
 

@@ -100,9 +100,15 @@ namespace Wormhole
             //以叠加的形式生成
             if (showAsDelta)
             {
-                // In delta mode the new total is the existing count plus the input, capped at
-                // maxCount; for example 3 existing, input 4, max 5 gives 5.
-                totalCount = Mathf.Min(resultTransforms.Count + _targetCount, maxCount);
+                // In delta mode the new total is the existing count plus the input, kept between 0
+                // and maxCount; for example 3 existing, input 4, max 5 gives 5. Copies beyond the
+                // new total (a negative input or a lowered maxCount) are destroyed, newest first.
+                totalCount = Mathf.Clamp(resultTransforms.Count + _targetCount, 0, maxCount);
+                while (resultTransforms.Count > totalCount)
+                {
+                    Destroy(resultTransforms[resultTransforms.Count - 1].gameObject);
+                    resultTransforms.RemoveAt(resultTransforms.Count - 1);
+                }
                 for (var i = 0; i < totalCount; i++)
                 {
                     // Indices below the current list size reposition existing copies, since every
