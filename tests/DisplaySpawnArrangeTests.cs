@@ -199,6 +199,10 @@ public class DisplaySpawnArrangeTests : SceneTest
         EngineLoop.Frame();
         Near(V("2.5,-2.5"), d.localPosition);
         Near(V("2.3,-1"), b.localPosition);
+
+        foreach (Transform t in new[] { a, hidden, b, c, d }) UnityEngine.Object.Destroy(t.gameObject);
+        for (int i = 0; i < 5; i++) EngineLoop.Frame();
+        Assert.Single(logs, l => l.Contains("没有合适的targetTransfroms来排布"));
     }
 
     [Fact]

@@ -95,6 +95,8 @@ namespace Wormhole
             }
             else
             {
+                // An emptied parent is recorded too, so LateUpdate does not relayout it again.
+                childrenCount = 0;
                 Debug.LogError(transform.name + "的脚本DispTransformsToRowRank没有合适的targetTransfroms来排布");
                 return;
             }
