@@ -284,6 +284,7 @@ public class DisplaySpawnArrangeTests : SceneTest
         Transform cube = Make<Transform>("cube");
         var disp = Make<DispTransformToTarget>("disp");
         JsonUtility.FromJsonOverwrite("{\"targetTransformName\":\"cube\",\"alignRot\":true,\"alighScale\":true}", disp);
+        Probe ended = Probe.On(disp.endedEvent, "OnVoid");
         EngineLoop.Frame();
 
         disp.SendMessage("Show", goal);
@@ -297,6 +298,8 @@ public class DisplaySpawnArrangeTests : SceneTest
         Near(Vector3.zero, cube.position);
         EngineLoop.Frame();
         Assert.True(cube.position.x > 0 && cube.position.x < 1);
+        Assert.Single(ended.got);
         Assert.True(EngineLoop.RunUntil(() => cube.position == goal.position, 3));
+        Assert.Equal(2, ended.got.Count);
     }
 }

@@ -48,27 +48,29 @@ namespace Wormhole
             
             OnStartShow();
             
+            Tween lastTween = null;
             try
             {
-                // A positive duration starts tweens and returns at once, so OnEndShow fires before
-                // the motion ends. Repeated calls start overlapping tweens on the same transform.
+                // A positive duration starts tweens and returns at once; OnEndShow then fires when
+                // the last of them (all take the same duration) completes. Repeated calls start
+                // overlapping tweens on the same transform.
                 if (duration > 0)
                 {
                     if (alignPos)
                     {
-                        targetTransform.DOMove(_targetPoseTransform.position, duration);
+                        lastTween = targetTransform.DOMove(_targetPoseTransform.position, duration);
                     }
                     if (alignRot)
                     {
                         // Tweening Euler angles can take the long way round or flip at angle
                         // wraparound compared with the instant assignment below.
-                        targetTransform.DORotate(_targetPoseTransform.eulerAngles, duration);
+                        lastTween = targetTransform.DORotate(_targetPoseTransform.eulerAngles, duration);
                     }
                     if (alighScale)
                     {
                         // The source's local scale is copied even though position and rotation use
                         // world values, so the result depends on how the two parents are scaled.
-                        targetTransform.DOScale(_targetPoseTransform.localScale, duration);
+                        lastTween = targetTransform.DOScale(_targetPoseTransform.localScale, duration);
                     }
                 }
                 else
@@ -91,7 +93,14 @@ namespace Wormhole
             {
                 Debug.LogError("驱动显示失败." + e.Message);
             }
-            OnEndShow();
+            if (lastTween != null)
+            {
+                lastTween.onComplete = OnEndShow;
+            }
+            else
+            {
+                OnEndShow();
+            }
         }
 
         Vector3 oriValue = Vector3.zero;
@@ -122,8 +131,9 @@ namespace Wormhole
         {
             if (targetTransform != null)
             {
-                // Restores position only; rotation and scale stay as set, and running tweens are
-                // not stopped.
+                // Stops running Show tweens (their end-of-show is not raised), then restores
+                // position only; rotation and scale stay as set.
+                targetTransform.DOKill();
                 targetTransform.localPosition = oriValue;
             }
         }

@@ -16,6 +16,7 @@ namespace DG.Tweening
     public abstract class Tween
     {
         public TweenCallback onComplete;
+        internal object target;
         internal float duration, elapsed;
         internal bool killed;
 
@@ -63,6 +64,15 @@ namespace DG.Tweening
             instance.tweens.Add(t);
         }
 
+        internal static int Kill(object target)
+        {
+            int killed = 0;
+            if (instance != null)
+                foreach (Tween t in instance.tweens)
+                    if (t.target == target && !t.killed) { t.Kill(); killed++; }
+            return killed;
+        }
+
         void Update()
         {
             foreach (Tween t in tweens.ToArray())
@@ -72,22 +82,25 @@ namespace DG.Tweening
 
     public static class ShortcutExtensions
     {
-        static Tweener To(Vector3 from, Vector3 to, float duration, Action<Vector3> set)
-            => new Tweener(duration, e => set(Vector3.LerpUnclamped(from, to, e)));
+        static Tweener To(Transform target, Vector3 from, Vector3 to, float duration, Action<Vector3> set)
+            => new Tweener(duration, e => set(Vector3.LerpUnclamped(from, to, e))) { target = target };
 
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
-            => To(target.position, endValue, duration, v => target.position = v);
+            => To(target, target.position, endValue, duration, v => target.position = v);
 
         public static Tweener DOScale(this Transform target, Vector3 endValue, float duration)
-            => To(target.localScale, endValue, duration, v => target.localScale = v);
+            => To(target, target.localScale, endValue, duration, v => target.localScale = v);
 
         /// <summary>Rotates each euler angle the short way round to the end value.</summary>
         public static Tweener DORotate(this Transform target, Vector3 endValue, float duration)
         {
             Vector3 from = target.eulerAngles;
             Vector3 to = new Vector3(from.x + Delta(from.x, endValue.x), from.y + Delta(from.y, endValue.y), from.z + Delta(from.z, endValue.z));
-            return To(from, to, duration, v => target.rotation = Quaternion.Euler(v));
+            return To(target, from, to, duration, v => target.rotation = Quaternion.Euler(v));
         }
+
+        /// <summary>Kills the target's running tweens where they are, without onComplete; gives how many.</summary>
+        public static int DOKill(this Component target) => DOTweenComponent.Kill(target);
 
         static float Delta(float from, float to)
         {
