@@ -162,10 +162,9 @@ namespace Wormhole
                 else
                 {
                     sourceTransform.position = targetPos;
-                    // In the instant branch, the look point applies the offset in the target's
-                    // full local space, unlike the plane-projected look point used when
-                    // interpolating.
-                    sourceTransform.LookAt(targetFollowedTransform.TransformPoint(lookingAtPointOffset), Vector3.up);
+                    // The look point is offset along the same plane-projected axes as when
+                    // interpolating, so its meaning does not depend on speed.
+                    sourceTransform.LookAt(targetFollowedTransform.position + lookingAtPointOffset.x * Vector3.ProjectOnPlane(targetFollowedTransform.right, basePlaneTransform.up).normalized + lookingAtPointOffset.y * basePlaneTransform.up + lookingAtPointOffset.z * Vector3.ProjectOnPlane(targetFollowedTransform.forward, basePlaneTransform.up).normalized, Vector3.up);
                 }
                 #endregion
             }
