@@ -116,22 +116,29 @@ public class DisplayTextureTests : MediaTest
         string local = Png("c.png", 3);
         var d = Make<DispTextureUrlsToRenderers>();
         d.targetRenderers = new[] { Rend("0"), Rend("1"), Rend("2") };
+        d.targetRenderers[0].material.mainTexture = Tex(5);
         d.nullTextures = new[] { Tex(9) };
         d.targetTexturePaths.Add(url + "web/a.png");
         Probe ended = Probe.On(d.endedEvent, "OnVoid");
         int[] Ids() => d.targetRenderers.Select(r => Id(r.material.mainTexture)).ToArray();
 
         Assert.True(EngineLoop.RunUntil(() => ended.got.Count == 1, 5));
+        Assert.Equal(new[] { 1, 5, 9 }, Ids());
+        d.SendMessage("Reset");
+        Assert.True(EngineLoop.RunUntil(() => ended.got.Count == 2, 5));
         Assert.Equal(new[] { 1, 9, 9 }, Ids());
         d.SendMessage("Show", url + "web/b.png|" + local);
-        Assert.True(EngineLoop.RunUntil(() => ended.got.Count == 2, 5));
+        Assert.True(EngineLoop.RunUntil(() => ended.got.Count == 3, 5));
         Assert.Equal(new[] { 2, 3, 1 }, Ids());
         Assert.Equal(new[] { url + "web/b.png", local, url + "web/a.png" }, d.targetTexturePaths);
 
         d.newTextureWillAdd = false;
+        Texture[] shown = d.targetRenderers.Select(r => r.material.mainTexture).ToArray();
         d.SendMessage("Show", url + "web/none.png\n" + local);
-        Assert.True(EngineLoop.RunUntil(() => ended.got.Count == 3, 5));
+        Assert.True(EngineLoop.RunUntil(() => ended.got.Count == 4, 5));
         Assert.Equal(new[] { 2, 3, 9 }, Ids());
+        EngineLoop.Frame();
+        Assert.True(shown[0] != null && shown[1] == null && shown[2] == null && d.nullTextures[0] != null);
         Assert.True(Logged("web/none.png)加载出错"));
     }
 

@@ -26,6 +26,11 @@ namespace Wormhole
 
         Vector3 oriValue = Vector3.zero;
 
+        /// <summary>
+        /// Textures downloaded here; each load ends by destroying those no renderer shows any more.
+        /// </summary>
+        List<Texture2D> loadedTextures = new List<Texture2D>();
+
         private void Start()
         {
             targetCount = targetRenderers.Length;
@@ -102,7 +107,7 @@ namespace Wormhole
                     // slots 0 and 1 then receive the downloads.
                     for (int i = _targetRenderers.Length - 1; i - _newImagesList.Length >= 0; i--)
                     {
-                        if (_targetRenderers[i].material.mainTexture != null)
+                        if (_targetRenderers[i - _newImagesList.Length].material.mainTexture != null)
                         {
                             _targetRenderers[i].material.mainTexture = _targetRenderers[i - _newImagesList.Length].material.mainTexture;
                         }
@@ -154,6 +159,7 @@ namespace Wormhole
                         // the decoded image.
                         Texture2D texture = new Texture2D(16,16);
                         texture.LoadImage(uwr.downloadHandler.data);
+                        loadedTextures.Add(texture);
 
                         if (_targetRenderers[i] != null)
                         {
@@ -171,6 +177,17 @@ namespace Wormhole
                 yield return 0;
             }
 
+            // Downloaded textures that were replaced or shifted out are destroyed, so repeated
+            // loads do not keep piling up texture memory.
+            for (int k = loadedTextures.Count - 1; k >= 0; k--)
+            {
+                if (!System.Array.Exists(_targetRenderers, r => r != null && r.material.mainTexture == loadedTextures[k]))
+                {
+                    Destroy(loadedTextures[k]);
+                    loadedTextures.RemoveAt(k);
+                }
+            }
+
             OnEndShow();
             lockIn = false;
         }
@@ -185,7 +202,12 @@ namespace Wormhole
             {
                 if (targetTexturePaths != null && targetTexturePaths.Count > 0)
                 {
+                    // The stored list is reloaded as it stands, not shifted in as new images; the
+                    // coroutine reads newTextureWillAdd before its first yield.
+                    bool willAdd = newTextureWillAdd;
+                    newTextureWillAdd = false;
                     StartCoroutine(LoadImagesFromDir(targetTexturePaths.ToArray(), targetRenderers));
+                    newTextureWillAdd = willAdd;
                 }
                 else
                 {
