@@ -192,6 +192,16 @@ namespace Wormhole
             lockIn = false;
         }
 
+        private void OnDisable()
+        {
+            // Deactivation stops a running load before it releases the lock, so release it here
+            // (a component without renderers stays locked).
+            if (targetCount > 0)
+            {
+                lockIn = false;
+            }
+        }
+
         /// <summary>
         /// Reloads the stored address list, or fills every renderer with placeholders when the list
         /// is empty.

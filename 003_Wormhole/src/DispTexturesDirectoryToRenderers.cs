@@ -442,7 +442,17 @@ namespace Wormhole
                     yield return 0;
                 }
                 // Only released once every slot is processed; an exception before here would leave
-                // the component locked.
+                // the component locked (a deactivation releases it in OnDisable).
+                lockIn = false;
+            }
+        }
+
+        void OnDisable()
+        {
+            // Deactivation stops a running load before it releases the lock, so release it here
+            // (a component without renderers stays locked).
+            if (targetCount > 0)
+            {
                 lockIn = false;
             }
         }
