@@ -86,7 +86,7 @@ public class DisplayTextXmlTests : MediaTest
         Image img = Make<Image>("img");
         RawImage raw = Make<RawImage>("raw");
         Text title = Make<Text>("title");
-        TMP_Text body = Make<TextMeshPro>("body");
+        TMP_Text body = Make<TextMeshPro>("body"), ui = Make<TextMeshProUGUI>("ui");
         TextMesh mesh = Make<TextMesh>("mesh");
         VideoPlayer video = Make<VideoPlayer>("video");
         Renderer screen = Rend("screen", video.transform);
@@ -108,17 +108,17 @@ public class DisplayTextXmlTests : MediaTest
             Item(Show.UIRawImage, "raw", raw, DirType.AppPersistantPath), Item(Show.UIText, "title", title),
             Item(Show.TMPText, "body", body), Item(Show.TextMesh, "mesh", mesh), Item(Show.Video, "video", video),
             Item(Show.Audio, "audio", audio), Item(Show.TransformOrder, "OnString", order, pass: true),
-            Item(Show.WmhXMLNode, "cmd", cmd), Item(Show.DispXMLNode, "sub", nested),
+            Item(Show.WmhXMLNode, "cmd", cmd), Item(Show.DispXMLNode, "sub", nested), Item(Show.TMPText, "ui", ui),
         };
         EngineLoop.Frame();
         d.SendMessage("ShowContent", "<item><pic>a.png</pic><spr>" + url + "web/b.png</spr><raw>c.png</raw><title>Hello</title>"
             + "<body>@t/body.txt</body><mesh>Mesh</mesh><video>v.mp4</video><audio>s.wav</audio><OnString>turn</OnString>"
-            + "<cmd><OnString>go</OnString></cmd><sub><line>Nested</line></sub></item>");
+            + "<cmd><OnString>go</OnString></cmd><sub><line>Nested</line></sub><ui>UI</ui></item>");
         Assert.True(EngineLoop.RunUntil(() => rend.material.mainTexture != null && img.sprite != null && raw.texture != null
             && body.text != "" && audio.clip != null, 5));
 
         Assert.Equal(new[] { 1, 2, 3 }, new[] { Id(rend.material.mainTexture), Id(img.sprite.texture), Id(raw.texture) });
-        Assert.Equal(new[] { "Hello", "From file", "Mesh", "Nested" }, new[] { title.text, body.text, mesh.text, nested.xmlTemplateItems[0].targetViewerTransform.GetComponent<Text>().text });
+        Assert.Equal(new[] { "Hello", "From file", "Mesh", "Nested", "UI" }, new[] { title.text, body.text, mesh.text, nested.xmlTemplateItems[0].targetViewerTransform.GetComponent<Text>().text, ui.text });
         Assert.Equal((Path.Combine(root, "proj", "v.mp4"), true), (video.url, video.isPlaying));
         Assert.Equal((16000, 8000, true), (audio.clip.samples, audio.clip.frequency, audio.isPlaying));
         Assert.Equal(new object[] { "turn" }, order.got);
@@ -127,11 +127,32 @@ public class DisplayTextXmlTests : MediaTest
 
         d.SendMessage("Hide");
         Assert.False(rend.enabled || img.enabled || raw.enabled || title.enabled || body.GetComponent<Renderer>().enabled
-            || mesh.GetComponent<Renderer>().enabled || video.isPlaying || screen.enabled || audio.isPlaying);
+            || mesh.GetComponent<Renderer>().enabled || video.isPlaying || screen.enabled || audio.isPlaying || ui.enabled);
         d.SendMessage("Show");
         Assert.True(rend.enabled && img.enabled && raw.enabled && title.enabled && body.GetComponent<Renderer>().enabled
-            && mesh.GetComponent<Renderer>().enabled && video.isPlaying && screen.enabled && audio.isPlaying);
+            && mesh.GetComponent<Renderer>().enabled && video.isPlaying && screen.enabled && audio.isPlaying && ui.enabled);
         Assert.Single(order.got);
+    }
+
+    [Fact]
+    public void XmlAssetBundleOfOtherXmlReplacesTheCopy()
+    {
+        Transform holder = Make<Transform>("holder"), one = Make<Transform>("one"), two = Make<Transform>("two");
+        Make<Transform>("second", two);
+        foreach (Transform t in new[] { one, two })
+        {
+            Put("proj/" + t.name + ".bundle", new byte[1]);
+            AssetBundle.Register(t.name + ".bundle", new() { ["cube"] = t.gameObject });
+        }
+        var d = Make<DispXmlTemplateItemToStaticComponents>("d", Src("proj"));
+        d.xmlTemplateItems = new[] { Item(Show.AssetBundle, "b", holder) };
+        d.SendMessage("ShowContent", "<r><b>one.bundle</b></r>");
+        Assert.True(EngineLoop.RunUntil(() => holder.childCount == 1, 5));
+        d.SendMessage("ShowContent", "<r><b>two.bundle</b></r>");
+        Assert.True(EngineLoop.RunUntil(() => holder.Cast<Transform>().Any(c => c.Find("second") != null), 5));
+        EngineLoop.Frame();
+        Assert.Equal(1, holder.childCount);
+        Assert.NotNull(holder.Find("AssetBundle/second"));
     }
 
     /// <summary>"@n.txt" resolves against the WormholeSrc's folder for WormholeProject, else by the DirType.</summary>

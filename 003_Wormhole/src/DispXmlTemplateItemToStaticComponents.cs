@@ -107,8 +107,11 @@ namespace Wormhole
 						break;
 					case ExtendSrcShowType.TMPText:
 						TMP_Text tmpComp = xmlTemplateItem.targetViewerTransform.GetComponent<TMP_Text>();
-						if (tmpComp != null)
+						// A UI TextMeshPro has no Renderer; the component itself is switched then.
+						if (tmpComp != null && tmpComp.GetComponent<Renderer>() != null)
 							tmpComp.GetComponent<Renderer>().enabled = false;
+						else if (tmpComp != null)
+							tmpComp.enabled = false;
 						break;
 					case ExtendSrcShowType.UIText:
 						Text textComp = xmlTemplateItem.targetViewerTransform.GetComponent<Text>();
@@ -180,14 +183,18 @@ namespace Wormhole
 					for (int i = 0, len = xmlTemplateItems.Length; i < len; i++)
 					{
 						// The path is evaluated relative to the document root. An entry whose path
-						// matches nothing keeps the element from an earlier parse, so stale
-						// content can be shown again for it.
+						// matches nothing gets no element, so it is skipped rather than shown
+						// again from an earlier parse.
 						XmlNode xmlNode = xmlDocRoot.SelectSingleNode(xmlTemplateItems[i].targetXmlPath);
 						if (xmlNode != null)
 						{
 							// Non-element matches, such as attributes or text nodes, become null
 							// here and are skipped later with a log message.
 							xmlTemplateItems[i].itemXmlElement = xmlNode as XmlElement;
+						}
+						else
+						{
+							xmlTemplateItems[i].itemXmlElement = null;
 						}
 					}
 				}
@@ -406,7 +413,10 @@ namespace Wormhole
 							TMP_Text tmptCOMP = xmlItemTemplate.targetViewerTransform.GetComponent<TMP_Text>();
 							if (tmptCOMP != null)
 							{
-								tmptCOMP.GetComponent<Renderer>().enabled = true;
+								if (tmptCOMP.GetComponent<Renderer>() != null)
+									tmptCOMP.GetComponent<Renderer>().enabled = true;
+								else
+									tmptCOMP.enabled = true;
 								if (string.IsNullOrEmpty(srcFullPath))
 								{
 									tmptCOMP.text = xmlElement.InnerText;
@@ -496,14 +506,21 @@ namespace Wormhole
 							if (targetTransform != null)
 							{
 								string fileExtension = Path.GetExtension(srcFullPath);
-								// Each full pass instantiates another copy named "AssetBundle";
-								// Hide and the re-enable path find a child by that name, so only
-								// the first match is toggled.
+								// Each full pass replaces the copy named "AssetBundle", which Hide
+								// and the re-enable path find by that name.
 								StartCoroutine(GeneralUtility.LoadAssetBundle(srcFullPath, (content) => {
                                     targetTransform.gameObject.SetActive(true);
                                     string[] aNames = content.GetAllAssetNames();
                                     if (aNames != null && aNames.Length > 0)
                                     {
+                                        Transform oldBundleObj = targetTransform.Find("AssetBundle");
+                                        if (oldBundleObj != null)
+                                        {
+                                            // Detached so that Find sees the new copy before the
+                                            // old one is gone at the end of the frame.
+                                            oldBundleObj.SetParent(null);
+                                            Destroy(oldBundleObj.gameObject);
+                                        }
                                         // Only the first asset name in the bundle is instantiated,
                                         // as a child of the target.
                                         GameObject instantiateObj = GameObject.Instantiate(content.LoadAsset<GameObject>(aNames[0]), targetTransform);
@@ -594,8 +611,10 @@ namespace Wormhole
 						break;
 					case ExtendSrcShowType.TMPText:
 						TMP_Text tmpComp = xmlTemplateItem.targetViewerTransform.GetComponent<TMP_Text>();
-						if (tmpComp != null)
+						if (tmpComp != null && tmpComp.GetComponent<Renderer>() != null)
 							tmpComp.GetComponent<Renderer>().enabled = true;
+						else if (tmpComp != null)
+							tmpComp.enabled = true;
 						break;
 					case ExtendSrcShowType.UIText:
 						Text textComp = xmlTemplateItem.targetViewerTransform.GetComponent<Text>();
