@@ -163,6 +163,8 @@ namespace Wormhole
             {
                 StartCoroutine(LoadSourceTxt(ShowText));
             }
+
+            OnEndShow();
         }
 
         /// <summary>
