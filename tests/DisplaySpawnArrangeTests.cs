@@ -113,6 +113,9 @@ public class DisplaySpawnArrangeTests : SceneTest
         AllNear("-1.25,-0.75 1.25,-0.75 0,0.75", holder);
         spawner.Show(4);
         Assert.Equal(5, holder.childCount);
+        spawner.Show(-3);
+        EngineLoop.Frame();
+        AllNear("-1.25,0 1.25,0", holder);
         Assert.False(Logged("Error"));
     }
 
@@ -196,6 +199,10 @@ public class DisplaySpawnArrangeTests : SceneTest
         EngineLoop.Frame();
         Near(V("2.5,-2.5"), d.localPosition);
         Near(V("2.3,-1"), b.localPosition);
+
+        foreach (Transform t in new[] { a, hidden, b, c, d }) UnityEngine.Object.Destroy(t.gameObject);
+        for (int i = 0; i < 5; i++) EngineLoop.Frame();
+        Assert.Single(logs, l => l.Contains("没有合适的targetTransfroms来排布"));
     }
 
     [Fact]
@@ -277,6 +284,7 @@ public class DisplaySpawnArrangeTests : SceneTest
         Transform cube = Make<Transform>("cube");
         var disp = Make<DispTransformToTarget>("disp");
         JsonUtility.FromJsonOverwrite("{\"targetTransformName\":\"cube\",\"alignRot\":true,\"alighScale\":true}", disp);
+        Probe ended = Probe.On(disp.endedEvent, "OnVoid");
         EngineLoop.Frame();
 
         disp.SendMessage("Show", goal);
@@ -290,6 +298,8 @@ public class DisplaySpawnArrangeTests : SceneTest
         Near(Vector3.zero, cube.position);
         EngineLoop.Frame();
         Assert.True(cube.position.x > 0 && cube.position.x < 1);
+        Assert.Single(ended.got);
         Assert.True(EngineLoop.RunUntil(() => cube.position == goal.position, 3));
+        Assert.Equal(2, ended.got.Count);
     }
 }
