@@ -265,6 +265,14 @@ public class SpeechTests : ServicesTest
         Assert.All(samples.Zip(back), p => Assert.Equal(p.First, p.Second, 1e-4));
         SoundUtility.SaveWav(path, SoundUtility.ConvertFloatArrayToByteArray(samples, 16), 8000, 1, 16);
         Assert.Equal(back, Decode(SoundUtility.ToAudioClip(File.ReadAllBytes(path))));
+        SoundUtility.SaveWav(path, SoundUtility.ConvertFloatArrayToByteArray(samples, 16), 8000, 2, 16);
+        clip = SoundUtility.ToAudioClip(File.ReadAllBytes(path));
+        var stereo = new float[800];
+        clip.GetData(stereo, 0);
+        Assert.Equal((2, 400), (clip.channels, clip.samples));
+        Assert.Equal(back, stereo);
+        SoundUtility.SaveWav(path, SoundUtility.ConvertFloatArrayToByteArray(samples, 8), 8000, 1, 8);
+        Assert.All(samples.Zip(Decode(SoundUtility.ToAudioClip(File.ReadAllBytes(path)))), p => Assert.Equal(p.First, p.Second, 0.02));
         Assert.True(SoundUtility.IsSilent(samples.Select(s => s / 1000).ToArray(), 0.002f));
         Assert.False(SoundUtility.IsSilent(samples, 0.002f));
     }

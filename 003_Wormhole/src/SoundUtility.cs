@@ -151,9 +151,8 @@ namespace Wormhole
 
             // 创建新的AudioClip
             AudioClip audioClip = AudioClip.Create("StreamedAudio", dataLengthInBytes / channels / (bitsPerSample / 8), channels, sampleRate, false);
-            // The float array holds one value per frame, but the clip expects channels values per
-            // frame, so multi-channel input fills only part of it.
-            float[] floatArray = new float[dataLengthInBytes / (channels * (bitsPerSample / 8))];
+            // The clip expects channels values per frame, interleaved as in the WAV data.
+            float[] floatArray = new float[dataLengthInBytes / (channels * (bitsPerSample / 8)) * channels];
             ByteArrayToFloatArray(audioData, floatArray, channels, bitsPerSample);
 
             audioClip.SetData(floatArray, 0);
@@ -168,13 +167,19 @@ namespace Wormhole
         /// <returns></returns>
         public static byte[] ConvertFloatArrayToByteArray(float[] audioData, int bitsPerSample)
         {
-            // Only 16-bit output is actually written; any other bitsPerSample gives an array sized
-            // differently from the two bytes written per sample.
+            // Only 8-bit and 16-bit output is actually written; any other bitsPerSample gives an
+            // array sized differently from the two bytes written per sample.
             byte[] byteArray = new byte[audioData.Length * (bitsPerSample / 8)];
             int byteIndex = 0;
 
             for (int i = 0; i < audioData.Length; i++)
             {
+                if (bitsPerSample == 8)
+                {
+                    byteArray[byteIndex] = (byte)(audioData[i] * 127 + 128); // 8位PCM为无符号[0, 255]，128为静音
+                    byteIndex += 1;
+                    continue;
+                }
                 short sample = (short)(audioData[i] * short.MaxValue);
                 // Low byte first gives little-endian PCM, the byte order a WAV data chunk expects.
                 byteArray[byteIndex] = (byte)(sample & 0xFF);
@@ -194,14 +199,12 @@ namespace Wormhole
         /// <param name="bitsPerSample"></param>
         public static void ByteArrayToFloatArray(byte[] byteArray, float[] floatArray, int channels, int bitsPerSample)
         {
-            // With several channels this counts frames, yet the loop reads one sample per step, so
-            // only the first part of the buffer is converted.
-            int samples = byteArray.Length / (channels * (bitsPerSample / 8));
+            // Whole frames times channels: the loop reads one sample of one channel per step.
+            int samples = byteArray.Length / (channels * (bitsPerSample / 8)) * channels;
             int byteIndex = 0;
 
             for (int i = 0; i < samples; i++)
             {
-                // 这里假设是单声道，如果是多声道需要调整
                 if (bitsPerSample == 16)
                 {
                     short sample = BitConverter.ToInt16(byteArray, byteIndex);
@@ -234,12 +237,11 @@ namespace Wormhole
         /// <returns></returns>
         public static bool IsSilent(float[] _samples, float silenceThreshold)
         {
-            // Only positive peaks are counted; a signal that swings only negative is reported as
-            // silent.
+            // The peak is taken over absolute values, so negative swings count as loud too.
             float peakAmplitude = 0f;
             for (int i = 0; i < _samples.Length; i++)
             {
-                float sampleAmplitude = _samples[i];
+                float sampleAmplitude = Mathf.Abs(_samples[i]);
                 if (sampleAmplitude > peakAmplitude)
                 {
                     peakAmplitude = sampleAmplitude;
