@@ -226,8 +226,8 @@ namespace Wormhole
 
 
         /// <summary>
-        /// Returns false only when a stop finish_reason is seen. focusPartID advances only on lines
-        /// carrying delta.content, so a data line without content is re-read on the next poll.
+        /// Returns false only when a stop finish_reason is seen. focusPartID passes every whole line
+        /// read; a last line still arriving is left for the next poll.
         /// </summary>
         bool HandleStreamingResponse(string response)
         {
@@ -238,6 +238,10 @@ namespace Wormhole
             for (int i = focusPartID; i < parts.Length; i++)
             {
                 string part = parts[i];
+                if (i == parts.Length - 1 && !response.EndsWith("\n"))
+                {
+                    break;
+                }
                 try
                 {
                     // Server-sent-event lines start with "data:"; the 5-character prefix is
@@ -262,7 +266,6 @@ namespace Wormhole
                                     result += resultIn;
                                     haveResultData = true;
                                     haveDataIn = true;
-                                    focusPartID++;
                                 }
                                 if (choices[j].HasKey("finish_reason") && choices[j]["finish_reason"].Value == "stop")
                                 {
@@ -271,6 +274,7 @@ namespace Wormhole
                             }
                         }
                     }
+                    focusPartID = i + 1;
                 }
                 catch (Exception e)
                 {
