@@ -118,6 +118,10 @@ namespace Wormhole
             }
 
 
+            // A real request ends test mode and starts without its text.
+            isTestMode = false;
+            result = "";
+            resultPart = "";
             OnStartTransData();
             string jsonContent = JsonUtility.ToJson(new KeyInAli(model, new string[] { content }, new string[] { "user" }, true));
             Debug.Log("jsonContent:" + jsonContent);
@@ -295,11 +299,11 @@ namespace Wormhole
             if (isTestMode)
             {
                 string testResultInput = "当前为测试模式，当你看到这个文本，说明你当前配置没问题，正确填入虫洞的URL、apiKey、Model便可正常输出，或者发布到SpacePlayer中进行运行";
-                // Appends a growing prefix each frame: about 10 characters per rounded second
-                // elapsed, e.g. 1.6 s rounds to 2 and gives the first 20 characters, capped at the
-                // text length.
-                resultPart += testResultInput.Substring(0, Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testResultInput.Length));
-                result += testResultInput.Substring(0, Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testResultInput.Length));
+                // result is a growing prefix: about 10 characters per rounded second elapsed, e.g.
+                // 1.6 s rounds to 2 and gives the first 20 characters, capped at the text length;
+                // resultPart gets the characters added since the last frame.
+                resultPart += testResultInput.Substring(result.Length, Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testResultInput.Length) - result.Length);
+                result = testResultInput.Substring(0, Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testResultInput.Length));
                 if (Time.time - startTestTime >= testTimeDuration && !drivenByLastDatum && haveResultData && drivingEventByLastDatum != null)
                 {
                     DriveEventWithString(drivingEventByLastDatum, "当前为测试模式，当你看到这个文本，说明你当前配置没问题，正确填入虫洞的URL、apiKey、Model便可正常输出，或者发布到SpacePlayer中进行运行", out drivenByLastDatum);
