@@ -188,6 +188,12 @@ namespace Wormhole
                     break;
                 }
 
+                if (request.result == UnityWebRequest.Result.ConnectionError || request.result == UnityWebRequest.Result.ProtocolError)
+                {
+                    Debug.LogError(request.error);
+                    break;
+                }
+
                 if (request.downloadHandler.isDone)
                 {
                     Debug.Log("流数据传输完毕");
