@@ -177,7 +177,8 @@ namespace Wormhole
         /// <summary>
         /// Blocks are split on the "\n\nid:" separator. The first block keeps its "id:" prefix and
         /// counts as packet 1; later ones begin with the bare number. Only the packet equal to
-        /// focusPartID is used, so re-parsing the whole buffer never repeats text.
+        /// focusPartID is used, so re-parsing the whole buffer never repeats text; the last block is
+        /// used only once a line follows its data line, so a packet still arriving is read whole later.
         /// </summary>
         bool HandleStreamingResponse(string response)
         {
@@ -205,7 +206,7 @@ namespace Wormhole
                             continue;
                         }
                     }
-                    if (packId == focusPartID)
+                    if (packId == focusPartID && (part != parts[parts.Length - 1] || block.Length > 4))
                     {
                         focusPartID++;
                         string output = block[3];
