@@ -114,6 +114,9 @@ namespace Wormhole
             }
 
 
+            // A real request ends test mode and starts without its text.
+            isTestMode = false;
+            result = "";
             OnStartTransData();
             // session_id is reused from the previous reply; empty ids are left out of the request.
             string jsonContent = JsonUtility.ToJson(new KeyInAliAgent(content, session_id, memory_id, true));
@@ -258,8 +261,10 @@ namespace Wormhole
             if (isTestMode)
             {
                 string testResultInput = "当前为测试模式，当你看到这个文本，说明你当前配置没问题，正确填入虫洞的URL、apiKey、Model便可正常输出，或者发布到SpacePlayer中进行运行";
-                resultPart += testResultInput.Substring(0, Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testResultInput.Length));
-                result += testResultInput.Substring(0, Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testResultInput.Length));
+                // result is a growing prefix of the text; resultPart gets the characters added since
+                // the last frame.
+                resultPart += testResultInput.Substring(result.Length, Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testResultInput.Length) - result.Length);
+                result = testResultInput.Substring(0, Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testResultInput.Length));
                 if (Time.time - startTestTime >= testTimeDuration && !drivenByLastDatum && haveResultData && drivingEventByLastDatum != null)
                 {
                     DriveEventWithString(drivingEventByLastDatum, "当前为测试模式，当你看到这个文本，说明你当前配置没问题，正确填入虫洞的URL、apiKey、Model便可正常输出，或者发布到SpacePlayer中进行运行", out drivenByLastDatum);
