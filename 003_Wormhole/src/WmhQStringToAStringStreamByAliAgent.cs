@@ -162,6 +162,12 @@ namespace Wormhole
                     break;
                 }
 
+                if (request.result == UnityWebRequest.Result.ConnectionError || request.result == UnityWebRequest.Result.ProtocolError)
+                {
+                    Debug.LogError(request.error);
+                    break;
+                }
+
                 if (request.downloadHandler.isDone)
                 {
                     if (!drivenByLastDatum && haveResultData && drivingEventByLastDatum != null)
