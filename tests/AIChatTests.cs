@@ -55,13 +55,17 @@ public class AIChatTests : ServicesTest
         Assert.Equal(new object[] { "You asked: How far is the moon?" }, last.got);
     }
 
+    /// <summary>A failed request is reported and reopens the entry; the next answer comes in parts and whole.</summary>
     [Fact]
-    public void StreamedAnswerArrivesInPartsAndWhole()
+    public void StreamedAnswerArrivesInPartsAndWholeAfterAFailedRequest()
     {
         var s = Make<WmhQStringToAStringStreamByAli>();
-        Set(s, Url("/chat/completions"));
+        Set(s, Url("/nowhere"));
         var p = Listen(s.drivingEventAllwaysByStreamStringPart, s.drivingEventAllways, s.drivingEventByLastDatum);
         EngineLoop.Frame();
+        s.SendMessage("StartTransData", "what is the tallest mountain on the far side of the moon");
+        Assert.True(EngineLoop.RunUntil(() => Logged("Error: HTTP/1.1 404"), 5));
+        Set(s, Url("/chat/completions"));
         s.SendMessage("StartTransData", "what is the tallest mountain on the far side of the moon");
         Assert.True(EngineLoop.RunUntil(() => p.last.got.Count > 0, 5));
         EngineLoop.Frame();
@@ -88,20 +92,24 @@ public class AIChatTests : ServicesTest
     }
 
     /// <summary>
-    /// A line cut between two reads is read again whole on the next poll, and a stop ends the
-    /// stream while the server still holds the connection open.
+    /// A line cut between two reads is read again whole on a later poll, lines read once (id,
+    /// event and status lines among them) are not read again, and a stop ends the stream while
+    /// the server still holds the connection open.
     /// </summary>
-    [Fact]
-    public void StreamLinesCutBetweenReadsAreReadWholeAndStopEndsTheStream()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void StreamLinesCutBetweenReadsAreReadWholeAndStopEndsTheStream(bool agent)
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
-        string Line(string delta, string finish = null) => "data: {\"choices\":[{\"delta\":" + delta + ",\"finish_reason\":" + (finish ?? "null") + "}]}\n\n";
-        string[] writes =
-        {
-            "HTTP/1.1 200 OK\r\nContent-Type: text/event-stream\r\nConnection: close\r\n\r\n" + Line("{\"role\":\"assistant\",\"content\":\"\"}") + "data: {\"choices\":[{\"delta\":{\"content\":\"Hel",
-            "lo\"},\"finish_reason\":null}]}\n\n" + Line("{\"content\":\" world\"}") + Line("{\"content\":\"\"}", "\"stop\""),
-        };
+        int id = 0;
+        string Line(string text, string finish = "null") => "id:" + ++id + "\nevent:result\n:HTTP_STATUS/200\ndata:" + (agent
+            ? "{\"output\":{\"text\":\"" + text + "\",\"finish_reason\":" + finish + "}}\n\n"
+            : "{\"choices\":[{\"delta\":{\"content\":\"" + text + "\"},\"finish_reason\":" + finish + "}]}\n\n");
+        string body = Line("") + Line("Hello") + Line(" world");
+        int cut = body.IndexOf("Hel") + 3;
+        string[] writes = { "HTTP/1.1 200 OK\r\nContent-Type: text/event-stream\r\nConnection: close\r\n\r\n" + body[..cut], body[cut..], Line("", "\"stop\"") };
         Task served = Task.Run(async () =>
         {
             using TcpClient c = await listener.AcceptTcpClientAsync();
@@ -114,9 +122,9 @@ public class AIChatTests : ServicesTest
             }
             await Task.Delay(3000);
         });
-        var s = Make<WmhQStringToAStringStreamByAli>();
+        dynamic s = agent ? Make<WmhQStringToAStringStreamByAliAgent>() : Make<WmhQStringToAStringStreamByAli>();
         Set(s, "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/chat/completions");
-        var p = Listen(s.drivingEventAllwaysByStreamStringPart, s.drivingEventAllways, s.drivingEventByLastDatum);
+        (Probe parts, Probe text, Probe last) p = Listen(s.drivingEventAllwaysByStreamStringPart, s.drivingEventAllways, s.drivingEventByLastDatum);
         EngineLoop.Frame();
         s.SendMessage("StartTransData", "Say hello");
         Assert.True(EngineLoop.RunUntil(() => p.last.got.Count > 0, 2.5f));
@@ -147,8 +155,11 @@ public class AIChatTests : ServicesTest
     public void AgentStreamsTheAnswerAndCarriesTheSessionToTheNextQuestion()
     {
         var a = Make<WmhQStringToAStringStreamByAliAgent>();
-        Set(a, Url("/apps/app-1/completion"));
+        Set(a, Url("/nowhere"));
         EngineLoop.Frame();
+        a.SendMessage("StartTransData", "one two three");
+        Assert.True(EngineLoop.RunUntil(() => Logged("Error: HTTP/1.1 404"), 5));
+        Set(a, Url("/apps/app-1/completion"));
         foreach (string q in new[] { "one two three", "four five" })
         {
             var p = Listen(a.drivingEventAllwaysByStreamStringPart, a.drivingEventAllways, a.drivingEventByLastDatum);
@@ -195,7 +206,10 @@ public class AIChatTests : ServicesTest
         Assert.Equal(new object[] { "You asked: Q", "You asked: A" }, lq.got.Concat(la.got));
     }
 
-    /// <summary>With url, apiKey or model empty nothing is sent and the fixed text comes after two seconds.</summary>
+    /// <summary>
+    /// With url, apiKey or model empty nothing is sent and the fixed text comes after two seconds;
+    /// once they are set, a streamed request gets its answer alone.
+    /// </summary>
     [Fact]
     public void ARequiredSettingEmptyRunsTheTestMode()
     {
@@ -212,6 +226,12 @@ public class AIChatTests : ServicesTest
         Assert.All(last, p => Assert.Empty(p.got));
         Assert.True(EngineLoop.RunUntil(() => last.All(p => p.got.Count > 0), 2));
         Assert.All(last, p => Assert.Equal(new object[] { testModeText }, p.got));
+        Set(s, Url("/chat/completions"));
+        Set(a, Url("/apps/app-1/completion"));
+        s.SendMessage("StartTransData", "Q");
+        a.SendMessage("StartTransData", "Q");
+        Assert.True(EngineLoop.RunUntil(() => last[1..].All(p => p.got.Count > 1), 5));
+        Assert.All(last[1..], p => Assert.Equal(new object[] { testModeText, "You asked: Q" }, p.got));
     }
 
     AIChatRequestManager Manager(bool withSpace)
