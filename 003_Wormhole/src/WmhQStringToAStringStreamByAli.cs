@@ -118,6 +118,10 @@ namespace Wormhole
             }
 
 
+            // A real request ends test mode and starts without its text.
+            isTestMode = false;
+            result = "";
+            resultPart = "";
             OnStartTransData();
             string jsonContent = JsonUtility.ToJson(new KeyInAli(model, new string[] { content }, new string[] { "user" }, true));
             Debug.Log("jsonContent:" + jsonContent);
@@ -184,6 +188,12 @@ namespace Wormhole
                     break;
                 }
 
+                if (request.result == UnityWebRequest.Result.ConnectionError || request.result == UnityWebRequest.Result.ProtocolError)
+                {
+                    Debug.LogError(request.error);
+                    break;
+                }
+
                 if (request.downloadHandler.isDone)
                 {
                     Debug.Log("流数据传输完毕");
@@ -226,8 +236,8 @@ namespace Wormhole
 
 
         /// <summary>
-        /// Returns false only when a stop finish_reason is seen. focusPartID advances only on lines
-        /// carrying delta.content, so a data line without content is re-read on the next poll.
+        /// Returns false only when a stop finish_reason is seen. focusPartID passes every whole line
+        /// read; a last line still arriving is left for the next poll.
         /// </summary>
         bool HandleStreamingResponse(string response)
         {
@@ -238,6 +248,10 @@ namespace Wormhole
             for (int i = focusPartID; i < parts.Length; i++)
             {
                 string part = parts[i];
+                if (i == parts.Length - 1 && !response.EndsWith("\n"))
+                {
+                    break;
+                }
                 try
                 {
                     // Server-sent-event lines start with "data:"; the 5-character prefix is
@@ -262,7 +276,6 @@ namespace Wormhole
                                     result += resultIn;
                                     haveResultData = true;
                                     haveDataIn = true;
-                                    focusPartID++;
                                 }
                                 if (choices[j].HasKey("finish_reason") && choices[j]["finish_reason"].Value == "stop")
                                 {
@@ -271,6 +284,7 @@ namespace Wormhole
                             }
                         }
                     }
+                    focusPartID = i + 1;
                 }
                 catch (Exception e)
                 {
@@ -291,11 +305,11 @@ namespace Wormhole
             if (isTestMode)
             {
                 string testResultInput = "当前为测试模式，当你看到这个文本，说明你当前配置没问题，正确填入虫洞的URL、apiKey、Model便可正常输出，或者发布到SpacePlayer中进行运行";
-                // Appends a growing prefix each frame: about 10 characters per rounded second
-                // elapsed, e.g. 1.6 s rounds to 2 and gives the first 20 characters, capped at the
-                // text length.
-                resultPart += testResultInput.Substring(0, Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testResultInput.Length));
-                result += testResultInput.Substring(0, Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testResultInput.Length));
+                // result is a growing prefix: about 10 characters per rounded second elapsed, e.g.
+                // 1.6 s rounds to 2 and gives the first 20 characters, capped at the text length;
+                // resultPart gets the characters added since the last frame.
+                resultPart += testResultInput.Substring(result.Length, Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testResultInput.Length) - result.Length);
+                result = testResultInput.Substring(0, Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testResultInput.Length));
                 if (Time.time - startTestTime >= testTimeDuration && !drivenByLastDatum && haveResultData && drivingEventByLastDatum != null)
                 {
                     DriveEventWithString(drivingEventByLastDatum, "当前为测试模式，当你看到这个文本，说明你当前配置没问题，正确填入虫洞的URL、apiKey、Model便可正常输出，或者发布到SpacePlayer中进行运行", out drivenByLastDatum);

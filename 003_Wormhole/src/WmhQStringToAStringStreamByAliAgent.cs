@@ -114,6 +114,9 @@ namespace Wormhole
             }
 
 
+            // A real request ends test mode and starts without its text.
+            isTestMode = false;
+            result = "";
             OnStartTransData();
             // session_id is reused from the previous reply; empty ids are left out of the request.
             string jsonContent = JsonUtility.ToJson(new KeyInAliAgent(content, session_id, memory_id, true));
@@ -159,6 +162,12 @@ namespace Wormhole
                     break;
                 }
 
+                if (request.result == UnityWebRequest.Result.ConnectionError || request.result == UnityWebRequest.Result.ProtocolError)
+                {
+                    Debug.LogError(request.error);
+                    break;
+                }
+
                 if (request.downloadHandler.isDone)
                 {
                     if (!drivenByLastDatum && haveResultData && drivingEventByLastDatum != null)
@@ -177,7 +186,8 @@ namespace Wormhole
         /// <summary>
         /// Blocks are split on the "\n\nid:" separator. The first block keeps its "id:" prefix and
         /// counts as packet 1; later ones begin with the bare number. Only the packet equal to
-        /// focusPartID is used, so re-parsing the whole buffer never repeats text.
+        /// focusPartID is used, so re-parsing the whole buffer never repeats text; the last block is
+        /// used only once a line follows its data line, so a packet still arriving is read whole later.
         /// </summary>
         bool HandleStreamingResponse(string response)
         {
@@ -205,7 +215,7 @@ namespace Wormhole
                             continue;
                         }
                     }
-                    if (packId == focusPartID)
+                    if (packId == focusPartID && (part != parts[parts.Length - 1] || block.Length > 4))
                     {
                         focusPartID++;
                         string output = block[3];
@@ -257,8 +267,10 @@ namespace Wormhole
             if (isTestMode)
             {
                 string testResultInput = "当前为测试模式，当你看到这个文本，说明你当前配置没问题，正确填入虫洞的URL、apiKey、Model便可正常输出，或者发布到SpacePlayer中进行运行";
-                resultPart += testResultInput.Substring(0, Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testResultInput.Length));
-                result += testResultInput.Substring(0, Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testResultInput.Length));
+                // result is a growing prefix of the text; resultPart gets the characters added since
+                // the last frame.
+                resultPart += testResultInput.Substring(result.Length, Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testResultInput.Length) - result.Length);
+                result = testResultInput.Substring(0, Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testResultInput.Length));
                 if (Time.time - startTestTime >= testTimeDuration && !drivenByLastDatum && haveResultData && drivingEventByLastDatum != null)
                 {
                     DriveEventWithString(drivingEventByLastDatum, "当前为测试模式，当你看到这个文本，说明你当前配置没问题，正确填入虫洞的URL、apiKey、Model便可正常输出，或者发布到SpacePlayer中进行运行", out drivenByLastDatum);
