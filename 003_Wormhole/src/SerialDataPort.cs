@@ -168,7 +168,7 @@ namespace Wormhole
                     }
 
                     if(eolIndex!=-1)
-                        bytesList.RemoveRange(0, eolIndex);
+                        lock (bytesList) bytesList.RemoveRange(0, eolIndex);
                 }
 
                 // serialPort is dereferenced without a null check, so it must have been built
@@ -183,7 +183,7 @@ namespace Wormhole
                             byte[] byteRead = new byte[bytes];
                             serialPort.Read(byteRead, 0, bytes);
                             if (byteRead != null && byteRead.Length != 0)
-                                bytesList.AddRange(byteRead);
+                                lock (bytesList) bytesList.AddRange(byteRead);
                         }
                     }
                     catch (Exception ex)
@@ -202,12 +202,16 @@ namespace Wormhole
 
         /// <summary>
         /// Returns the whole buffer as text, not just the last line; an empty buffer gives "".
+        /// Reads under the lock the reader thread takes to change the buffer.
         /// </summary>
         internal string GetLatestString()
         {
-            if (bytesList.Count > 0)
+            lock (bytesList)
             {
-                return ConvertBytesToString(bytesList);
+                if (bytesList.Count > 0)
+                {
+                    return ConvertBytesToString(bytesList);
+                }
             }
             return "";
         }
