@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using UnityEditor.Events;
 using UnityEngine;
 using Wormhole;
 using Xunit;
@@ -93,5 +94,10 @@ public class WormholeSourceTests : SceneTest
         total.SendMessage("StartTransData");
         EngineLoop.Frame();
         Assert.InRange((float)tf.got.Last(), 0f, 0.25f);
+        UnityEventTools.AddVoidPersistentListener(total.drivingEventByTotalIntSeconds, total.EndTransData);
+        EngineLoop.Frame();
+        count = tf.got.Count;
+        EngineLoop.Frame();
+        Assert.Equal(count, tf.got.Count);
     }
 }

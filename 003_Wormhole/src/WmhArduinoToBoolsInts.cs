@@ -336,7 +336,7 @@ namespace Wormhole
                         {
 
                             // 按间隔率赋值
-                            DriveEventWithInt(drivingEventByInts[i], resultInts[i], out transferring);
+                            DriveEventWithInt(drivingEventByInts[i], resultInts[i], out _);
 
                         }
 

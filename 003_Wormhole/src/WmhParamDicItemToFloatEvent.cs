@@ -52,7 +52,7 @@ namespace Wormhole
             // ParamDictionary that disappears later is not checked here.
             if (autoUpdate)
             {
-                DriveEventWithFloat(drivingEventByFloatOut,ParamDictionary.Instance.GetFloatParam(targetParamKey),out transferring);
+                DriveEventWithFloat(drivingEventByFloatOut,ParamDictionary.Instance.GetFloatParam(targetParamKey),out _);
             }
         }
     }

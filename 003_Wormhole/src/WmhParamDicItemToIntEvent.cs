@@ -52,7 +52,7 @@ namespace Wormhole
             // instance still exists.
             if (autoUpdate)
             {
-                DriveEventWithInt(drivingEventByIntOut,ParamDictionary.Instance.GetIntParam(targetParamKey),out transferring);
+                DriveEventWithInt(drivingEventByIntOut,ParamDictionary.Instance.GetIntParam(targetParamKey),out _);
             }
         }
     }

@@ -52,7 +52,7 @@ namespace Wormhole
             // for ParamDictionary again.
             if (autoUpdate)
             {
-                DriveEventWithString(drivingEventByStringOut,ParamDictionary.Instance.GetStringParam(targetParamKey),out transferring);
+                DriveEventWithString(drivingEventByStringOut,ParamDictionary.Instance.GetStringParam(targetParamKey),out _);
             }
         }
     }

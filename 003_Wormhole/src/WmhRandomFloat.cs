@@ -82,12 +82,12 @@ namespace Wormhole
                 if (Mathf.Approximately(interval, 0))
                 {
                     value = Random.Range(minValueInclusive, maxValueInclusive);
-                    DriveEventWithFloat(drivingEventAlways, value, out transferring);
+                    DriveEventWithFloat(drivingEventAlways, value, out _);
                 }
                 else if (interval > 0 && Time.time - preTime > interval)
                 {
                     value = Random.Range(minValueInclusive, maxValueInclusive);
-                    DriveEventWithFloat(drivingEventAlways, value, out transferring);
+                    DriveEventWithFloat(drivingEventAlways, value, out _);
                     preTime = Time.time;
                 }
             }

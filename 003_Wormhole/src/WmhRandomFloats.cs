@@ -125,7 +125,7 @@ namespace Wormhole
                     if (drivingEventAlways != null)
                     {
 
-                        DriveEventWithString(drivingEventAlways, result, out transferring);
+                        DriveEventWithString(drivingEventAlways, result, out _);
                     }
                 }
                 else
@@ -149,7 +149,7 @@ namespace Wormhole
                         if (drivingEventAlways != null)
                         {
 
-                            DriveEventWithString(drivingEventAlways, result, out transferring);
+                            DriveEventWithString(drivingEventAlways, result, out _);
                         }
                         // Resets from the current time rather than adding interval, so frame
                         // lateness builds up and is never caught back.

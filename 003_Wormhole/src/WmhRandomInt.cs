@@ -67,7 +67,7 @@ namespace Wormhole
                     if (drivingEventAlways != null)
                     {
 
-                        DriveEventWithInt(drivingEventAlways, value, out transferring);
+                        DriveEventWithInt(drivingEventAlways, value, out _);
                     }
                 }
                 else
@@ -79,7 +79,7 @@ namespace Wormhole
                         if (drivingEventAlways != null)
                         {
 
-                            DriveEventWithInt(drivingEventAlways, value, out transferring);
+                            DriveEventWithInt(drivingEventAlways, value, out _);
                         }
                         preTime = Time.time;
                     }

@@ -113,7 +113,7 @@ namespace Wormhole
                     if (drivingEventAlways != null)
                     {
 
-                        DriveEventWithString(drivingEventAlways, result, out transferring);
+                        DriveEventWithString(drivingEventAlways, result, out _);
                     }
                 }
                 else
@@ -135,7 +135,7 @@ namespace Wormhole
                         if (drivingEventAlways != null)
                         {
 
-                            DriveEventWithString(drivingEventAlways, result, out transferring);
+                            DriveEventWithString(drivingEventAlways, result, out _);
                         }
                         // The timer restarts from the current frame's time, so frame lateness is
                         // never caught back.

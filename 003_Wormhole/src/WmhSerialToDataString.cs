@@ -136,9 +136,9 @@ namespace Wormhole
                 {
                     if (resultDataString != null && drivingEventByDataString != null)
                     {
-                        // The out argument writes transferring, so the event call can stop the
-                        // read loop.
-                        DriveEventWithString(drivingEventByDataString, resultDataString, out transferring);
+                        // The driven flag is discarded, so a listener's EndTransData stops the
+                        // read loop and is not undone here.
+                        DriveEventWithString(drivingEventByDataString, resultDataString, out _);
                     }
                     else
                     {
@@ -149,7 +149,7 @@ namespace Wormhole
                 {
                     if (resultDataString != null && drivingEventByDataString != null)
                     {
-                        DriveEventWithString(drivingEventByDataString, resultDataString, out transferring);
+                        DriveEventWithString(drivingEventByDataString, resultDataString, out _);
                     }
                     else
                     {

@@ -57,27 +57,27 @@ namespace Wormhole
             // sent in one update can belong to different times.
             if (drivingEventByHour!=null)
             {
-                DriveEventWithInt(drivingEventByHour,DateTime.Now.Hour,out transferring);
+                DriveEventWithInt(drivingEventByHour,DateTime.Now.Hour,out _);
             }
             if (drivingEventByMinute!=null)
             {
-                DriveEventWithInt(drivingEventByMinute,DateTime.Now.Minute,out transferring);
+                DriveEventWithInt(drivingEventByMinute,DateTime.Now.Minute,out _);
             }
             if (drivingEventBySecond!=null)
             {
-                DriveEventWithInt(drivingEventBySecond,DateTime.Now.Second,out transferring);
+                DriveEventWithInt(drivingEventBySecond,DateTime.Now.Second,out _);
             }
             if (drivingEventByHourFloat!=null)
             {
-                DriveEventWithFloat(drivingEventByHourFloat,DateTime.Now.Hour,out transferring);
+                DriveEventWithFloat(drivingEventByHourFloat,DateTime.Now.Hour,out _);
             }
             if (drivingEventByMinuteFloat!=null)
             {
-                DriveEventWithFloat(drivingEventByMinuteFloat,DateTime.Now.Minute,out transferring);
+                DriveEventWithFloat(drivingEventByMinuteFloat,DateTime.Now.Minute,out _);
             }
             if (drivingEventBySecondFloat!=null)
             {
-                DriveEventWithFloat(drivingEventBySecondFloat,DateTime.Now.Second,out transferring);
+                DriveEventWithFloat(drivingEventBySecondFloat,DateTime.Now.Second,out _);
             }
         }
     }

@@ -47,12 +47,12 @@ namespace Wormhole
             value = Time.time - startTime;
             if (drivingEventByTotalFloatSeconds!=null)
             {
-                DriveEventWithFloat(drivingEventByTotalFloatSeconds,value,out transferring);
+                DriveEventWithFloat(drivingEventByTotalFloatSeconds,value,out _);
             }
             if (drivingEventByTotalIntSeconds!=null)
             {
                 // The cast truncates toward zero: 12.9 s is sent as 12.
-                DriveEventWithInt(drivingEventByTotalIntSeconds,(int)value,out transferring);
+                DriveEventWithInt(drivingEventByTotalIntSeconds,(int)value,out _);
             }
         }
 
