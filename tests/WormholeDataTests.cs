@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using UnityEditor.Events;
 using UnityEngine;
@@ -34,6 +35,11 @@ public class WormholeDataTests : SceneTest
         Assert.Equal(new object[] { 1, 2 }, ints.got);
         Assert.Equal(new object[] { 1.5f }, floats.got);
         Assert.Equal(new object[] { "a", "b" }, strings.got);
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { w.SendMessage("StartTransData", "F:2.25"); }
+        finally { CultureInfo.CurrentCulture = culture; }
+        Assert.Equal(2.25f, floats.got.Last());
     }
 
     [Theory]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -156,10 +157,9 @@ namespace Wormhole
                             for (int j = 0, floatLength = floatString.Length; j < floatLength; j++)
                             {
                                 float temp = 0;
-                                // float.TryParse uses the current culture, so the decimal
-                                // separator depends on the machine's locale; failures add 0 to
-                                // keep positions.
-                                if (!float.TryParse(floatString[j].Trim(), out temp))
+                                // Parsed with the invariant culture, so "1.5" reads the same on
+                                // every machine's locale; failures add 0 to keep positions.
+                                if (!float.TryParse(floatString[j].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out temp))
                                 {
                                     Debug.Log("第" + i + "个串口字符段的第" + j + "个数据解析为小数失败");
                                 }
