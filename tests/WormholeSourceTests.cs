@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using UnityEditor.Events;
 using UnityEngine;
@@ -8,7 +9,7 @@ using Xunit;
 /// <summary>Random and clock sources, driven by the frame loop.</summary>
 public class WormholeSourceTests : SceneTest
 {
-    static float[] Numbers(object s) => ((string)s).Split(',').Select(float.Parse).ToArray();
+    static float[] Numbers(object s) => ((string)s).Split(',').Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
 
     [Fact]
     public void RandomSourcesGiveAFirstValueThenOneEachFrameUntilEnded()
@@ -31,10 +32,16 @@ public class WormholeSourceTests : SceneTest
         Probe is1 = Probe.On(ints.drivingEventByFirst, "OnString"), isN = Probe.On(ints.drivingEventAlways, "OnString");
         var sources = new WormHoleBase[] { f, fs, i, ints };
         EngineLoop.Frame();
-        foreach (WormHoleBase s in sources) s.SendMessage("StartTransData");
-        for (int k = 0; k < 3; k++) EngineLoop.Frame();
-        foreach (WormHoleBase s in sources) s.SendMessage("EndTransData");
-        EngineLoop.Frame();
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            foreach (WormHoleBase s in sources) s.SendMessage("StartTransData");
+            for (int k = 0; k < 3; k++) EngineLoop.Frame();
+            foreach (WormHoleBase s in sources) s.SendMessage("EndTransData");
+            EngineLoop.Frame();
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
         Assert.Equal(new[] { 1, 3, 1, 3, 1, 3, 1, 3 }, new[] { f1, fN, fs1, fsN, i1, iN, is1, isN }.Select(p => p.got.Count));
         Assert.All(f1.got.Concat(fN.got), v => Assert.InRange((float)v, 2f, 3f));
         Assert.All(fs1.got.Concat(fsN.got).Select(Numbers), v => { Assert.Equal(3, v.Length); Assert.All(v, x => Assert.InRange(x, -1f, 1f)); });

@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.Events;
 namespace Wormhole
@@ -74,9 +75,9 @@ namespace Wormhole
                 // UnityEngine.Random.Range for floats includes both ends, so 0 and 1 can both
                 // appear with the default range.
                 value[i] = UnityEngine.Random.Range(minValueInclusive, maxValueInclusive);
-                // ToString uses the current culture, so on a comma-decimal locale each value
-                // itself contains commas and the list cannot be split back reliably.
-                result += value[i].ToString() + ",";
+                // Written with the invariant culture, so no value contains a comma of its own and
+                // the list splits back on any locale.
+                result += value[i].ToString(CultureInfo.InvariantCulture) + ",";
             }
             //如果最后一位是逗号那么去掉
             if (result.EndsWith(','))
@@ -115,7 +116,7 @@ namespace Wormhole
                     for (int i = 0; i < resultFloatsCount; i++)
                     {
                         value[i] = UnityEngine.Random.Range(minValueInclusive, maxValueInclusive);
-                        result += value[i].ToString() + ",";
+                        result += value[i].ToString(CultureInfo.InvariantCulture) + ",";
                     }
                     //如果最后一位是逗号那么去掉
                     if (result.EndsWith(','))
@@ -139,7 +140,7 @@ namespace Wormhole
                         for (int i = 0; i < resultFloatsCount; i++)
                         {
                             value[i] = UnityEngine.Random.Range(minValueInclusive, maxValueInclusive);
-                            result += value[i].ToString() + ",";
+                            result += value[i].ToString(CultureInfo.InvariantCulture) + ",";
                         }
                         //如果最后一位是逗号那么去掉
                         if (result.EndsWith(','))
