@@ -34,6 +34,11 @@ public class WebCameraTests : SceneTest
         Assert.False(port.IsOpen);
         Assert.Null(port.resultTex2D);
         Assert.Null(port.DeviceName);
+        string[] names = WebCamTexture.deviceNames;
+        WebCamTexture.deviceNames = new[] { names[0], "Second Camera" };
+        try { port.InitializePort(1, mirror); port.OpenPort(true); }
+        finally { WebCamTexture.deviceNames = names; }
+        Assert.Equal("Second Camera", port.webCamTexture.deviceName);
     }
 
     [Fact]

@@ -222,9 +222,10 @@ namespace Wormhole
         internal void OpenPort(bool _needTex2D = false)
         {
             Debug.Log("OpenPort1");
-            // A new default-device texture replaces the one DeviceName chose, so the selected
-            // device is not used here.
-            webCamTexture = new WebCamTexture();
+            // Plays the texture DeviceName built for the selected device; without one, the
+            // default device's.
+            if (webCamTexture == null)
+                webCamTexture = new WebCamTexture();
             Debug.Log("OpenPort3");
             webCamTexture.Play();
             Debug.Log("OpenPort4");
