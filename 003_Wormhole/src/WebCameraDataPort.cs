@@ -238,8 +238,8 @@ namespace Wormhole
             toTex2D = _needTex2D;
             Debug.Log("OpenPort6");
 
-            // Sized from the texture right after Play; if Unity still reports a placeholder size,
-            // GetPixels later won't match these textures.
+            // Sized from the texture right after Play, which may still be a placeholder size;
+            // UpdateWebCamTextureToTexture2D rebuilds them once the camera's frames differ.
             resultTex2D = new Texture2D(webCamTexture.width, webCamTexture.height, TextureFormat.ARGB32, false);
             Debug.Log("OpenPort7");
             oriTex2D = new Texture2D(webCamTexture.width, webCamTexture.height);
@@ -319,7 +319,13 @@ namespace Wormhole
             if (resultTex2D == null)
                 return;
 
-            // Assumes the texture size still matches oriTex2D; otherwise SetPixels fails.
+            // Before its first frame the camera reports a placeholder size, so the textures are
+            // rebuilt to the frame's size whenever the two differ.
+            if (oriTex2D.width != webCamTexture.width || oriTex2D.height != webCamTexture.height)
+            {
+                resultTex2D = new Texture2D(webCamTexture.width, webCamTexture.height, TextureFormat.ARGB32, false);
+                oriTex2D = new Texture2D(webCamTexture.width, webCamTexture.height);
+            }
             oriTex2D.SetPixels(webCamTexture.GetPixels());
             oriTex2D.Apply(false);
 

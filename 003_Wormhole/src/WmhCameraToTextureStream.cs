@@ -73,11 +73,15 @@ namespace Wormhole
         }
 
         /// <summary>
-        /// Marks data as available at once and fires the first-datum event with whatever texture
-        /// the port currently holds, which can still be null if no frame has been copied yet.
+        /// Waits for the camera's first frame, which the port's Update copies, then marks data as
+        /// available and fires the first-datum event with that frame's texture.
         /// </summary>
         IEnumerator CaptureTextureFromCam()
         {
+            while (!dataPort.webCamTexture.didUpdateThisFrame)
+            {
+                yield return 0;
+            }
             haveResultData = true;
 
             if (!drivenByFirstDatum && haveResultData && drivingEventByFirstDatum != null)

@@ -12,7 +12,8 @@ namespace UnityEngine
 
     /// <summary>
     /// A camera that plays the image file named by imageFile (or the WEBCAM_IMAGE environment
-    /// variable), or without one a test pattern whose blue part changes with each frame.
+    /// variable), or without one a test pattern whose blue part changes with each frame. As in
+    /// Unity, it reports a 16 x 16 placeholder until its first frame, in the frame after Play.
     /// </summary>
     public class WebCamTexture : Texture
     {
@@ -22,10 +23,14 @@ namespace UnityEngine
         public static string imageFile = Environment.GetEnvironmentVariable("WEBCAM_IMAGE");
 
         Color[] image;
+        int played = int.MaxValue;
 
         public static WebCamDevice[] devices => Array.ConvertAll(deviceNames, n => new WebCamDevice { name = n });
         public string deviceName { get; }
         public bool isPlaying { get; private set; }
+        public bool didUpdateThisFrame => isPlaying && Time.frameCount > played;
+        public override int width => didUpdateThisFrame ? base.width : 16;
+        public override int height => didUpdateThisFrame ? base.height : 16;
 
         public WebCamTexture() : this(deviceNames.Length > 0 ? deviceNames[0] : "") { }
         public WebCamTexture(string deviceName)
@@ -47,13 +52,14 @@ namespace UnityEngine
             else if (File.Exists(imageFile) && t.LoadImage(File.ReadAllBytes(imageFile))) { image = t.GetPixels(); width = t.width; height = t.height; }
             else { Debug.LogError("Cannot read camera image " + imageFile); return; }
             isPlaying = true;
+            played = Time.frameCount;
         }
 
         public void Stop() => isPlaying = false;
 
         public Color[] GetPixels()
         {
-            if (image != null) return (Color[])image.Clone();
+            if (image != null && didUpdateThisFrame) return (Color[])image.Clone();
             var pixels = new Color[width * height];
             for (int y = 0; y < height; y++)
                 for (int x = 0; x < width; x++)
