@@ -71,6 +71,9 @@ public abstract class SerialTest : SceneTest
         return false;
     }
 
+    /// <summary>The pty's settings as `stty -a` shows them.</summary>
+    protected string Stty() => Process.Start(new ProcessStartInfo("stty", $"-F {port} -a") { RedirectStandardOutput = true }).StandardOutput.ReadToEnd();
+
     /// <summary>A start event with the persistent calls SetCOM(port), SetBaute(9600) and StartTransData, as a scene wires them.</summary>
     protected UnityEvent Starter(UnityAction<string> setCom, UnityAction<int> setBaute, UnityAction start)
     {
@@ -89,9 +92,10 @@ public class SerialDataPortTests : SerialTest
     {
         var p = Make<SerialDataPort>();
         EngineLoop.Frame();
-        p.InitializePort(port, 9600);
+        p.InitializePort(port, 9600, Parity.None, 8, StopBits.Two);
         p.OpenPort();
         Assert.True(p.IsOpen);
+        Assert.Contains(" cstopb", Stty());
         device.Write("T=21.5\r\n");
         Assert.True(EngineLoop.RunUntil(() => p.GetLatestString() == "T=21.5", 3));
         p.SendData(Encoding.ASCII.GetBytes("scan\n"));
@@ -227,11 +231,12 @@ public class SerialSettingsPortTests : SerialTest
     public void OpensWithTheSettingsAndCloses(bool http)
     {
         DataPortBase p;
-        if (http) { var h = Make<HTTPDataPort>(); h.InitializePort(port, 4800); p = h; }
-        else { var b = Make<BlueteethDataPort>(); b.InitializePort(port, 4800); p = b; }
+        if (http) { var h = Make<HTTPDataPort>(); h.InitializePort(port, 4800, Parity.None, 8, StopBits.Two); p = h; }
+        else { var b = Make<BlueteethDataPort>(); b.InitializePort(port, 4800, Parity.None, 8, StopBits.Two); p = b; }
         Assert.True(Held() && p.IsOpen);
-        string stty = Process.Start(new ProcessStartInfo("stty", $"-F {port} -a") { RedirectStandardOutput = true }).StandardOutput.ReadToEnd();
+        string stty = Stty();
         Assert.Contains("speed 4800 baud", stty);
+        Assert.Contains(" cstopb", stty);
         p.ClosePort();
         Assert.False(Held() || p.IsOpen);
     }

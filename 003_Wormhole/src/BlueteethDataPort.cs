@@ -78,8 +78,7 @@ namespace Wormhole
         {
             try
             {
-                // The stopBits argument is ignored; One is always used.
-                serialPort = new SerialPort(portName, baudRate, parity, dataBits, StopBits.One);
+                serialPort = new SerialPort(portName, baudRate, parity, dataBits, stopBits);
                 serialPort.Handshake = Handshake.None;
                 // 1024 bytes as the driver receive buffer.
                 serialPort.ReadBufferSize = 1024;//把端口的缓冲区放到1K 

@@ -78,8 +78,8 @@ namespace Wormhole
         {
             try
             {
-                // Built on a SerialPort; the stopBits argument is ignored and One is always used.
-                serialPort = new SerialPort(portName, baudRate, parity, dataBits, StopBits.One);
+                // Built on a SerialPort with the given settings.
+                serialPort = new SerialPort(portName, baudRate, parity, dataBits, stopBits);
                 serialPort.Handshake = Handshake.None;
                 // 1024 bytes as the driver receive buffer.
                 serialPort.ReadBufferSize = 1024;//把端口的缓冲区放到1K 

@@ -91,9 +91,8 @@ namespace Wormhole
             try
             {
                 portName = _portName;
-                // Only builds the port; the stopBits argument is ignored and One is used. OpenPort
-                // does the opening.
-                serialPort = new SerialPort(_portName, baudRate, parity, dataBits, StopBits.One)
+                // Only builds the port; OpenPort does the opening.
+                serialPort = new SerialPort(_portName, baudRate, parity, dataBits, stopBits)
                 {
                     Handshake = Handshake.None,
                     ReadBufferSize = 4096,//把端口的缓冲区放到4K 
