@@ -226,9 +226,11 @@ public class ArduinoToBoolsIntsTests : SerialTest
 public class SerialSettingsPortTests : SerialTest
 {
     [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void OpensWithTheSettingsAndCloses(bool http)
+    [InlineData(true, false)]
+    [InlineData(false, false)]
+    [InlineData(true, true)]
+    [InlineData(false, true)]
+    public void OpensWithTheSettingsAndCloses(bool http, bool destroy)
     {
         DataPortBase p;
         if (http) { var h = Make<HTTPDataPort>(); h.InitializePort(port, 4800, Parity.None, 8, StopBits.Two); p = h; }
@@ -237,7 +239,8 @@ public class SerialSettingsPortTests : SerialTest
         string stty = Stty();
         Assert.Contains("speed 4800 baud", stty);
         Assert.Contains(" cstopb", stty);
-        p.ClosePort();
+        if (destroy) { UnityEngine.Object.Destroy(p); EngineLoop.Frame(); }
+        else p.ClosePort();
         Assert.False(Held() || p.IsOpen);
     }
 }

@@ -107,5 +107,13 @@ namespace Wormhole
         {
             serialPort?.Close();
         }
+
+        /// <summary>
+        /// 销毁时关闭串口，释放设备
+        /// </summary>
+        private void OnDestroy()
+        {
+            ClosePort();
+        }
     }
 }
