@@ -53,31 +53,32 @@ namespace Wormhole
         {
             base.OnUpdateDrivingEvent();
 
-            // Each value reads DateTime.Now again, so across a second or hour boundary the values
-            // sent in one update can belong to different times.
+            // One reading of the clock for all values, so those sent in one update belong to the
+            // same time.
+            DateTime now = DateTime.Now;
             if (drivingEventByHour!=null)
             {
-                DriveEventWithInt(drivingEventByHour,DateTime.Now.Hour,out _);
+                DriveEventWithInt(drivingEventByHour,now.Hour,out _);
             }
             if (drivingEventByMinute!=null)
             {
-                DriveEventWithInt(drivingEventByMinute,DateTime.Now.Minute,out _);
+                DriveEventWithInt(drivingEventByMinute,now.Minute,out _);
             }
             if (drivingEventBySecond!=null)
             {
-                DriveEventWithInt(drivingEventBySecond,DateTime.Now.Second,out _);
+                DriveEventWithInt(drivingEventBySecond,now.Second,out _);
             }
             if (drivingEventByHourFloat!=null)
             {
-                DriveEventWithFloat(drivingEventByHourFloat,DateTime.Now.Hour,out _);
+                DriveEventWithFloat(drivingEventByHourFloat,now.Hour,out _);
             }
             if (drivingEventByMinuteFloat!=null)
             {
-                DriveEventWithFloat(drivingEventByMinuteFloat,DateTime.Now.Minute,out _);
+                DriveEventWithFloat(drivingEventByMinuteFloat,now.Minute,out _);
             }
             if (drivingEventBySecondFloat!=null)
             {
-                DriveEventWithFloat(drivingEventBySecondFloat,DateTime.Now.Second,out _);
+                DriveEventWithFloat(drivingEventBySecondFloat,now.Second,out _);
             }
         }
     }
