@@ -106,8 +106,9 @@ namespace Wormhole
         /// </summary>
         public virtual void DeleteTargetFile()
         {
-            // With the initial empty targetFileFullPath, FileInfo throws an ArgumentException
-            // before any file has been set.
+            // Before any file has been set the path is empty, and there is nothing to delete.
+            if (string.IsNullOrEmpty(targetFileFullPath))
+                return;
             System.IO.FileInfo fileInfo = new System.IO.FileInfo(targetFileFullPath);
             if (fileInfo.Exists)
             {
