@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using UnityEditor.Events;
 using UnityEngine;
 using Wormhole;
 using Xunit;
@@ -7,7 +9,7 @@ using Xunit;
 /// <summary>Random and clock sources, driven by the frame loop.</summary>
 public class WormholeSourceTests : SceneTest
 {
-    static float[] Numbers(object s) => ((string)s).Split(',').Select(float.Parse).ToArray();
+    static float[] Numbers(object s) => ((string)s).Split(',').Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
 
     [Fact]
     public void RandomSourcesGiveAFirstValueThenOneEachFrameUntilEnded()
@@ -30,10 +32,16 @@ public class WormholeSourceTests : SceneTest
         Probe is1 = Probe.On(ints.drivingEventByFirst, "OnString"), isN = Probe.On(ints.drivingEventAlways, "OnString");
         var sources = new WormHoleBase[] { f, fs, i, ints };
         EngineLoop.Frame();
-        foreach (WormHoleBase s in sources) s.SendMessage("StartTransData");
-        for (int k = 0; k < 3; k++) EngineLoop.Frame();
-        foreach (WormHoleBase s in sources) s.SendMessage("EndTransData");
-        EngineLoop.Frame();
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            foreach (WormHoleBase s in sources) s.SendMessage("StartTransData");
+            for (int k = 0; k < 3; k++) EngineLoop.Frame();
+            foreach (WormHoleBase s in sources) s.SendMessage("EndTransData");
+            EngineLoop.Frame();
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
         Assert.Equal(new[] { 1, 3, 1, 3, 1, 3, 1, 3 }, new[] { f1, fN, fs1, fsN, i1, iN, is1, isN }.Select(p => p.got.Count));
         Assert.All(f1.got.Concat(fN.got), v => Assert.InRange((float)v, 2f, 3f));
         Assert.All(fs1.got.Concat(fsN.got).Select(Numbers), v => { Assert.Equal(3, v.Length); Assert.All(v, x => Assert.InRange(x, -1f, 1f)); });
@@ -93,5 +101,10 @@ public class WormholeSourceTests : SceneTest
         total.SendMessage("StartTransData");
         EngineLoop.Frame();
         Assert.InRange((float)tf.got.Last(), 0f, 0.25f);
+        UnityEventTools.AddVoidPersistentListener(total.drivingEventByTotalIntSeconds, total.EndTransData);
+        EngineLoop.Frame();
+        count = tf.got.Count;
+        EngineLoop.Frame();
+        Assert.Equal(count, tf.got.Count);
     }
 }

@@ -91,9 +91,8 @@ namespace Wormhole
             try
             {
                 portName = _portName;
-                // Only builds the port; the stopBits argument is ignored and One is used. OpenPort
-                // does the opening.
-                serialPort = new SerialPort(_portName, baudRate, parity, dataBits, StopBits.One)
+                // Only builds the port; OpenPort does the opening.
+                serialPort = new SerialPort(_portName, baudRate, parity, dataBits, stopBits)
                 {
                     Handshake = Handshake.None,
                     ReadBufferSize = 4096,//把端口的缓冲区放到4K 
@@ -168,7 +167,7 @@ namespace Wormhole
                     }
 
                     if(eolIndex!=-1)
-                        bytesList.RemoveRange(0, eolIndex);
+                        lock (bytesList) bytesList.RemoveRange(0, eolIndex);
                 }
 
                 // serialPort is dereferenced without a null check, so it must have been built
@@ -183,7 +182,7 @@ namespace Wormhole
                             byte[] byteRead = new byte[bytes];
                             serialPort.Read(byteRead, 0, bytes);
                             if (byteRead != null && byteRead.Length != 0)
-                                bytesList.AddRange(byteRead);
+                                lock (bytesList) bytesList.AddRange(byteRead);
                         }
                     }
                     catch (Exception ex)
@@ -202,12 +201,16 @@ namespace Wormhole
 
         /// <summary>
         /// Returns the whole buffer as text, not just the last line; an empty buffer gives "".
+        /// Reads under the lock the reader thread takes to change the buffer.
         /// </summary>
         internal string GetLatestString()
         {
-            if (bytesList.Count > 0)
+            lock (bytesList)
             {
-                return ConvertBytesToString(bytesList);
+                if (bytesList.Count > 0)
+                {
+                    return ConvertBytesToString(bytesList);
+                }
             }
             return "";
         }
