@@ -117,7 +117,10 @@ public class DisplayTransformTests : SceneTest
         for (int i = 0; i < 3; i++) Near(part == "Position" ? Vector3.zero : Vector3.one, Read(row.transform.GetChild(i), part));
     }
 
-    /// <summary>A bad entry counts as 0; Reset leaves children that came after Start as they are.</summary>
+    /// <summary>
+    /// A dot decimal reads the same on a comma-decimal locale and a bad entry counts as 0; Reset
+    /// leaves children that came after Start as they are.
+    /// </summary>
     [Theory]
     [InlineData("Position")]
     [InlineData("Scale")]
@@ -128,9 +131,12 @@ public class DisplayTransformTests : SceneTest
         EngineLoop.Frame();
         for (int i = 0; i < 2; i++) Make<Transform>("c" + i, row.transform);
 
-        disp.SendMessage("Show", "4,x");
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { disp.SendMessage("Show", "4.5,x"); }
+        finally { CultureInfo.CurrentCulture = culture; }
         disp.Reset();
-        Assert.Equal(4, Read(row.transform.GetChild(0), part).x);
+        Assert.Equal(4.5f, Read(row.transform.GetChild(0), part).x);
         Assert.Equal(0, Read(row.transform.GetChild(1), part).x);
     }
 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 namespace Wormhole
@@ -37,13 +38,14 @@ namespace Wormhole
             OnStartShow();
 
 
-            // An empty or non-numeric entry becomes 0, as in the scale and colour arrays.
+            // An empty or non-numeric entry becomes 0, as in the scale and colour arrays; a decimal is
+            // read with a dot on any locale, as the list itself is split on commas.
             string[] strs = value.Split(',', '，');
 
             float[] fs = new float[strs.Length];
             for (int i=0,count = strs.Length;i<count;i++)
             {
-                float.TryParse(strs[i], out fs[i]);
+                float.TryParse(strs[i], NumberStyles.Float, CultureInfo.InvariantCulture, out fs[i]);
                 fs[i] = fs[i] * scaleRatio;
             }
 

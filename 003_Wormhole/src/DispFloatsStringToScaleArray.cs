@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 namespace Wormhole
@@ -41,7 +42,7 @@ namespace Wormhole
             {
                 try
                 {
-                    if (!float.TryParse(strs[i], out fs[i]))
+                    if (!float.TryParse(strs[i], NumberStyles.Float, CultureInfo.InvariantCulture, out fs[i]))
                     {
                         fs[i] = 0;
                     }
