@@ -287,13 +287,13 @@ namespace Wormhole
             }
             else
             {
-                // drivenByLastDatum is not involved; the drive result is written into
-                // transferring.
-                DriveEventWithString(drivingEventAllways, result, out transferring);
+                // drivenByLastDatum is not involved; the driven flag is discarded, so a listener's
+                // EndTransData is not undone here.
+                DriveEventWithString(drivingEventAllways, result, out _);
             }
             if (!string.IsNullOrEmpty(resultPart))
             {
-                DriveEventWithString(drivingEventAllwaysByStreamStringPart, resultPart, out transferring);
+                DriveEventWithString(drivingEventAllwaysByStreamStringPart, resultPart, out _);
                 resultPart = "";
             }
         }
