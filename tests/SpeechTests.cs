@@ -78,7 +78,7 @@ public class SpeechTests : ServicesTest
         var done = new List<string>();
         byte[] started = null;
         port.StartCoroutine(port.SendText(JsonUtility.ToJson(run), done.Add));
-        port.StartCoroutine(port.ReceiveBytes(b => started = b, loop: false));
+        port.StartCoroutine(port.ReceiveBytes(b => started = b, loop: false, chunkSize: 16));
         Assert.True(EngineLoop.RunUntil(() => started != null, 5));
         Assert.Contains("\"task-started\"", Encoding.UTF8.GetString(started));
         port.StartCoroutine(port.SendBytes(new byte[3200], done.Add));
@@ -86,12 +86,39 @@ public class SpeechTests : ServicesTest
         finish.header.task_id = run.header.task_id;
         port.StartCoroutine(port.SendText(JsonUtility.ToJson(finish), done.Add));
         var texts = new List<string>();
-        port.StartCoroutine(port.ReceiveString(texts.Add));
+        port.StartCoroutine(port.ReceiveString(texts.Add, chunkSize: 16));
         Assert.True(EngineLoop.RunUntil(() => texts.Count > 0, 10));
         Assert.Contains("\"task-finished\"", Assert.Single(texts));
         Assert.Equal(3, done.Count);
+        // After ClearTask the string loop hears nothing more, not even a new task's reply.
+        port.ClearTask();
+        port.StartCoroutine(port.SendText(JsonUtility.ToJson(new RunTaskInstruction())));
+        EngineLoop.Run(1);
+        Assert.Single(texts);
         port.ClosePort();
         Assert.False(port.IsOpen);
+    }
+
+    [Fact]
+    public void PortReceivesOnTheNewestLoopOnlyAndEndsItWhenTheConnectionDrops()
+    {
+        var port = Make<WebsocketDataPort>();
+        port.InitializePort(server.Urls.First().Replace("http:", "ws:") + "/tts", new Dictionary<string, string> { ["Authorization"] = "bearer k" });
+        Assert.True(EngineLoop.RunUntil(() => port.IsOpen, 5));
+        var older = new List<byte[]>();
+        var newer = new List<byte[]>();
+        var failed = new List<string>();
+        port.StartCoroutine(port.ReceiveBytes(older.Add));
+        var run = new RunTaskInstructionForTTS();
+        run.payload.input.text = "Hello world, this is a test of speech.";
+        port.StartCoroutine(port.SendText(JsonUtility.ToJson(run)));
+        Assert.True(EngineLoop.RunUntil(() => older.Count > 0, 5));
+        port.StartCoroutine(port.ReceiveBytes(newer.Add, failed.Add));
+        Assert.True(EngineLoop.RunUntil(() => newer.Any(b => Encoding.UTF8.GetString(b).Contains("task-finished")), 10));
+        Assert.Single(older);
+        Task.Run(() => server.StopAsync(new CancellationTokenSource(100).Token)).Wait();
+        EngineLoop.Run(0.5f);
+        Assert.StartsWith("Error receiving message", Assert.Single(failed));
     }
 
     [Fact]

@@ -149,21 +149,23 @@ namespace Wormhole
             /// 中断之前的接收  
             InterruptReceive();
 
-            receiveCts = new CancellationTokenSource();
+            CancellationTokenSource cts = receiveCts = new CancellationTokenSource();
+            List<byte> pieces = new List<byte>();
 
             bool onceAtLeast = true;
-            while (loop || onceAtLeast)
+            // Like ReceiveString, this loop stops when the socket leaves the Open state.
+            while ((loop || onceAtLeast) && IsOpen)
             {
-                // InterruptReceive sets receiveCts to null, which makes an older loop stop at its
-                // next pass.
-                if (receiveCts == null)
+                // InterruptReceive, or a newer receive, replaces this loop's receiveCts, which
+                // makes it stop at its next pass.
+                if (receiveCts != cts)
                     break;
 
-                // With loop false the body runs exactly once.
+                // With loop false the body runs until one whole message is in.
                 onceAtLeast = false;
 
-                // A message longer than chunkSize arrives in pieces over several passes. Each
-                // piece goes to doneAction on its own, and EndOfMessage is not checked.
+                // A message longer than chunkSize arrives in pieces over several passes. They are
+                // gathered until EndOfMessage, and only the whole message goes to doneAction.
                 var bytes = new ArraySegment<byte>(new byte[chunkSize]);
 
                 var receiveTask = webSocket.ReceiveAsync(bytes, receiveCts.Token);
@@ -190,7 +192,13 @@ namespace Wormhole
                             data[i] = bytes.Array[bytes.Offset + i];
                         }
 
-                        doneAction?.Invoke(data);
+                        pieces.AddRange(data);
+                        onceAtLeast = !result.EndOfMessage;
+                        if (result.EndOfMessage)
+                        {
+                            doneAction?.Invoke(pieces.ToArray());
+                            pieces.Clear();
+                        }
                     }
                 }
                 else if (receiveTask.Status == TaskStatus.Faulted)
@@ -233,20 +241,20 @@ namespace Wormhole
             /// 中断之前的接收  
             InterruptReceive();
 
-            receiveCts = new CancellationTokenSource();
+            CancellationTokenSource cts = receiveCts = new CancellationTokenSource();
+            List<byte> pieces = new List<byte>();
 
             bool onceAtLeast = true;
-            // Unlike ReceiveBytes, this loop stops when the socket leaves the Open state, for
-            // example after the close handshake just below.
-            while ((loop || onceAtLeast) && webSocket.State == WebSocketState.Open)
+            // This loop stops when the socket leaves the Open state, for example after the close
+            // handshake just below, and, as ReceiveBytes, when a newer receive replaces its token.
+            while ((loop || onceAtLeast) && webSocket.State == WebSocketState.Open && receiveCts == cts)
             {
                 onceAtLeast = false;
 
                 var bytes = new ArraySegment<byte>(new byte[chunkSize]);
 
-                // This passes CancellationToken.None, so InterruptReceive cannot cancel a pending
-                // string receive. The loop only ends when the socket closes or loop is false.
-                var receiveTask = webSocket.ReceiveAsync(bytes, CancellationToken.None);
+                // InterruptReceive cancels a pending string receive through this token.
+                var receiveTask = webSocket.ReceiveAsync(bytes, cts.Token);
 
                 yield return new WaitUntil(() => receiveTask.IsCompleted);
 
@@ -260,16 +268,22 @@ namespace Wormhole
                     }
                     else
                     {
-                        // Decodes each piece separately. A multi-byte UTF-8 character split across
-                        // two receives decodes badly.
-                        string message = Encoding.UTF8.GetString(bytes.Array, bytes.Offset, result.Count);
-                        doneAction?.Invoke(message);
+                        // The pieces are decoded once the message is whole, so a multi-byte UTF-8
+                        // character split across two receives decodes intact.
+                        pieces.AddRange(bytes.Slice(0, result.Count));
+                        onceAtLeast = !result.EndOfMessage;
+                        if (result.EndOfMessage)
+                        {
+                            string message = Encoding.UTF8.GetString(pieces.ToArray());
+                            doneAction?.Invoke(message);
+                            pieces.Clear();
+                        }
                     }
                 }
                 else
                 {
                     // This branch also covers cancelled tasks, where Exception is null.
-                    failedAction?.Invoke("接收消息出错: " + receiveTask.Exception.Message);
+                    failedAction?.Invoke("接收消息出错: " + receiveTask.Exception?.Message);
                 }
             }
         }
