@@ -250,7 +250,7 @@ namespace Wormhole
             bytesList.Clear();
             floatSampleList.Clear();
             // Clearing the clip matters because HandleAudioData only starts playback while the
-            // source clip is null.
+            // clip is null.
             playingAudioSource.Stop();
             playingAudioSource.clip = null;
             clip = null;
@@ -365,7 +365,8 @@ namespace Wormhole
             if (playingAudioSource != null)
             {
                 //已有clip在播放时不再重新开始
-                if (playingAudioSource.clip == null)
+                //clip在ProcessAudioStream启动时立即赋值，AudioSource的clip要到它第一次yield之后
+                if (clip == null)
                 {
                     //第一帧数据
                     if (!drivenByFirstDatum && drivingEventByFirstDatum != null)
