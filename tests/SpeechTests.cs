@@ -319,6 +319,15 @@ public class SpeechTests : ServicesTest
         Assert.Same(tips, source.clip);
         Assert.True(source.isPlaying);
         Assert.Same(tips, Assert.Single(all.got));
+        // A reset, or a real request once the settings are in, ends the test mode.
+        tts.Reset();
+        EngineLoop.Run(0.1f);
+        tts.SetAuthInfo(Settings("/tts"));
+        tts.Initialize();
+        Assert.True(EngineLoop.RunUntil(() => ((Component)tts).GetComponent<WebsocketDataPort>().IsOpen, 5));
+        ((Component)tts).SendMessage("StartTransData", "Hello world, this is a test of speech.");
+        Assert.True(EngineLoop.RunUntil(() => all.got.Count > 1, 10));
+        Assert.IsType<AudioClip>(all.got[1]);
     }
 
     [Fact]

@@ -218,6 +218,8 @@ namespace Wormhole
                 return;
             }
 
+            // A real request ends an earlier test mode, whose Update would play and drive a null clip.
+            isTestMode = false;
             if (dataPort != null)
             {
                 if (!dataPort.IsOpen && !string.IsNullOrEmpty(url))
@@ -696,6 +698,7 @@ namespace Wormhole
             taskID = "";
             interupt = false; 
             hasSendFinishTask = false;
+            isTestMode = false;
         }
 
         private string CreateRunTaskInstruction(string text)
