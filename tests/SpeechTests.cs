@@ -25,11 +25,13 @@ public class SpeechTests : ServicesTest
     string Settings(string path, string more = "")
         => "{\"url\":\"" + server.Urls.First().Replace("http:", "ws:") + path + "\",\"apiKey\":\"k\",\"workspace\":\"w\",\"model\":\"m\"" + more + "}";
 
-    static T Built<T>(string json) where T : Component
+    static T Built<T>(string json) where T : Component => (T)Built(typeof(T), json);
+
+    static Component Built(Type type, string json)
     {
-        var g = new GameObject(typeof(T).Name);
+        var g = new GameObject(type.Name);
         g.SetActive(false);
-        T c = g.AddComponent<T>();
+        Component c = g.AddComponent(type);
         JsonUtility.FromJsonOverwrite(json, c);
         g.SetActive(true);
         return c;
@@ -177,6 +179,35 @@ public class SpeechTests : ServicesTest
         EngineLoop.Run(0.2f);
         Assert.False(tts.GetComponent<WebsocketDataPort>().IsOpen || tts.playingAudioSource.isPlaying);
         Assert.Empty(all.got);
+        tts.SendMessage("StartTransData", "Again.");
+        Assert.False(Logged("锁定状态"));
+    }
+
+    [Theory]
+    [InlineData(typeof(WmhMicrophoneToStringByAli), "/tts")]
+    [InlineData(typeof(WmhStringToSoundStreamByAliCosy), "/asr")]
+    public void SpeechSentToTheOtherServiceEndsOnItsTaskFailedAndIsFreeAgain(Type type, string path)
+    {
+        var c = Built(type, Settings(path));
+        Probe ended = Probe.On(((WormHoleBase)c).endingEvent, "OnVoid", "ended");
+        Assert.True(EngineLoop.RunUntil(() => c.GetComponent<WebsocketDataPort>().IsOpen, 5));
+        c.SendMessage("StartTransData", "Hello.");
+        Assert.True(EngineLoop.RunUntil(() => ended.got.Count > 0, 5));
+        Assert.False(c.GetComponent<WebsocketDataPort>().IsOpen);
+        c.SendMessage("StartTransData", "Hello.");
+        Assert.False(Logged("锁定状态"));
+    }
+
+    [Fact]
+    public void SpeechEndsAndIsFreeAgainWhenItsSocketNeverOpens()
+    {
+        var all = new[] { typeof(WmhStringToSoundByAli), typeof(WmhStringToSoundStreamByAliCosy), typeof(WmhMicrophoneToStringByAli) }.Select(t => Built(t, Settings("/nowhere"))).ToArray();
+        var ended = all.Select(c => Probe.On(((WormHoleBase)c).endingEvent, "OnVoid", "ended")).ToArray();
+        EngineLoop.Frame();
+        foreach (Component c in all) c.SendMessage("StartTransData", "Hello.");
+        Assert.True(EngineLoop.RunUntil(() => ended.All(p => p.got.Count == 1), 12));
+        foreach (Component c in all) c.SendMessage("StartTransData", "Hello.");
+        Assert.False(Logged("锁定状态"));
     }
 
     [Fact]
@@ -276,8 +307,16 @@ public class SpeechTests : ServicesTest
         asr.SendMessage("StartTransData");
         Assert.True(EngineLoop.RunUntil(() => Microphone.GetPosition(null) > 16000, 5));
         asr.SendMessage("EndTransData");
-        Assert.True(EngineLoop.RunUntil(() => saved(2), 5));
+        Assert.True(EngineLoop.RunUntil(() => saved(2) && !asr.GetComponent<WebsocketDataPort>().IsOpen, 5));
         Assert.All(wavs, w => Assert.InRange(new FileInfo(w).Length, 44 + 3200, 44 + 38400));
+        // A dropped connection ends the session too, and frees the entry.
+        asr.SendMessage("StartTransData");
+        Assert.True(EngineLoop.RunUntil(() => Microphone.GetPosition(null) > 0, 5));
+        Task.Run(() => server.StopAsync(new CancellationTokenSource(100).Token)).Wait();
+        Assert.True(EngineLoop.RunUntil(() => !Microphone.IsRecording(null), 2));
+        Assert.Equal(3, recording.got.Count);
+        asr.SendMessage("StartTransData");
+        Assert.False(Logged("锁定状态"));
     }
 
     [Fact]

@@ -246,8 +246,8 @@ namespace Wormhole
         private IEnumerator SendRunTaskInstruction()
         {
             float timeTemp = Time.time;
-            // This waits at most about 10 s for the socket. On timeout it logs and stops, but the
-            // entry stays locked until Reset is called.
+            // This waits at most about 10 s for the socket. On timeout it logs and ends the
+            // session, which resets it and frees the entry.
             while (!dataPort.IsOpen)
             {
                 Debug.Log("等待WebSocket数据站打开");
@@ -255,6 +255,7 @@ namespace Wormhole
                 if (Time.time - timeTemp > 10)
                 {
                     Debug.LogError("webSocket连接等待超时，请检查网络.");
+                    EndTransData();
                     yield break;
                 }
             }
@@ -264,7 +265,7 @@ namespace Wormhole
             {
                 Debug.Log("启动指令发送成功." + str);
                 ReceiveResult();
-            }, str => { Debug.LogError("启动指令发送失败. " + str); }));
+            }, str => { Debug.LogError("启动指令发送失败. " + str); EndTransData(); }));
         }
 
         private void ReceiveResult()
@@ -311,6 +312,13 @@ namespace Wormhole
                                     }
 
                                     Reset();
+                                    break;
+                                // A failed task ends the session: the port is closed first, so
+                                // EndTransData resets at once instead of sending finish-task.
+                                case "task-failed":
+                                    Debug.LogError("任务失败：" + message);
+                                    dataPort.ClosePort();
+                                    EndTransData();
                                     break;
                                 default:
                                     // Every other event is treated as a partial result. result is
@@ -453,6 +461,13 @@ namespace Wormhole
                     lastTimeWithSound = Time.time;
                 }
                 yield return new WaitForSeconds(0.1f);
+            }
+
+            // The loop also ends when the recording stops by itself or the socket closes; the
+            // session then ends here, as it does on silence.
+            if (transferring)
+            {
+                EndTransData();
             }
             
             // This runs after every loop exit, including when the socket closes.

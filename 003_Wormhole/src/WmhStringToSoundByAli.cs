@@ -269,14 +269,14 @@ namespace Wormhole
         IEnumerator SendRunTaskInstruction(string text)
         {
             float timeTemp = Time.time;
-            // Gives up after about 10 s, but the lock stays set, so later calls are refused until
-            // Reset.
+            // Gives up after about 10 s and ends the transfer, which frees the lock.
             while (!dataPort.IsOpen)
             {
                 yield return 0;
                 if (Time.time - timeTemp > 10f)
                 {
                     Debug.LogError("等待超时");
+                    EndTransData();
                     yield break;
                 }
             }
@@ -293,6 +293,7 @@ namespace Wormhole
             failedAction: (string str) =>
             {
                 Debug.LogError("Error sending run-task instruction: " + str);
+                EndTransData();
             }));
         }
 
@@ -331,11 +332,12 @@ namespace Wormhole
                                 ParseResult(message["payload"]);
                                 break;
                             // Every unrecognised event name, not only a failure, is handled as a
-                            // failure and resets.
+                            // failure, resets and ends the transfer.
                             default:
                                 {
                                     Debug.Log("task-failed事件：任务失败");
                                     ResetEvent();
+                                    EndTransData();
                                     break;
                                 }
                         }

@@ -276,8 +276,8 @@ namespace Wormhole
 
         IEnumerator SendRunTaskInstruction()
         {
-            // Gives the socket up to 10 seconds to open; on timeout the sender exits and the
-            // transfer is left with isTransfering still set.
+            // Gives the socket up to 10 seconds to open; on timeout the transfer is reset, so
+            // later text starts a new one.
             var timeTemp = Time.time;
             while (!dataPort.IsOpen)
             {
@@ -285,6 +285,7 @@ namespace Wormhole
                 if (Time.time - timeTemp > 10f)
                 {
                     Debug.LogError("等待超时");
+                    ResetEvent();
                     yield break;
                 }
             }
@@ -423,6 +424,7 @@ namespace Wormhole
                                             break;
                                         case "task-failed":
                                             Debug.LogError("任务失败：" + strMessage);
+                                            ResetEvent();
                                             break;
                                         default:
                                             Debug.Log($"收到未知事件 {strMessage}，暂不处理");
