@@ -199,13 +199,14 @@ public class SpeechTests : ServicesTest
     }
 
     [Fact]
-    public void SpeechEndsAndIsFreeAgainWhenItsSocketNeverOpens()
+    public void SpeechEndsAndIsFreeAgainWhenItsSocketNeverOpensOrNoAudioComes()
     {
-        var all = new[] { typeof(WmhStringToSoundByAli), typeof(WmhStringToSoundStreamByAliCosy), typeof(WmhMicrophoneToStringByAli) }.Select(t => Built(t, Settings("/nowhere"))).ToArray();
+        var all = new[] { typeof(WmhStringToSoundByAli), typeof(WmhStringToSoundStreamByAliCosy), typeof(WmhMicrophoneToStringByAli) }.Select(t => Built(t, Settings("/nowhere")))
+            .Append(Built(typeof(WmhStringToSoundStreamByAliCosy), Settings("/tts"))).ToArray();
         var ended = all.Select(c => Probe.On(((WormHoleBase)c).endingEvent, "OnVoid", "ended")).ToArray();
         EngineLoop.Frame();
-        foreach (Component c in all) c.SendMessage("StartTransData", "Hello.");
-        Assert.True(EngineLoop.RunUntil(() => ended.All(p => p.got.Count == 1), 12));
+        foreach (Component c in all) c.SendMessage("StartTransData", " ");
+        Assert.True(EngineLoop.RunUntil(() => ended.All(p => p.got.Count == 1), 15));
         foreach (Component c in all) c.SendMessage("StartTransData", "Hello.");
         Assert.False(Logged("锁定状态"));
     }

@@ -484,6 +484,12 @@ namespace Wormhole
                     Debug.Log("StartCoroutine(ProcessAudioStream())");
                     audioCoroutine = StartCoroutine(ProcessAudioStream());
                 }
+                else if (lastData)
+                {
+                    // No audio came for the text (say, only spaces): nothing will play, so the
+                    // run ends here as ProcessAudioStream would end it.
+                    ResetEvent();
+                }
             }
         }
 
