@@ -381,5 +381,15 @@ public class SpeechTests : ServicesTest
         Assert.Empty(last.got);
         Assert.True(EngineLoop.RunUntil(() => last.got.Count > 0, 1));
         Assert.StartsWith("当前为测试模式", (string)Assert.Single(last.got));
+        // A real session once the settings are in ends the test mode: its text comes when it ends.
+        Microphone.wavFile = Path.Combine(root, "heard.wav");
+        File.WriteAllBytes(Microphone.wavFile, Espeak("hello world"));
+        asr.SetAuthInfo(Settings("/asr"));
+        asr.Initialize();
+        Assert.True(EngineLoop.RunUntil(() => asr.GetComponent<WebsocketDataPort>().IsOpen, 5));
+        asr.SendMessage("StartTransData");
+        Assert.True(EngineLoop.RunUntil(() => last.got.Count > 1, 12));
+        Assert.Equal("hello world", last.got[1]);
+        Assert.False(Microphone.IsRecording(null));
     }
 }

@@ -210,6 +210,9 @@ namespace Wormhole
                 return;
             }
             
+            // A real session ends an earlier test mode, whose Update would drive the last datum
+            // with the first partial result.
+            isTestMode = false;
             // Reset closes the port after each task, so a new start has to reopen it with the
             // headers built in Initialize.
             if (dataPort != null && !dataPort.IsOpen && !string.IsNullOrEmpty(url))
