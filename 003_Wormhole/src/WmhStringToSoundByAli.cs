@@ -223,7 +223,8 @@ namespace Wormhole
                 
             }
 
-            // A real request ends an earlier test mode, whose Update would play and drive a null clip.
+            // A real request ends an earlier test mode, whose Update would play and drive a null
+            // clip.
             isTestMode = false;
             if (dataPort != null && !dataPort.IsOpen  && !string.IsNullOrEmpty(url))
             {

@@ -218,7 +218,8 @@ namespace Wormhole
                 return;
             }
 
-            // A real request ends an earlier test mode, whose Update would play and drive a null clip.
+            // A real request ends an earlier test mode, whose Update would play and drive a null
+            // clip.
             isTestMode = false;
             if (dataPort != null)
             {
