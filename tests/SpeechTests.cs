@@ -25,11 +25,13 @@ public class SpeechTests : ServicesTest
     string Settings(string path, string more = "")
         => "{\"url\":\"" + server.Urls.First().Replace("http:", "ws:") + path + "\",\"apiKey\":\"k\",\"workspace\":\"w\",\"model\":\"m\"" + more + "}";
 
-    static T Built<T>(string json) where T : Component
+    static T Built<T>(string json) where T : Component => (T)Built(typeof(T), json);
+
+    static Component Built(Type type, string json)
     {
-        var g = new GameObject(typeof(T).Name);
+        var g = new GameObject(type.Name);
         g.SetActive(false);
-        T c = g.AddComponent<T>();
+        Component c = g.AddComponent(type);
         JsonUtility.FromJsonOverwrite(json, c);
         g.SetActive(true);
         return c;
@@ -78,7 +80,7 @@ public class SpeechTests : ServicesTest
         var done = new List<string>();
         byte[] started = null;
         port.StartCoroutine(port.SendText(JsonUtility.ToJson(run), done.Add));
-        port.StartCoroutine(port.ReceiveBytes(b => started = b, loop: false));
+        port.StartCoroutine(port.ReceiveBytes(b => started = b, loop: false, chunkSize: 16));
         Assert.True(EngineLoop.RunUntil(() => started != null, 5));
         Assert.Contains("\"task-started\"", Encoding.UTF8.GetString(started));
         port.StartCoroutine(port.SendBytes(new byte[3200], done.Add));
@@ -86,12 +88,39 @@ public class SpeechTests : ServicesTest
         finish.header.task_id = run.header.task_id;
         port.StartCoroutine(port.SendText(JsonUtility.ToJson(finish), done.Add));
         var texts = new List<string>();
-        port.StartCoroutine(port.ReceiveString(texts.Add));
+        port.StartCoroutine(port.ReceiveString(texts.Add, chunkSize: 16));
         Assert.True(EngineLoop.RunUntil(() => texts.Count > 0, 10));
         Assert.Contains("\"task-finished\"", Assert.Single(texts));
         Assert.Equal(3, done.Count);
+        // After ClearTask the string loop hears nothing more, not even a new task's reply.
+        port.ClearTask();
+        port.StartCoroutine(port.SendText(JsonUtility.ToJson(new RunTaskInstruction())));
+        EngineLoop.Run(1);
+        Assert.Single(texts);
         port.ClosePort();
         Assert.False(port.IsOpen);
+    }
+
+    [Fact]
+    public void PortReceivesOnTheNewestLoopOnlyAndEndsItWhenTheConnectionDrops()
+    {
+        var port = Make<WebsocketDataPort>();
+        port.InitializePort(server.Urls.First().Replace("http:", "ws:") + "/tts", new Dictionary<string, string> { ["Authorization"] = "bearer k" });
+        Assert.True(EngineLoop.RunUntil(() => port.IsOpen, 5));
+        var older = new List<byte[]>();
+        var newer = new List<byte[]>();
+        var failed = new List<string>();
+        port.StartCoroutine(port.ReceiveBytes(older.Add));
+        var run = new RunTaskInstructionForTTS();
+        run.payload.input.text = "Hello world, this is a test of speech.";
+        port.StartCoroutine(port.SendText(JsonUtility.ToJson(run)));
+        Assert.True(EngineLoop.RunUntil(() => older.Count > 0, 5));
+        port.StartCoroutine(port.ReceiveBytes(newer.Add, failed.Add));
+        Assert.True(EngineLoop.RunUntil(() => newer.Any(b => Encoding.UTF8.GetString(b).Contains("task-finished")), 10));
+        Assert.Single(older);
+        Task.Run(() => server.StopAsync(new CancellationTokenSource(100).Token)).Wait();
+        EngineLoop.Run(0.5f);
+        Assert.StartsWith("Error receiving message", Assert.Single(failed));
     }
 
     [Fact]
@@ -150,6 +179,36 @@ public class SpeechTests : ServicesTest
         EngineLoop.Run(0.2f);
         Assert.False(tts.GetComponent<WebsocketDataPort>().IsOpen || tts.playingAudioSource.isPlaying);
         Assert.Empty(all.got);
+        tts.SendMessage("StartTransData", "Again.");
+        Assert.False(Logged("锁定状态"));
+    }
+
+    [Theory]
+    [InlineData(typeof(WmhMicrophoneToStringByAli), "/tts")]
+    [InlineData(typeof(WmhStringToSoundStreamByAliCosy), "/asr")]
+    public void SpeechSentToTheOtherServiceEndsOnItsTaskFailedAndIsFreeAgain(Type type, string path)
+    {
+        var c = Built(type, Settings(path));
+        Probe ended = Probe.On(((WormHoleBase)c).endingEvent, "OnVoid", "ended");
+        Assert.True(EngineLoop.RunUntil(() => c.GetComponent<WebsocketDataPort>().IsOpen, 5));
+        c.SendMessage("StartTransData", "Hello.");
+        Assert.True(EngineLoop.RunUntil(() => ended.got.Count > 0, 5));
+        Assert.False(c.GetComponent<WebsocketDataPort>().IsOpen);
+        c.SendMessage("StartTransData", "Hello.");
+        Assert.False(Logged("锁定状态"));
+    }
+
+    [Fact]
+    public void SpeechEndsAndIsFreeAgainWhenItsSocketNeverOpensOrNoAudioComes()
+    {
+        var all = new[] { typeof(WmhStringToSoundByAli), typeof(WmhStringToSoundStreamByAliCosy), typeof(WmhMicrophoneToStringByAli) }.Select(t => Built(t, Settings("/nowhere")))
+            .Append(Built(typeof(WmhStringToSoundStreamByAliCosy), Settings("/tts"))).ToArray();
+        var ended = all.Select(c => Probe.On(((WormHoleBase)c).endingEvent, "OnVoid", "ended")).ToArray();
+        EngineLoop.Frame();
+        foreach (Component c in all) c.SendMessage("StartTransData", " ");
+        Assert.True(EngineLoop.RunUntil(() => ended.All(p => p.got.Count == 1), 15));
+        foreach (Component c in all) c.SendMessage("StartTransData", "Hello.");
+        Assert.False(Logged("锁定状态"));
     }
 
     [Fact]
@@ -249,8 +308,16 @@ public class SpeechTests : ServicesTest
         asr.SendMessage("StartTransData");
         Assert.True(EngineLoop.RunUntil(() => Microphone.GetPosition(null) > 16000, 5));
         asr.SendMessage("EndTransData");
-        Assert.True(EngineLoop.RunUntil(() => saved(2), 5));
+        Assert.True(EngineLoop.RunUntil(() => saved(2) && !asr.GetComponent<WebsocketDataPort>().IsOpen, 5));
         Assert.All(wavs, w => Assert.InRange(new FileInfo(w).Length, 44 + 3200, 44 + 38400));
+        // A dropped connection ends the session too, and frees the entry.
+        asr.SendMessage("StartTransData");
+        Assert.True(EngineLoop.RunUntil(() => Microphone.GetPosition(null) > 0, 5));
+        Task.Run(() => server.StopAsync(new CancellationTokenSource(100).Token)).Wait();
+        Assert.True(EngineLoop.RunUntil(() => !Microphone.IsRecording(null), 2));
+        Assert.Equal(3, recording.got.Count);
+        asr.SendMessage("StartTransData");
+        Assert.False(Logged("锁定状态"));
     }
 
     [Fact]
@@ -300,6 +367,15 @@ public class SpeechTests : ServicesTest
         Assert.Same(tips, source.clip);
         Assert.True(source.isPlaying);
         Assert.Same(tips, Assert.Single(all.got));
+        // A reset, or a real request once the settings are in, ends the test mode.
+        tts.Reset();
+        EngineLoop.Run(0.1f);
+        tts.SetAuthInfo(Settings("/tts"));
+        tts.Initialize();
+        Assert.True(EngineLoop.RunUntil(() => ((Component)tts).GetComponent<WebsocketDataPort>().IsOpen, 5));
+        ((Component)tts).SendMessage("StartTransData", "Hello world, this is a test of speech.");
+        Assert.True(EngineLoop.RunUntil(() => all.got.Count > 1, 10));
+        Assert.IsType<AudioClip>(all.got[1]);
     }
 
     [Fact]
@@ -313,5 +389,15 @@ public class SpeechTests : ServicesTest
         Assert.Empty(last.got);
         Assert.True(EngineLoop.RunUntil(() => last.got.Count > 0, 1));
         Assert.StartsWith("当前为测试模式", (string)Assert.Single(last.got));
+        // A real session once the settings are in ends the test mode: its text comes when it ends.
+        Microphone.wavFile = Path.Combine(root, "heard.wav");
+        File.WriteAllBytes(Microphone.wavFile, Espeak("hello world"));
+        asr.SetAuthInfo(Settings("/asr"));
+        asr.Initialize();
+        Assert.True(EngineLoop.RunUntil(() => asr.GetComponent<WebsocketDataPort>().IsOpen, 5));
+        asr.SendMessage("StartTransData");
+        Assert.True(EngineLoop.RunUntil(() => last.got.Count > 1, 12));
+        Assert.Equal("hello world", last.got[1]);
+        Assert.False(Microphone.IsRecording(null));
     }
 }

@@ -223,6 +223,9 @@ namespace Wormhole
                 
             }
 
+            // A real request ends an earlier test mode, whose Update would play and drive a null
+            // clip.
+            isTestMode = false;
             if (dataPort != null && !dataPort.IsOpen  && !string.IsNullOrEmpty(url))
             {
                 Debug.Log($"初始化数据站");
@@ -250,7 +253,7 @@ namespace Wormhole
             bytesList.Clear();
             floatSampleList.Clear();
             // Clearing the clip matters because HandleAudioData only starts playback while the
-            // source clip is null.
+            // clip is null.
             playingAudioSource.Stop();
             playingAudioSource.clip = null;
             clip = null;
@@ -267,14 +270,14 @@ namespace Wormhole
         IEnumerator SendRunTaskInstruction(string text)
         {
             float timeTemp = Time.time;
-            // Gives up after about 10 s, but the lock stays set, so later calls are refused until
-            // Reset.
+            // Gives up after about 10 s and ends the transfer, which frees the lock.
             while (!dataPort.IsOpen)
             {
                 yield return 0;
                 if (Time.time - timeTemp > 10f)
                 {
                     Debug.LogError("等待超时");
+                    EndTransData();
                     yield break;
                 }
             }
@@ -291,6 +294,7 @@ namespace Wormhole
             failedAction: (string str) =>
             {
                 Debug.LogError("Error sending run-task instruction: " + str);
+                EndTransData();
             }));
         }
 
@@ -329,11 +333,12 @@ namespace Wormhole
                                 ParseResult(message["payload"]);
                                 break;
                             // Every unrecognised event name, not only a failure, is handled as a
-                            // failure and resets.
+                            // failure, resets and ends the transfer.
                             default:
                                 {
                                     Debug.Log("task-failed事件：任务失败");
                                     ResetEvent();
+                                    EndTransData();
                                     break;
                                 }
                         }
@@ -365,7 +370,8 @@ namespace Wormhole
             if (playingAudioSource != null)
             {
                 //已有clip在播放时不再重新开始
-                if (playingAudioSource.clip == null)
+                //clip在ProcessAudioStream启动时立即赋值，AudioSource的clip要到它第一次yield之后
+                if (clip == null)
                 {
                     //第一帧数据
                     if (!drivenByFirstDatum && drivingEventByFirstDatum != null)

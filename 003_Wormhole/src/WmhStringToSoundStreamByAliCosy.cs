@@ -218,6 +218,9 @@ namespace Wormhole
                 return;
             }
 
+            // A real request ends an earlier test mode, whose Update would play and drive a null
+            // clip.
+            isTestMode = false;
             if (dataPort != null)
             {
                 if (!dataPort.IsOpen && !string.IsNullOrEmpty(url))
@@ -274,8 +277,8 @@ namespace Wormhole
 
         IEnumerator SendRunTaskInstruction()
         {
-            // Gives the socket up to 10 seconds to open; on timeout the sender exits and the
-            // transfer is left with isTransfering still set.
+            // Gives the socket up to 10 seconds to open; on timeout the transfer is reset, so
+            // later text starts a new one.
             var timeTemp = Time.time;
             while (!dataPort.IsOpen)
             {
@@ -283,6 +286,7 @@ namespace Wormhole
                 if (Time.time - timeTemp > 10f)
                 {
                     Debug.LogError("等待超时");
+                    ResetEvent();
                     yield break;
                 }
             }
@@ -421,6 +425,7 @@ namespace Wormhole
                                             break;
                                         case "task-failed":
                                             Debug.LogError("任务失败：" + strMessage);
+                                            ResetEvent();
                                             break;
                                         default:
                                             Debug.Log($"收到未知事件 {strMessage}，暂不处理");
@@ -479,6 +484,12 @@ namespace Wormhole
                     }
                     Debug.Log("StartCoroutine(ProcessAudioStream())");
                     audioCoroutine = StartCoroutine(ProcessAudioStream());
+                }
+                else if (lastData)
+                {
+                    // No audio came for the text (say, only spaces): nothing will play, so the
+                    // run ends here as ProcessAudioStream would end it.
+                    ResetEvent();
                 }
             }
         }
@@ -696,6 +707,7 @@ namespace Wormhole
             taskID = "";
             interupt = false; 
             hasSendFinishTask = false;
+            isTestMode = false;
         }
 
         private string CreateRunTaskInstruction(string text)
