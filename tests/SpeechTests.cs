@@ -168,6 +168,20 @@ public class SpeechTests : ServicesTest
         Assert.True(EngineLoop.RunUntil(() => tts.playingAudioSource.isPlaying, 5));
     }
 
+    /// <summary>A listener of the clip that ends the transfer stops the playback (the drive no longer sets transferring again).</summary>
+    [Fact]
+    public void StringToSoundStopsWhenAListenerOfItsClipEndsIt()
+    {
+        var tts = Built<WmhStringToSoundByAli>(Settings("/tts"));
+        Probe all = Objects(tts.drivingEventAllways, "all");
+        UnityEventTools.AddVoidPersistentListener(tts.drivingEventAllways, tts.EndTransData);
+        Assert.True(EngineLoop.RunUntil(() => tts.GetComponent<WebsocketDataPort>().IsOpen, 5));
+        tts.SendMessage("StartTransData", "Hello world, this is a test of speech.");
+        Assert.True(EngineLoop.RunUntil(() => all.got.Count > 0, 5));
+        EngineLoop.Run(0.3f);
+        Assert.False(tts.playingAudioSource.isPlaying);
+    }
+
     [Fact]
     public void StringToSoundStopsAndClosesOnTaskFailed()
     {

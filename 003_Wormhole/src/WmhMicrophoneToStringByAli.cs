@@ -301,7 +301,7 @@ namespace Wormhole
                                     if (drivingEventAllways != null && !string.IsNullOrEmpty(result))
                                     {
                                         Debug.Log("task-finished result：" + result);
-                                        DriveEventWithString(drivingEventAllways, result, out transferring);
+                                        DriveEventWithString(drivingEventAllways, result, out _);
                                     }
 
                                     // An interrupted session still raises the always-event, but it
@@ -501,7 +501,7 @@ namespace Wormhole
                 return;
             }
 
-            DriveEventWithString(drivingEventAllways, result, out transferring);
+            DriveEventWithString(drivingEventAllways, result, out _);
         }
 
         /// <summary>

@@ -403,7 +403,7 @@ namespace Wormhole
             //驱动事件
             if (drivingEventAllways != null)
             {
-                DriveEventWithAudioClip(drivingEventAllways, clip, out transferring);
+                DriveEventWithAudioClip(drivingEventAllways, clip, out _);
             }
             playingAudioSource.Play();
             // Ends after updatingCountPerSecond empty polls in a row, which is 10 frames and not 1
@@ -468,7 +468,7 @@ namespace Wormhole
                     playingAudioSource.Play();
                     if (drivingEventAllways != null)
                     {
-                        DriveEventWithAudioClip(drivingEventAllways, clip, out transferring);
+                        DriveEventWithAudioClip(drivingEventAllways, clip, out _);
                     }
                 }
             }

@@ -539,7 +539,7 @@ namespace Wormhole
             playingAudioSource.Play();
             if (drivingEventAllways!=null)
             {
-                DriveEventWithAudioClip(drivingEventAllways,clip,out transferring);
+                DriveEventWithAudioClip(drivingEventAllways,clip,out _);
             }
 
             var emptyTime = 0f;
@@ -613,7 +613,7 @@ namespace Wormhole
 
                     if (drivingEventAllways != null)
                     {
-                        DriveEventWithAudioClip(drivingEventAllways, clip, out transferring);
+                        DriveEventWithAudioClip(drivingEventAllways, clip, out _);
                     }
                 }
             }
