@@ -308,8 +308,9 @@ namespace Wormhole
                 // result is a growing prefix: about 10 characters per rounded second elapsed, e.g.
                 // 1.6 s rounds to 2 and gives the first 20 characters, capped at the text length;
                 // resultPart gets the characters added since the last frame.
-                resultPart += testResultInput.Substring(result.Length, Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testResultInput.Length) - result.Length);
-                result = testResultInput.Substring(0, Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testResultInput.Length));
+                int shownLength = Math.Min(Mathf.RoundToInt(Time.time - startTestTime) * 10, testResultInput.Length);
+                resultPart += testResultInput.Substring(result.Length, shownLength - result.Length);
+                result = testResultInput.Substring(0, shownLength);
                 if (Time.time - startTestTime >= testTimeDuration && !drivenByLastDatum && haveResultData && drivingEventByLastDatum != null)
                 {
                     DriveEventWithString(drivingEventByLastDatum, "当前为测试模式，当你看到这个文本，说明你当前配置没问题，正确填入虫洞的URL、apiKey、Model便可正常输出，或者发布到SpacePlayer中进行运行", out drivenByLastDatum);
