@@ -131,10 +131,7 @@ public class DisplayTransformTests : SceneTest
         EngineLoop.Frame();
         for (int i = 0; i < 2; i++) Make<Transform>("c" + i, row.transform);
 
-        CultureInfo culture = CultureInfo.CurrentCulture;
-        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-        try { disp.SendMessage("Show", "4.5,x"); }
-        finally { CultureInfo.CurrentCulture = culture; }
+        OnCommaDecimalLocale(() => disp.SendMessage("Show", "4.5,x"));
         disp.Reset();
         Assert.Equal(4.5f, Read(row.transform.GetChild(0), part).x);
         Assert.Equal(0, Read(row.transform.GetChild(1), part).x);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -46,6 +47,15 @@ public abstract class SceneTest : IDisposable
         var g = new GameObject(name ?? typeof(T).Name);
         if (parent != null) g.transform.SetParent(parent, false);
         return typeof(T) == typeof(Transform) ? (T)(Component)g.transform : g.AddComponent<T>();
+    }
+
+    /// <summary>Runs the action as on a machine whose locale writes decimals with a comma.</summary>
+    protected static void OnCommaDecimalLocale(Action run)
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { run(); }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 
     protected bool Logged(string part)

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using UnityEditor.Events;
 using UnityEngine;
@@ -35,10 +34,7 @@ public class WormholeDataTests : SceneTest
         Assert.Equal(new object[] { 1, 2 }, ints.got);
         Assert.Equal(new object[] { 1.5f }, floats.got);
         Assert.Equal(new object[] { "a", "b" }, strings.got);
-        CultureInfo culture = CultureInfo.CurrentCulture;
-        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-        try { w.SendMessage("StartTransData", "F:2.25"); }
-        finally { CultureInfo.CurrentCulture = culture; }
+        OnCommaDecimalLocale(() => w.SendMessage("StartTransData", "F:2.25"));
         Assert.Equal(2.25f, floats.got.Last());
     }
 

@@ -32,16 +32,13 @@ public class WormholeSourceTests : SceneTest
         Probe is1 = Probe.On(ints.drivingEventByFirst, "OnString"), isN = Probe.On(ints.drivingEventAlways, "OnString");
         var sources = new WormHoleBase[] { f, fs, i, ints };
         EngineLoop.Frame();
-        CultureInfo culture = CultureInfo.CurrentCulture;
-        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-        try
+        OnCommaDecimalLocale(() =>
         {
             foreach (WormHoleBase s in sources) s.SendMessage("StartTransData");
             for (int k = 0; k < 3; k++) EngineLoop.Frame();
             foreach (WormHoleBase s in sources) s.SendMessage("EndTransData");
             EngineLoop.Frame();
-        }
-        finally { CultureInfo.CurrentCulture = culture; }
+        });
         Assert.Equal(new[] { 1, 3, 1, 3, 1, 3, 1, 3 }, new[] { f1, fN, fs1, fsN, i1, iN, is1, isN }.Select(p => p.got.Count));
         Assert.All(f1.got.Concat(fN.got), v => Assert.InRange((float)v, 2f, 3f));
         Assert.All(fs1.got.Concat(fsN.got).Select(Numbers), v => { Assert.Equal(3, v.Length); Assert.All(v, x => Assert.InRange(x, -1f, 1f)); });
