@@ -161,10 +161,17 @@ public class SerialToDataStringTests : SerialTest
         var w = Make<WmhSerialToDataString>();
         Probe probe = Probe.On(w.drivingEventByDataString, "OnString");
         EngineLoop.Frame();
+        w.SetCOM(port + "x"); // a wrong name first: that port never opens, and the end frees the entry
+        w.StartTransData();
+        EngineLoop.Run(0.2f);
+        w.EndTransData();
         UnityEvent start = Starter(w.SetCOM, w.SetBaute, w.StartTransData);
         start.Invoke();
         device.Write("x\nA#\n");
         Assert.True(EngineLoop.RunUntil(() => probe.got.Contains("A"), 3));
+        probe.got.Clear();
+        EngineLoop.Run(1f);
+        Assert.InRange(probe.got.Count, 1, 11); // one read loop, every 0.1 s
         w.EndTransData();
         Assert.False(Held());
         probe.got.Clear();

@@ -356,6 +356,9 @@ namespace Wormhole
         {
 
             base.EndTransData();
+            // The read loop stops here too, even one still waiting for the port, so a new start
+            // runs one loop.
+            StopAllCoroutines();
             dataPort.ClosePort();
 
             /// 重置数据赋值为null/false

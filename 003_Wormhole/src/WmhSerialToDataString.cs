@@ -166,7 +166,9 @@ namespace Wormhole
         public override void EndTransData()
         {
             base.EndTransData();
-            // Releases the port, and Reset clears the lock, so StartTransData can open it again.
+            // Stops the read loop, even one still waiting for the port, and releases the port;
+            // Reset clears the lock, so StartTransData can open it again with one loop.
+            StopAllCoroutines();
             dataPort.ClosePort();
             Reset();
         }
