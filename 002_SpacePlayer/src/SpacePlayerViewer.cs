@@ -80,13 +80,13 @@ namespace SpacePlayer
                 Debug.Log("SpacePlayerManager.Instance.extendCanvas == null");
                 return;
             }
-            Transform videoplayer = Resources.Load<Transform>("VideoPlayer");
-            if (videoplayer != null)
+            Transform videoPlayerPrefab = Resources.Load<Transform>("VideoPlayer");
+            if (videoPlayerPrefab != null)
             {
-                GameObject goA = Instantiate(videoplayer, this.transform).gameObject;
-                goA.name = "VideoPlayer";
-                goA.layer = LayerMask.NameToLayer("Screen");
-                videoPlayer = goA.GetComponent<VideoPlayer>();
+                GameObject videoPlayerGO = Instantiate(videoPlayerPrefab, this.transform).gameObject;
+                videoPlayerGO.name = "VideoPlayer";
+                videoPlayerGO.layer = LayerMask.NameToLayer("Screen");
+                videoPlayer = videoPlayerGO.GetComponent<VideoPlayer>();
                 audioSource = videoPlayer.GetComponent<AudioSource>();
 
                 RenderTextureDescriptor renderTextureDescriptor = new RenderTextureDescriptor();
