@@ -143,16 +143,16 @@ namespace SpacePlayer
                 return;
             WebRequestUtility.Request(this, requestUrl, methodType, GetRequestParamsString(), (obj) =>
                                   {
-                                      JSONNode jb = JSON.Parse(obj.ToString());
-                                      if (jb.HasKey("code"))
+                                      JSONNode json = JSON.Parse(obj.ToString());
+                                      if (json.HasKey("code"))
                                       {
                                           // Only code 1 counts as success; any other code shows
                                           // errMsg.
-                                          if (jb["code"].AsInt == 1)
+                                          if (json["code"].AsInt == 1)
                                           {
-                                              if (jb.HasKey("result"))
+                                              if (json.HasKey("result"))
                                               {
-                                                  ParseDatum(jb["result"]);
+                                                  ParseDatum(json["result"]);
                                               }
                                               else
                                               {
@@ -161,7 +161,7 @@ namespace SpacePlayer
                                           }
                                           else
                                           {
-                                              TipsWinManager.Instance.ShowTips("抓取数据出错。" + (string)jb["errMsg"]);
+                                              TipsWinManager.Instance.ShowTips("抓取数据出错。" + (string)json["errMsg"]);
                                           }
                                       }
                                       else
