@@ -56,11 +56,11 @@ namespace SpacePlayer
             {
                 // JsonUtility does not fill DateTime fields, so the time fields are parsed from
                 // the item; a missing or unreadable time stays at its default.
-                UserInfoForList temp = JsonUtility.FromJson<UserInfoForList>(item.ToString());
-                System.DateTime.TryParse(item["lastStartTime"].Value, out temp.lastStartTime);
-                System.DateTime.TryParse(item["lastTime"].Value, out temp.lastTime);
-                System.DateTime.TryParse(item["startTime"].Value, out temp.startTime);
-                usersList.Add(temp);
+                UserInfoForList user = JsonUtility.FromJson<UserInfoForList>(item.ToString());
+                System.DateTime.TryParse(item["lastStartTime"].Value, out user.lastStartTime);
+                System.DateTime.TryParse(item["lastTime"].Value, out user.lastTime);
+                System.DateTime.TryParse(item["startTime"].Value, out user.startTime);
+                usersList.Add(user);
             }
             usersListUIAction?.Invoke(usersList);
         }
