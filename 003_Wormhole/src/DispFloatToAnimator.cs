@@ -44,10 +44,10 @@ namespace Wormhole
                 // clamp that to 1.5.
                 value = Mathf.Clamp(_value * valueRatio, 0f, stateInfo.length);
 
-                var layer = stateInfo.fullPathHash;
+                var stateHash = stateInfo.fullPathHash;
                 // This replays the same state (by its full path hash on layer 0) at the computed
                 // time, given as a fraction of the state's length (normalised time).
-                targetAnimator.Play(layer, 0, value / stateInfo.length); //fullPathHash to target a specific state on a specific layer   
+                targetAnimator.Play(stateHash, 0, value / stateInfo.length); //fullPathHash to target a specific state on a specific layer   
                 // Speed 0 followed by Update(0) applies the pose right away and holds it there.
                 targetAnimator.speed = 0f;
                 targetAnimator.Update(0);
