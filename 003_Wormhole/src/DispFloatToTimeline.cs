@@ -109,8 +109,8 @@ namespace Wormhole
                 //在指定长度结束后不会自动停止 = Hold on
                 playableDirector.extrapolationMode = DirectorWrapMode.Hold;
 
-                playableDirector.initialTime = (double)value;
-                playableDirector.time =+value;
+                playableDirector.initialTime = value;
+                playableDirector.time = value;
                 playableDirector.Evaluate();
                 // Play followed by speed 0 keeps the graph alive but frozen on the frame that was
                 // just evaluated.
@@ -144,8 +144,8 @@ namespace Wormhole
             if (playableDirector != null)
             {
                 //重置归零状态
-                playableDirector.initialTime = (double)0;//赋值0，并确定起始位置
-                playableDirector.time = (double)0;//赋值0，并确定起始位置
+                playableDirector.initialTime = 0;//赋值0，并确定起始位置
+                playableDirector.time = 0;//赋值0，并确定起始位置
                 playableDirector.Evaluate();
                 playableDirector.playableGraph.GetRootPlayable(0).SetSpeed(1);
                 playableDirector.Stop();
