@@ -31,10 +31,10 @@ namespace Wormhole
                 //如果手动指定了transform，就用transform，没指定就用名字去找物体
                 if (!string.IsNullOrEmpty(targetTransformName))
                 {
-                    GameObject tempObj = GameObject.Find(targetTransformName);
-                    if (tempObj != null)
+                    GameObject targetGameObject = GameObject.Find(targetTransformName);
+                    if (targetGameObject != null)
                     {
-                        targetTransform = tempObj.transform;
+                        targetTransform = targetGameObject.transform;
                     }
                 }
 
@@ -59,10 +59,10 @@ namespace Wormhole
             {
                 if (!string.IsNullOrEmpty(targetTransformName))
                 {
-                    GameObject tempObj = GameObject.Find(targetTransformName);
-                    if (tempObj != null)
+                    GameObject targetGameObject = GameObject.Find(targetTransformName);
+                    if (targetGameObject != null)
                     {
-                        targetTransform = tempObj.transform;
+                        targetTransform = targetGameObject.transform;
                     }
                 }
 
