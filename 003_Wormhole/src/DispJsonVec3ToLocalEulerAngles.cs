@@ -28,10 +28,10 @@ namespace Wormhole
                 //如果手动指定了transform，就用transform，没指定就用名字去找物体
                 if (!string.IsNullOrEmpty(targetTransformName))
                 {
-                    GameObject tempObj = GameObject.Find(targetTransformName);
-                    if (tempObj != null)
+                    GameObject targetGameObject = GameObject.Find(targetTransformName);
+                    if (targetGameObject != null)
                     {
-                        targetTransform = tempObj.transform;
+                        targetTransform = targetGameObject.transform;
                     }
                 }
                 //指向脚本的物体
@@ -72,10 +72,10 @@ namespace Wormhole
         {
             if (targetTransform == null)
             {
-                GameObject tempObj = GameObject.Find(targetTransformName);
-                if (tempObj != null)
+                GameObject targetGameObject = GameObject.Find(targetTransformName);
+                if (targetGameObject != null)
                 {
-                    targetTransform = tempObj.transform;
+                    targetTransform = targetGameObject.transform;
                 }
                 //名字找不到物体的话，就用自身物体，与Show一致
                 if (targetTransform == null)
