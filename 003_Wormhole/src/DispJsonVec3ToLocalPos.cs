@@ -29,10 +29,10 @@ namespace Wormhole
             if (targetTransform == null)
             {
                 //如果手动指定了transform，就用transform，没指定就用名字去找物体
-                GameObject tempObj = GameObject.Find(targetTransformName);
-                if (tempObj != null)
+                GameObject targetGameObject = GameObject.Find(targetTransformName);
+                if (targetGameObject != null)
                 {
-                    targetTransform = tempObj.transform;
+                    targetTransform = targetGameObject.transform;
                 }
             }
 
@@ -69,10 +69,10 @@ namespace Wormhole
                 //优先使用手动塞的物体
                 if (!string.IsNullOrEmpty(targetTransformName))
                 {
-                    GameObject tempObj = GameObject.Find(targetTransformName);
-                    if (tempObj != null)
+                    GameObject targetGameObject = GameObject.Find(targetTransformName);
+                    if (targetGameObject != null)
                     {
-                        targetTransform = tempObj.transform;
+                        targetTransform = targetGameObject.transform;
                     }
                 }
 
