@@ -53,11 +53,11 @@ namespace Wormhole
 
             try
             {
-                Vector3 tempV3 = JsonUtility.FromJson<Vector3>(JsonValue);
+                Vector3 vec3Value = JsonUtility.FromJson<Vector3>(JsonValue);
 
                 // Each component is multiplied by valueRatio; for example input (10,0,0) with
                 // ratio (2,1,1) gives 20 degrees about x.
-                targetTransform.localEulerAngles = new Vector3(tempV3.x * valueRatio.x, tempV3.y * valueRatio.y, tempV3.z * valueRatio.z);
+                targetTransform.localEulerAngles = new Vector3(vec3Value.x * valueRatio.x, vec3Value.y * valueRatio.y, vec3Value.z * valueRatio.z);
 
             }
             catch (Exception e)
