@@ -47,11 +47,11 @@ namespace Wormhole
 
             try
             {
-                Vector3 tempV3 = JsonUtility.FromJson<Vector3>(JsonValue);
+                Vector3 vec3Value = JsonUtility.FromJson<Vector3>(JsonValue);
 
                 // The input replaces the whole local position after per-axis scaling; nothing is
                 // added to the previous value.
-                targetTransform.localPosition = new Vector3(tempV3.x * valueRatio.x, tempV3.y * valueRatio.y, tempV3.z * valueRatio.z);
+                targetTransform.localPosition = new Vector3(vec3Value.x * valueRatio.x, vec3Value.y * valueRatio.y, vec3Value.z * valueRatio.z);
 
             }
             catch (Exception e)
