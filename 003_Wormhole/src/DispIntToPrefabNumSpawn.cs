@@ -122,7 +122,7 @@ namespace Wormhole
             {
                 Renderer[] childRenderers = resultTransforms[_targetNum].GetComponentsInChildren<Renderer>();
 
-                for (int i = 0, j = childRenderers.Length; i < j; i++)
+                for (int i = 0, count = childRenderers.Length; i < count; i++)
                 {
                     childRenderers[i].enabled = false;
                 }
