@@ -29,10 +29,10 @@ namespace Wormhole
             if (targetTransform == null)
             {
                 //如果手动指定了transform，就用transform，没指定就用名字去找物体
-                GameObject tempObj = GameObject.Find(targetTransformName);
-                if (tempObj != null)
+                GameObject targetGameObject = GameObject.Find(targetTransformName);
+                if (targetGameObject != null)
                 {
-                    targetTransform = tempObj.transform;
+                    targetTransform = targetGameObject.transform;
                 }
             }
 
@@ -47,11 +47,11 @@ namespace Wormhole
 
             try
             {
-                Vector3 tempV3 = JsonUtility.FromJson<Vector3>(JsonValue);
+                Vector3 vec3Value = JsonUtility.FromJson<Vector3>(JsonValue);
 
                 // The input replaces the whole local position after per-axis scaling; nothing is
                 // added to the previous value.
-                targetTransform.localPosition = new Vector3(tempV3.x * valueRatio.x, tempV3.y * valueRatio.y, tempV3.z * valueRatio.z);
+                targetTransform.localPosition = new Vector3(vec3Value.x * valueRatio.x, vec3Value.y * valueRatio.y, vec3Value.z * valueRatio.z);
 
             }
             catch (Exception e)
@@ -69,10 +69,10 @@ namespace Wormhole
                 //优先使用手动塞的物体
                 if (!string.IsNullOrEmpty(targetTransformName))
                 {
-                    GameObject tempObj = GameObject.Find(targetTransformName);
-                    if (tempObj != null)
+                    GameObject targetGameObject = GameObject.Find(targetTransformName);
+                    if (targetGameObject != null)
                     {
-                        targetTransform = tempObj.transform;
+                        targetTransform = targetGameObject.transform;
                     }
                 }
 
