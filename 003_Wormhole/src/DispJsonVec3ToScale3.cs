@@ -28,10 +28,10 @@ namespace Wormhole
                 //如果手动指定了transform，就用transform，没指定就用名字去找物体
                 if (!string.IsNullOrEmpty(targetTransformName))
                 {
-                    GameObject tempObj = GameObject.Find(targetTransformName);
-                    if (tempObj != null)
+                    GameObject targetGameObject = GameObject.Find(targetTransformName);
+                    if (targetGameObject != null)
                     {
-                        targetTransform = tempObj.transform;
+                        targetTransform = targetGameObject.transform;
                     }
                 }
                 //指向脚本的物体
@@ -53,11 +53,11 @@ namespace Wormhole
 
             try
             {
-                Vector3 tempV3 = JsonUtility.FromJson<Vector3>(JsonValue);
+                Vector3 vec3Value = JsonUtility.FromJson<Vector3>(JsonValue);
 
                 // Sets the local scale outright; a ratio of zero on an axis flattens the object on
                 // that axis.
-                targetTransform.localScale = new Vector3(tempV3.x * valueRatio.x, tempV3.y * valueRatio.y, tempV3.z * valueRatio.z);
+                targetTransform.localScale = new Vector3(vec3Value.x * valueRatio.x, vec3Value.y * valueRatio.y, vec3Value.z * valueRatio.z);
 
             }
             catch (Exception e)
@@ -72,10 +72,10 @@ namespace Wormhole
         {
             if (targetTransform == null)
             {
-                GameObject tempObj = GameObject.Find(targetTransformName);
-                if (tempObj != null)
+                GameObject targetGameObject = GameObject.Find(targetTransformName);
+                if (targetGameObject != null)
                 {
-                    targetTransform = tempObj.transform;
+                    targetTransform = targetGameObject.transform;
                 }
                 //名字找不到物体的话，就用自身物体，与Show一致
                 if (targetTransform == null)
