@@ -38,11 +38,11 @@ namespace Wormhole
                     {
                         continue;
                     }
-                    int similarities = LevenshteinDistance(value, item.dicKey);
-                    Debug.Log("value[" + value + "]和item.dicKey[" + item.dicKey + "]的编辑距离:" + similarities);
+                    int distance = LevenshteinDistance(value, item.dicKey);
+                    Debug.Log("value[" + value + "]和item.dicKey[" + item.dicKey + "]的编辑距离:" + distance);
                     // Proximity is one minus the distance over the longer length: "cat" against
                     // "cut" is 1 - 1/3 ≈ 0.67, which matches only with tolerance ≥ 0.33.
-                    float proximity = 1 - ((float)similarities / Mathf.Max(value.Length, item.dicKey.Length));
+                    float proximity = 1 - ((float)distance / Mathf.Max(value.Length, item.dicKey.Length));
                     if (proximity >= 1 - item.tolerance)
                     {
                         if (item.targetEvent != null)
@@ -93,21 +93,21 @@ namespace Wormhole
             {
                 for (int i = 0; i < sourceLength; i++)
                 {
-                    int add_subtract;
+                    int substitutionCost;
                     if (source[i].Equals(target[j]))
                     {
                         //如果对应位置字符相同，记为0
-                        add_subtract = 0;
+                        substitutionCost = 0;
                     }
                     else
                     {
                         //如果替换之后相同，修改就是的距离加1
-                        add_subtract = 1;
+                        substitutionCost = 1;
                     }
                     // Cost of substitution, insertion or deletion, whichever is least.
                     distance[j + 1, i + 1] = Math.Min(
                                                         Math.Min((
-                                                        distance[j, i] + add_subtract),
+                                                        distance[j, i] + substitutionCost),
                                                         (distance[j + 1, i] + 1)),//增加
                                                         (distance[j, i + 1] + 1)//减少 
                                                         );
