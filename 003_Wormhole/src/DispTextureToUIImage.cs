@@ -21,8 +21,7 @@ namespace Wormhole
             try
             {
                 // The sprite covers the whole texture with its pivot at the bottom-left corner.
-                Sprite capturedSprite = Sprite.Create(value, new Rect(0, 0, value.width, value.height), new Vector2(0, 0));
-                target.sprite = capturedSprite;
+                target.sprite = Sprite.Create(value, new Rect(0, 0, value.width, value.height), new Vector2(0, 0));
             }
             catch (System.Exception ex)
             {
@@ -41,8 +40,7 @@ namespace Wormhole
             {
                 if (target != null)
                 {
-                    Sprite capturedSprite = Sprite.Create(Texture2D.whiteTexture, new Rect(0, 0, Texture2D.whiteTexture.width, Texture2D.whiteTexture.height), new Vector2(0, 0));
-                    target.sprite = capturedSprite;
+                    target.sprite = Sprite.Create(Texture2D.whiteTexture, new Rect(0, 0, Texture2D.whiteTexture.width, Texture2D.whiteTexture.height), new Vector2(0, 0));
                 }
             }
             catch (System.Exception ex)
