@@ -66,12 +66,12 @@ namespace Wormhole
                 targetDirFullPath = GeneralUtility.GetTargetDirPath(outDirType, middlePath);
             }
             //创建文件夹
-            DirectoryInfo direction = new DirectoryInfo(targetDirFullPath);
+            DirectoryInfo directory = new DirectoryInfo(targetDirFullPath);
             // Creating the folder up front lets the file listing in Show succeed even before any
             // image has been saved.
-            if (!direction.Exists)
+            if (!directory.Exists)
             {
-                direction.Create();
+                directory.Create();
             }
             if (showAtStart)
             {
