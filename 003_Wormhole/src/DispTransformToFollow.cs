@@ -144,8 +144,7 @@ namespace Wormhole
                 aimPos +=  posOffset.x * Vector3.ProjectOnPlane(targetFollowedTransform.right, basePlaneTransform.up).normalized + posOffset.y * basePlaneTransform.up + posOffset.z * Vector3.ProjectOnPlane(targetFollowedTransform.forward, basePlaneTransform.up).normalized;
 
                 //判断如果目标点发生过移动，就更新目标位置
-                float dis = Vector3.Distance(targetPos, aimPos);
-                if (dis > 0)
+                if (Vector3.Distance(targetPos, aimPos) > 0)
                 {
                     targetPos = aimPos;
                 }
