@@ -110,10 +110,10 @@ namespace Wormhole
             {
                 if (!string.IsNullOrEmpty(targetTransformName))
                 {
-                    var soGo = GameObject.Find(targetTransformName);
-                    if (soGo != null)
+                    var targetGameObject = GameObject.Find(targetTransformName);
+                    if (targetGameObject != null)
                     {
-                        targetTransform = soGo.transform;
+                        targetTransform = targetGameObject.transform;
                     }
                 }
                 if (targetTransform == null)
