@@ -144,8 +144,7 @@ namespace Wormhole
                 var bounds = renders[0].bounds;
                 for (int i = 1; i < renders.Length; i++)
                 {
-                    var _b = renders[i].bounds;
-                    bounds.Encapsulate(_b);
+                    bounds.Encapsulate(renders[i].bounds);
                 }
                 //求出适合当前子空间的缩放
                 float k = Mathf.Min(boundsSize.x * targetTransformsParent.lossyScale.x / bounds.size.x, boundsSize.y * targetTransformsParent.lossyScale.y / bounds.size.y);
@@ -169,8 +168,7 @@ namespace Wormhole
                 var bounds = renders[0].bounds;
                 for (int i = 1; i < renders.Length; i++)
                 {
-                    var _b = renders[i].bounds;
-                    bounds.Encapsulate(_b);
+                    bounds.Encapsulate(renders[i].bounds);
                 }
                 // Without fit mode, children keep their own scale and only the bounds centre is
                 // aligned; the cell size still sets the spacing.
