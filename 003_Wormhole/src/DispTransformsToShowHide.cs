@@ -194,26 +194,26 @@ namespace Wormhole
         /// </summary>
         public void Switch()
         {
-            bool flag = false;
+            bool shown = false;
             if (renders.Count > 0)
             {
                 if (renders[0].enabled)
                 {
-                    flag = true;
+                    shown = true;
                 }
             }
             else if (colliders.Count > 0 && !ignoreColliders)
             {
                 if (colliders[0].enabled)
                 {
-                    flag = true;
+                    shown = true;
                 }
             }
             else
             {
                 return;
             }
-            if (flag)
+            if (shown)
             {
                 Hide();
             }
