@@ -239,15 +239,15 @@ namespace Wormhole
 					// handling below, not instead of it.
 					if(xmlItemTemplate.continueTransXmlNode)
 					{
-						WmhXmlContentToXmlNode contentNode0 = xmlItemTemplate.targetViewerTransform.GetComponentInChildren<WmhXmlContentToXmlNode>();
-						if (contentNode0 != null)
+						WmhXmlContentToXmlNode contentNode = xmlItemTemplate.targetViewerTransform.GetComponentInChildren<WmhXmlContentToXmlNode>();
+						if (contentNode != null)
 						{
-							contentNode0.SetXMLContent(xmlElement.OuterXml);
+							contentNode.SetXMLContent(xmlElement.OuterXml);
 						}
-						WmhXmlNodeToGameObjectOrder orderNode0 = xmlItemTemplate.targetViewerTransform.GetComponentInChildren<WmhXmlNodeToGameObjectOrder>();
-						if (orderNode0 != null)
+						WmhXmlNodeToGameObjectOrder orderNode = xmlItemTemplate.targetViewerTransform.GetComponentInChildren<WmhXmlNodeToGameObjectOrder>();
+						if (orderNode != null)
 						{
-							orderNode0.SetXMLContent(xmlElement.OuterXml);
+							orderNode.SetXMLContent(xmlElement.OuterXml);
 						}
 					}
 					// srcFullPath stays empty for text entries whose content does not start with
@@ -410,21 +410,21 @@ namespace Wormhole
 							}
 							break;
 						case ExtendSrcShowType.TMPText:
-							TMP_Text tmptCOMP = xmlItemTemplate.targetViewerTransform.GetComponent<TMP_Text>();
-							if (tmptCOMP != null)
+							TMP_Text tmpComp = xmlItemTemplate.targetViewerTransform.GetComponent<TMP_Text>();
+							if (tmpComp != null)
 							{
-								if (tmptCOMP.GetComponent<Renderer>() != null)
-									tmptCOMP.GetComponent<Renderer>().enabled = true;
+								if (tmpComp.GetComponent<Renderer>() != null)
+									tmpComp.GetComponent<Renderer>().enabled = true;
 								else
-									tmptCOMP.enabled = true;
+									tmpComp.enabled = true;
 								if (string.IsNullOrEmpty(srcFullPath))
 								{
-									tmptCOMP.text = xmlElement.InnerText;
+									tmpComp.text = xmlElement.InnerText;
 								}
 								else
 								{
                                     StartCoroutine(GeneralUtility.LoadText(srcFullPath, (content) => {
-                                        tmptCOMP.text = content;
+                                        tmpComp.text = content;
                                     }, (string str) => {
                                         Debug.Log(transform.name + "的DispXmlTemplateItemToStaticComponents脚本的条目" + i + "加载出错" + str);
                                     }));
