@@ -231,7 +231,7 @@ namespace Wormhole
                 // with it.
                 yield return StartCoroutine(CalculateMd5Coroutine(filePath, md5 => fileMd5 = md5));
 
-                var json = new LeaseRequest
+                var leaseRequest = new LeaseRequest
                 {
                     categoryId = categoryId
                     ,  fileName = fileName
@@ -241,7 +241,7 @@ namespace Wormhole
                     ,     parser = "UNSTRUCTURED"
                 };
 
-                string jsonString = JsonUtility.ToJson(json);
+                string jsonString = JsonUtility.ToJson(leaseRequest);
                 var content = new StringContent(jsonString, Encoding.UTF8, "application/json");
 
                 var postTask = client.PostAsync(requestUri, content);
