@@ -249,16 +249,16 @@ namespace Wormhole
         /// <summary>
         /// 解析数据
         /// </summary>
-        /// <param name="_tempString"></param>
-        void ParseResult(string _tempString)
+        /// <param name="_packet"></param>
+        void ParseResult(string _packet)
         {
 
             // A packet needs the ints part, '|', then the bools part; anything else is skipped
             // without changing earlier results.
-            if (!_tempString.Contains('|')) return;
-            string[] tempStrings = _tempString.Split('|');
+            if (!_packet.Contains('|')) return;
+            string[] parts = _packet.Split('|');
 
-            string[] strings = tempStrings[0].Split(':');
+            string[] strings = parts[0].Split(':');
             if (strings.Length == 2)
             {
                 strings = strings[1].Split(',');
@@ -275,15 +275,15 @@ namespace Wormhole
             }
 
 
-            strings = tempStrings[1].Split(':');
+            strings = parts[1].Split(':');
             if (strings.Length == 2)
             {
-                string tempS = strings[1];
-                for (int i = 0, n = tempS.Length; i < n; i++)
+                string flags = strings[1];
+                for (int i = 0, n = flags.Length; i < n; i++)
                 {
 
                     // More than fourteen flag characters will run past resultBools and throw.
-                    resultBools[i] = tempS[i] == '1' ? true : false;
+                    resultBools[i] = flags[i] == '1' ? true : false;
 
                 }
             }
