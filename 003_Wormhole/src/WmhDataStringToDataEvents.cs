@@ -75,11 +75,11 @@ namespace Wormhole
         /// Expected format is segments separated by '|', each "key:values", for example
         /// B:110|I:23,34|F:1.2|S:Hello,World. Unknown or malformed segments are logged and skipped.
         /// </summary>
-        private void ParseResult(string _tempString)
+        private void ParseResult(string _dataString)
         {
             //第一步：分割结果数据字符串
             
-            string[] datas = _tempString.Split('|');
+            string[] datas = _dataString.Split('|');
             if (datas == null)
             {
                 return;
@@ -131,14 +131,14 @@ namespace Wormhole
                         {
                             for (int j = 0, intLength = intString.Length; j < intLength; j++)
                             {
-                                int temp = 0;
+                                int value = 0;
                                 // A failed parse still adds 0, so later values keep their
                                 // positions; "I:5,x,7" gives 5, 0, 7.
-                                if (!Int32.TryParse(intString[j].Trim(), out temp))
+                                if (!Int32.TryParse(intString[j].Trim(), out value))
                                 {
                                     Debug.Log("第" + i + "个串口字符段的第" + j + "个数据解析为整数失败");
                                 }
-                                resultInts.Add(temp);
+                                resultInts.Add(value);
                             }
                         }
                         else
@@ -156,14 +156,14 @@ namespace Wormhole
                         {
                             for (int j = 0, floatLength = floatString.Length; j < floatLength; j++)
                             {
-                                float temp = 0;
+                                float value = 0;
                                 // Parsed with the invariant culture, so "1.5" reads the same on
                                 // every machine's locale; failures add 0 to keep positions.
-                                if (!float.TryParse(floatString[j].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out temp))
+                                if (!float.TryParse(floatString[j].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                                 {
                                     Debug.Log("第" + i + "个串口字符段的第" + j + "个数据解析为小数失败");
                                 }
-                                resultFloats.Add(temp);
+                                resultFloats.Add(value);
                             }
                         }
                         else
