@@ -155,10 +155,10 @@ namespace Wormhole
                     }
                     else
                     {
-                        int lineNum = 0;
-                        if (Int32.TryParse(subPath.Substring(1, subPath.IndexOf("]") - 1), out lineNum))
+                        int index = 0;
+                        if (Int32.TryParse(subPath.Substring(1, subPath.IndexOf("]") - 1), out index))
                         {
-                            ParseJsonPath(json[lineNum], subArray, _targetEvent);
+                            ParseJsonPath(json[index], subArray, _targetEvent);
                             return;
                         }
                         else
