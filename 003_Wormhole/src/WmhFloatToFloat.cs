@@ -156,32 +156,32 @@ namespace Wormhole
 
             value = _value;
 
-            float tempValue = 0;
+            float output = 0;
             switch (distributionType)
             {
                 case DistributionType.Log10:
-                    tempValue = Mathf.Log10(a * value) * c;
+                    output = Mathf.Log10(a * value) * c;
                     break;
                 case DistributionType.Log2:
-                    tempValue = Mathf.Log(a * value, 2) * c;
+                    output = Mathf.Log(a * value, 2) * c;
                     break;
                 case DistributionType.Ln:
-                    tempValue = Mathf.Log(a * value) * c;
+                    output = Mathf.Log(a * value) * c;
                     break;
                 case DistributionType.Exp10:
-                    tempValue = c*Mathf.Pow(10, a * value) ;
+                    output = c*Mathf.Pow(10, a * value) ;
                     break;
                 case DistributionType.Exp2:
-                    tempValue = c * Mathf.Pow(2, a * value);
+                    output = c * Mathf.Pow(2, a * value);
                     break;
                 case DistributionType.ExpE:
-                    tempValue = c * Mathf.Exp(a * value);
+                    output = c * Mathf.Exp(a * value);
                     break;
                 case DistributionType.Power:
-                    tempValue = c*Mathf.Pow(value, a);
+                    output = c*Mathf.Pow(value, a);
                     break;
                 default:
-                    tempValue = a * (value - startEndOfInputArea.x) + c;
+                    output = a * (value - startEndOfInputArea.x) + c;
                     break;
             }
             haveResultData = true;
@@ -189,7 +189,7 @@ namespace Wormhole
             // both flags are true.
             if (haveDataIn && haveResultData)
             {
-                DriveEventWithFloat(drivingEventByFloatOut, tempValue, out haveDriven);
+                DriveEventWithFloat(drivingEventByFloatOut, output, out haveDriven);
             }
         }
 
