@@ -248,14 +248,14 @@ namespace Wormhole
 
         private IEnumerator SendRunTaskInstruction()
         {
-            float timeTemp = Time.time;
+            float waitStartTime = Time.time;
             // This waits at most about 10 s for the socket. On timeout it logs and ends the
             // session, which resets it and frees the entry.
             while (!dataPort.IsOpen)
             {
                 Debug.Log("等待WebSocket数据站打开");
                 yield return 0;
-                if (Time.time - timeTemp > 10)
+                if (Time.time - waitStartTime > 10)
                 {
                     Debug.LogError("webSocket连接等待超时，请检查网络.");
                     EndTransData();
