@@ -637,7 +637,7 @@ namespace Wormhole
             [System.Serializable]
             public class Parameters{
                 public string          format  =               "pcm";
-                public int             sample_rate =           16000;
+                public int             sample_rate =           WmhMicrophoneToStringByAli.sampleRate;
                 public bool            disfluency_removal_enabled = true;
                 public string[]        language_hints = {"zh","en"};
                 public int             vocabulary_id; //定制词汇ID
