@@ -224,15 +224,15 @@ namespace Wormhole
                             JSONNode json = JSON.Parse(output.Substring(5).Trim());//json解析
                             if (json.HasKey("output"))
                             {
-                                JSONNode o = json["output"];//获取output节点内容
-                                if (o.HasKey("session_id"))//保留session_id，用于实现流式情况下多论对话
+                                JSONNode outputNode = json["output"];//获取output节点内容
+                                if (outputNode.HasKey("session_id"))//保留session_id，用于实现流式情况下多论对话
                                 {
-                                    session_id = o["session_id"].Value;
+                                    session_id = outputNode["session_id"].Value;
                                 }
                                 //最重要的一部分，获取文本内容
-                                if (o.HasKey("text"))
+                                if (outputNode.HasKey("text"))
                                 {
-                                    string resultIn = o["text"].Value;
+                                    string resultIn = outputNode["text"].Value;
                                     resultPart += resultIn;
                                     result += resultIn;
                                     haveResultData = true;
@@ -240,7 +240,7 @@ namespace Wormhole
                                 }
 
                                 //退出标志
-                                if (o.HasKey("finish_reason") && o["finish_reason"].Value == "stop")
+                                if (outputNode.HasKey("finish_reason") && outputNode["finish_reason"].Value == "stop")
                                 {
                                     return false;
                                 }
