@@ -269,12 +269,12 @@ namespace Wormhole
 
         IEnumerator SendRunTaskInstruction(string text)
         {
-            float timeTemp = Time.time;
+            float waitStartTime = Time.time;
             // Gives up after about 10 s and ends the transfer, which frees the lock.
             while (!dataPort.IsOpen)
             {
                 yield return 0;
-                if (Time.time - timeTemp > 10f)
+                if (Time.time - waitStartTime > 10f)
                 {
                     Debug.LogError("等待超时");
                     EndTransData();
@@ -389,7 +389,7 @@ namespace Wormhole
         /// <returns></returns>
         IEnumerator ProcessAudioStream()
         {
-            int floatSampleListIsZero = 0;
+            int emptyPollCount = 0;
             float preTime = Time.time;
             int floatCount;//当前帧生成了多少个float
             int sampleOffset = 0;//setdata偏移量
@@ -408,7 +408,7 @@ namespace Wormhole
             playingAudioSource.Play();
             // Ends after updatingCountPerSecond empty polls in a row, which is 10 frames and not 1
             // s.
-            while (transferring && floatSampleListIsZero < updatingCountPerSecond)
+            while (transferring && emptyPollCount < updatingCountPerSecond)
             {
                 //数据缓存在floatSampleList中,以下直接出来
                 if (floatSampleList.Count > 0)
@@ -423,11 +423,11 @@ namespace Wormhole
                     // of the same data.
                     floatSampleList.RemoveRange(0, Mathf.Min(floatCount, floatSampleList.Count));
                     preTime = Time.time;
-                    floatSampleListIsZero = 0;
+                    emptyPollCount = 0;
                 }
                 else
                 {
-                    floatSampleListIsZero++;
+                    emptyPollCount++;
                 }
                 yield return new WaitForSeconds(0f);
             }
