@@ -279,11 +279,11 @@ namespace Wormhole
         {
             // Gives the socket up to 10 seconds to open; on timeout the transfer is reset, so
             // later text starts a new one.
-            var timeTemp = Time.time;
+            var waitStartTime = Time.time;
             while (!dataPort.IsOpen)
             {
                 yield return 0;
-                if (Time.time - timeTemp > 10f)
+                if (Time.time - waitStartTime > 10f)
                 {
                     Debug.LogError("等待超时");
                     ResetEvent();
@@ -294,7 +294,7 @@ namespace Wormhole
             var timeOfNoTextBuffer = 0f;
             // With bufferDuration 3 this is 6, compared against seconds of accumulated frame time
             // with no pending text.
-            var maxEmptyTimes = (int)(bufferDuration*2);
+            var maxTimeOfNoTextBuffer = (int)(bufferDuration*2);
             while (isTransfering)
             {
                 // The first batch goes after 1 second, later batches every bufferDuration (3 s),
@@ -309,7 +309,7 @@ namespace Wormhole
                         var textBufferSize = textBuffer.Length;
                         // The batch is captured before sending so the error callback can put
                         // exactly this text back in front of newer text.
-                        var textTemp = textBuffer;
+                        var sentText = textBuffer;
 
                         string instructionString;
                         // Before the first successful send the batch travels in a run-task
@@ -327,7 +327,7 @@ namespace Wormhole
                         {
                             if (haveReceivedData)
                             {
-                                Debug.Log($"文本发送成功.{textTemp}---{str}");
+                                Debug.Log($"文本发送成功.{sentText}---{str}");
                             }
                             else
                             {
@@ -339,7 +339,7 @@ namespace Wormhole
                             }
                         }),new System.Action<string>((error)=>
                         {
-                            textBuffer = textTemp + textBuffer;
+                            textBuffer = sentText + textBuffer;
                             Debug.LogError("Error sending run-task instruction: " + error);
                         })));
 
@@ -355,7 +355,7 @@ namespace Wormhole
                             timeOfNoTextBuffer += Time.deltaTime;
                             // After about 6 s with nothing to send, a single finish-task is sent;
                             // hasSendFinishTask stops it from repeating.
-                            if (timeOfNoTextBuffer > maxEmptyTimes && haveReceivedData)
+                            if (timeOfNoTextBuffer > maxTimeOfNoTextBuffer && haveReceivedData)
                             {
                                 string instructionString = CreateFinishTaskInstruction(_taskID: taskID);
                                 Debug.Log($"没有新的文本需要发送了，想服务器发送文本结束指令,结束指令：{instructionString}");
@@ -393,8 +393,8 @@ namespace Wormhole
                                 JSONNode jsonNode = JSON.Parse(strMessage);
                                 if (jsonNode.HasKey("header") && jsonNode["header"].HasKey("event"))
                                 {
-                                    string eve = jsonNode["header"]["event"].Value;
-                                    switch (eve)
+                                    string eventName = jsonNode["header"]["event"].Value;
+                                    switch (eventName)
                                     {
                                         case "task-started":
                                             Debug.Log("任务启动成功，即将开始接收音频流");
@@ -498,9 +498,9 @@ namespace Wormhole
         {
             lock (bufferLock)
             {
-                foreach (var foo in newData)
+                foreach (var sample in newData)
                 {
-                    buffer.Add(foo);
+                    buffer.Add(sample);
                 }
             }
         }
