@@ -411,7 +411,7 @@ namespace Wormhole
                                                 
                                                 if (voiceRecord)
                                                 {
-                                                    SoundUtility.SaveWav(System.IO.Path.Combine(Application.persistentDataPath,dirNameForRecordingFile,System.DateTime.Now.ToString("yyyyMMddHHmmss")+".wav"),bytesList.ToArray(),sampleRate,1,bitsPerSample);
+                                                    SoundUtility.SaveWav(System.IO.Path.Combine(Application.persistentDataPath,dirNameForRecordingFile,System.DateTime.Now.ToString("yyyyMMddHHmmss")+".wav"),bytesList.ToArray(),sampleRate,channels,bitsPerSample);
                                                     bytesList.Clear();
                                                 }
                                             }
@@ -467,7 +467,7 @@ namespace Wormhole
             if(audioData.Length>0)
             {
                 bytesList.AddRange(audioData);
-                float[] newSamples = ConvertBytesToFloats(audioData, 16); // 假设数据是16位PCM
+                float[] newSamples = ConvertBytesToFloats(audioData, bitsPerSample); // 假设数据是16位PCM
                 AppendData(newSamples);
             }
             
@@ -533,7 +533,7 @@ namespace Wormhole
         {
             // A streaming clip of 22050 × 3 × 100 samples, 300 seconds; playback stops when that
             // length is reached.
-            clip = AudioClip.Create("StreamClip",sampleRate*(int)bufferDuration*100, 1, sampleRate, true,OnAudioRead);
+            clip = AudioClip.Create("StreamClip",sampleRate*(int)bufferDuration*100, channels, sampleRate, true,OnAudioRead);
             
             playingAudioSource.clip = clip;
             playingAudioSource.Play();
@@ -586,7 +586,7 @@ namespace Wormhole
             // two saves in the same second share one path.
             if (voiceRecord)
             {
-                SoundUtility.SaveWav(System.IO.Path.Combine(Application.persistentDataPath,dirNameForRecordingFile,System.DateTime.Now.ToString("yyyyMMddHHmmss")+".wav"),bytesList.ToArray(),sampleRate,1,bitsPerSample);
+                SoundUtility.SaveWav(System.IO.Path.Combine(Application.persistentDataPath,dirNameForRecordingFile,System.DateTime.Now.ToString("yyyyMMddHHmmss")+".wav"),bytesList.ToArray(),sampleRate,channels,bitsPerSample);
                 bytesList.Clear();
             }
             ResetEvent();
