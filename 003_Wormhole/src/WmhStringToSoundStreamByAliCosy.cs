@@ -279,11 +279,11 @@ namespace Wormhole
         {
             // Gives the socket up to 10 seconds to open; on timeout the transfer is reset, so
             // later text starts a new one.
-            var timeTemp = Time.time;
+            var waitStartTime = Time.time;
             while (!dataPort.IsOpen)
             {
                 yield return 0;
-                if (Time.time - timeTemp > 10f)
+                if (Time.time - waitStartTime > 10f)
                 {
                     Debug.LogError("等待超时");
                     ResetEvent();
@@ -294,7 +294,7 @@ namespace Wormhole
             var timeOfNoTextBuffer = 0f;
             // With bufferDuration 3 this is 6, compared against seconds of accumulated frame time
             // with no pending text.
-            var maxEmptyTimes = (int)(bufferDuration*2);
+            var maxTimeOfNoTextBuffer = (int)(bufferDuration*2);
             while (isTransfering)
             {
                 // The first batch goes after 1 second, later batches every bufferDuration (3 s),
@@ -309,7 +309,7 @@ namespace Wormhole
                         var textBufferSize = textBuffer.Length;
                         // The batch is captured before sending so the error callback can put
                         // exactly this text back in front of newer text.
-                        var textTemp = textBuffer;
+                        var sentText = textBuffer;
 
                         string instructionString;
                         // Before the first successful send the batch travels in a run-task
@@ -327,7 +327,7 @@ namespace Wormhole
                         {
                             if (haveReceivedData)
                             {
-                                Debug.Log($"文本发送成功.{textTemp}---{str}");
+                                Debug.Log($"文本发送成功.{sentText}---{str}");
                             }
                             else
                             {
@@ -339,7 +339,7 @@ namespace Wormhole
                             }
                         }),new System.Action<string>((error)=>
                         {
-                            textBuffer = textTemp + textBuffer;
+                            textBuffer = sentText + textBuffer;
                             Debug.LogError("Error sending run-task instruction: " + error);
                         })));
 
@@ -355,7 +355,7 @@ namespace Wormhole
                             timeOfNoTextBuffer += Time.deltaTime;
                             // After about 6 s with nothing to send, a single finish-task is sent;
                             // hasSendFinishTask stops it from repeating.
-                            if (timeOfNoTextBuffer > maxEmptyTimes && haveReceivedData)
+                            if (timeOfNoTextBuffer > maxTimeOfNoTextBuffer && haveReceivedData)
                             {
                                 string instructionString = CreateFinishTaskInstruction(_taskID: taskID);
                                 Debug.Log($"没有新的文本需要发送了，想服务器发送文本结束指令,结束指令：{instructionString}");
@@ -393,8 +393,8 @@ namespace Wormhole
                                 JSONNode jsonNode = JSON.Parse(strMessage);
                                 if (jsonNode.HasKey("header") && jsonNode["header"].HasKey("event"))
                                 {
-                                    string eve = jsonNode["header"]["event"].Value;
-                                    switch (eve)
+                                    string eventName = jsonNode["header"]["event"].Value;
+                                    switch (eventName)
                                     {
                                         case "task-started":
                                             Debug.Log("任务启动成功，即将开始接收音频流");
@@ -411,7 +411,7 @@ namespace Wormhole
                                                 
                                                 if (voiceRecord)
                                                 {
-                                                    SoundUtility.SaveWav(System.IO.Path.Combine(Application.persistentDataPath,dirNameForRecordingFile,System.DateTime.Now.ToString("yyyyMMddHHmmss")+".wav"),bytesList.ToArray(),sampleRate,1,bitsPerSample);
+                                                    SoundUtility.SaveWav(System.IO.Path.Combine(Application.persistentDataPath,dirNameForRecordingFile,System.DateTime.Now.ToString("yyyyMMddHHmmss")+".wav"),bytesList.ToArray(),sampleRate,channels,bitsPerSample);
                                                     bytesList.Clear();
                                                 }
                                             }
@@ -467,7 +467,7 @@ namespace Wormhole
             if(audioData.Length>0)
             {
                 bytesList.AddRange(audioData);
-                float[] newSamples = ConvertBytesToFloats(audioData, 16); // 假设数据是16位PCM
+                float[] newSamples = ConvertBytesToFloats(audioData, bitsPerSample); // 假设数据是16位PCM
                 AppendData(newSamples);
             }
             
@@ -498,9 +498,9 @@ namespace Wormhole
         {
             lock (bufferLock)
             {
-                foreach (var foo in newData)
+                foreach (var sample in newData)
                 {
-                    buffer.Add(foo);
+                    buffer.Add(sample);
                 }
             }
         }
@@ -533,7 +533,7 @@ namespace Wormhole
         {
             // A streaming clip of 22050 × 3 × 100 samples, 300 seconds; playback stops when that
             // length is reached.
-            clip = AudioClip.Create("StreamClip",sampleRate*(int)bufferDuration*100, 1, sampleRate, true,OnAudioRead);
+            clip = AudioClip.Create("StreamClip",sampleRate*(int)bufferDuration*100, channels, sampleRate, true,OnAudioRead);
             
             playingAudioSource.clip = clip;
             playingAudioSource.Play();
@@ -586,7 +586,7 @@ namespace Wormhole
             // two saves in the same second share one path.
             if (voiceRecord)
             {
-                SoundUtility.SaveWav(System.IO.Path.Combine(Application.persistentDataPath,dirNameForRecordingFile,System.DateTime.Now.ToString("yyyyMMddHHmmss")+".wav"),bytesList.ToArray(),sampleRate,1,bitsPerSample);
+                SoundUtility.SaveWav(System.IO.Path.Combine(Application.persistentDataPath,dirNameForRecordingFile,System.DateTime.Now.ToString("yyyyMMddHHmmss")+".wav"),bytesList.ToArray(),sampleRate,channels,bitsPerSample);
                 bytesList.Clear();
             }
             ResetEvent();
